@@ -1,0 +1,53 @@
+using System.Collections.Generic;
+using Plugin.Settings.Abstractions;
+
+namespace ShoppingApp.Controls
+{
+    /// <summary>
+    /// Saves the login credentials in the platform settings store.
+    /// </summary>
+    public static class Settings
+    {
+        const string UserNameKey = "user";
+        const string UserPasswordKey = "pass";
+        static readonly string UserNameDefault = string.Empty;
+        static readonly string UserPasswordDefault = string.Empty;
+
+        /// <summary>
+        /// Read again on every access rather than cached.
+        /// </summary>
+        static ISettings AppSettings
+        {
+            get
+            {
+                return Plugin.Settings.CrossSettings.Current;
+            }
+        }
+        public static string UserName
+        {
+            get
+            {
+                // Returns an empty string when nothing has been saved.
+                return AppSettings.GetValueOrDefault(UserNameKey, UserNameDefault);
+            }
+            set
+            {
+                AppSettings.AddOrUpdateValue(UserNameKey, value);
+            }
+        }
+        /// <summary>
+        /// Kept as plain text under the key "pass".
+        /// </summary>
+        public static string UserPassword
+        {
+            get
+            {
+                return AppSettings.GetValueOrDefault(UserPasswordKey, UserPasswordDefault);
+            }
+            set
+            {
+                AppSettings.AddOrUpdateValue(UserPasswordKey, value);
+            }
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace ShoppingApp
+{
+	public partial class Loading : ContentPage
+	{
+		public Loading()
+		{
+			InitializeComponent ();
+		}
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            ViewModels.LoadingViewModel item = new ViewModels.LoadingViewModel();
+            BindingContext = item;
+        }
+	}
+}

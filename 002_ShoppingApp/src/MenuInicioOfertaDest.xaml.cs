@@ -1,0 +1,105 @@
+using ShoppingApp.Views;
+using Syncfusion.SfListView.XForms;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace ShoppingApp
+{
+    public partial class MenuInicioOferDest : Shell
+    {
+        /// <summary>
+        /// Returns the live dictionary, not a copy; entries added after construction are never
+        /// passed to Routing.
+        /// </summary>
+        public Dictionary<string, Type> Routes { get { return routes; } }
+        private Dictionary<string, Type> routes = new Dictionary<string, Type>();
+        public MenuInicioOferDest()
+        {
+            InitializeComponent();
+            RegisterRoutes();
+        }
+        void OnNavigated(object sender, ShellNavigatedEventArgs e)
+        {
+        }
+        void OnNavigating(object sender, ShellNavigatingEventArgs e)
+        {
+        }
+        void RegisterRoutes()
+        {
+            // Dictionary.Add throws on a duplicate key, so this method must run only once per
+            // instance.
+            routes.Add("Carrito", typeof(Carrito));
+            foreach (var route in routes)
+                Routing.RegisterRoute(route.Key, route.Value);
+        } 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+        }
+
+
+        /// <summary>
+        /// Returning true marks the press as handled. Every navigation step happens later, in
+        /// callbacks queued on the main thread.
+        /// </summary>
+        protected override bool OnBackButtonPressed()
+        {
+            var bound = Shell.Current.CurrentItem.CurrentItem.Stack;
+            bool ret = true;
+
+            // A single entry means only the section's root page is showing.
+            if (bound.Count() == 1)
+            {
+                Device.BeginInvokeOnMainThread(async () =>
+                {
+                    // The reply is compared by exact label below, so renamed buttons need matching
+                    // checks. Cancelar or dismissing the sheet does nothing.
+                    string response = await DisplayActionSheet("Desea salir?", "Salir de la applicacion o cerrar sesión?", "Cancelar", "Cerrar sesión", "Salir");
+
+                    if (response == "Cerrar sesión")
+                    {
+                        // Null entries are skipped so that only pushed pages count.
+                        if (Application.Current.MainPage.GetType() == typeof(MainPage) && Shell.Current.Navigation.NavigationStack.Where(x => x != null).Any())
+                        {
+                            ret = base.OnBackButtonPressed();
+
+                        }
+                        else
+                        {
+                            // Logging out pushes a fresh MainPage onto the application's root
+                            // navigation.
+                            await Application.Current.MainPage.Navigation.PushAsync(new MainPage());
+                            ret = true;
+                        }
+                    }
+                    else if (response == "Salir")
+                    {
+                        if (Application.Current.MainPage.GetType() == typeof(MainPage) && Shell.Current.Navigation.NavigationStack.Where(x => x != null).Any())
+                        {
+                            ret = base.OnBackButtonPressed();
+
+                        }
+                        else
+                        {
+                            var closer = System.Diagnostics.Process.GetCurrentProcess();
+                            // This asks the main window to close rather than killing the process.
+                            closer.CloseMainWindow();
+
+                            ret = true;
+                        }
+                    }
+                });
+                return ret;
+            }
+            Device.BeginInvokeOnMainThread(async () =>
+            {
+                await Shell.Current.Navigation.PopAsync();
+            });
+            return true;
+        }
+    }
+}
