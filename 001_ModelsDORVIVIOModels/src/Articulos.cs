@@ -1,4 +1,3 @@
-using ModelsDORVIVIO.SendOrders;
 using System;
 using System.Runtime.CompilerServices;
 using Xamarin.Forms;

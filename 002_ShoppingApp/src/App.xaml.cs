@@ -207,7 +207,7 @@ namespace ShoppingApp
             try
             {
                 var clienteIP = new System.Net.Http.HttpClient();
-                clienteIP.BaseAddress = new System.Uri("http://" + Dns.GetHostAddresses("config-server.example")[0] + ":1234");
+                clienteIP.BaseAddress = new System.Uri("http://" + Dns.GetHostAddresses(IPClient.ServidorConfig ?? "config-server.example")[0] + ":1234");
 
                 System.Net.Http.HttpResponseMessage response2 = null;
                 response2 = await clienteIP.GetAsync("/IPApi/api/IP?idInstalacion=" + IPClient.IDinstalacion);
@@ -290,7 +290,7 @@ namespace ShoppingApp
             try
             {
                 var cliente = new System.Net.Http.HttpClient();
-                cliente.BaseAddress = new System.Uri("http://" + "203.0.113.10" + ":1234");
+                cliente.BaseAddress = new System.Uri("http://" + (IPClient.ServidorConfig ?? "203.0.113.10") + ":1234");
 
                 System.Net.Http.HttpResponseMessage responseCliente = null;
                 responseCliente = await cliente.GetAsync("/IPApi/api/Cliente?IdInstalacion=" + IPClient.IDinstalacion);

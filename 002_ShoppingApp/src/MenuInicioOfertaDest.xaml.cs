@@ -1,5 +1,4 @@
 using ShoppingApp.Views;
-using Syncfusion.SfListView.XForms;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -19,6 +19,11 @@ namespace ShoppingApp.Controls
         public const string Version = "1.0";
         public static string IDinstalacion = "00000";
         /// <summary>
+        /// Host of the configuration server; when null, getIP and getCliente use the addresses
+        /// they name.
+        /// </summary>
+        public static string ServidorConfig;
+        /// <summary>
         /// A double, so comparisons with it are numeric, not string comparisons.
         /// </summary>
         public const double VersionApi = 2.0;

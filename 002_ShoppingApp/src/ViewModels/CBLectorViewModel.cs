@@ -169,7 +169,7 @@ namespace ShoppingApp.ViewModels
 
             // Quantity and box counts are cleared only for Kilos, Unidades and Bolsas. Any other
             // unit keeps the values that came from the server.
-            if (AllArticulos.objCBArt.UnidadCompra == ModelsDORVIVIO.Models.Articulos.UnidadesCompra.Kilos)
+            if (AllArticulos.objCBArt.UnidadCompra == ModelsDORVIVIO.Models.Articulos.UnidadesCompra.Peso)
             {
                 AllArticulos.objCBArt.nombreUni = "Kilos";
                 AllArticulos.objCBArt.nombreCajas = "Unidades";
@@ -490,7 +490,7 @@ namespace ShoppingApp.ViewModels
                     // Kilos articles count as a change when either Cantidad or Cajas differs.
                     // Other units compare Cantidad only, so a change only in boxes is reported as
                     // equal.
-                    if (id.UnidadCompra == ModelsDORVIVIO.Models.Articulos.UnidadesCompra.Kilos)
+                    if (id.UnidadCompra == ModelsDORVIVIO.Models.Articulos.UnidadesCompra.Peso)
                     {
                         if (query.Cantidad != cant)
                         {
@@ -738,7 +738,7 @@ namespace ShoppingApp.ViewModels
                                         // Kilos lines are flagged unidadesC when the server line
                                         // has no Cantidad, and kilos when it has a Cantidad but no
                                         // boxes.
-                                        if (art.UnidadCompra == ModelsDORVIVIO.Models.Articulos.UnidadesCompra.Kilos)
+                                        if (art.UnidadCompra == ModelsDORVIVIO.Models.Articulos.UnidadesCompra.Peso)
                                         {
                                             if (art.Cantidad == 0 || art.Cantidad == null)
                                             {
@@ -852,7 +852,7 @@ namespace ShoppingApp.ViewModels
                         query.bolsas = true;
 
                     }
-                    if (aux.UnidadCompra == ModelsDORVIVIO.Models.Articulos.UnidadesCompra.Kilos)
+                    if (aux.UnidadCompra == ModelsDORVIVIO.Models.Articulos.UnidadesCompra.Peso)
                     {
                         if (aux.Cantidad == 0 || aux.Cantidad == null)
                         {

@@ -186,7 +186,7 @@ namespace ShoppingApp.ViewModels
                 }
                 // Kilos items show Unidades as the second quantity, while Unidades and Bolsas show
                 // Cajas. Any other unit keeps its previous names and quantities.
-                if (item.UnidadCompra == Articulos.UnidadesCompra.Kilos)
+                if (item.UnidadCompra == Articulos.UnidadesCompra.Peso)
                 {
                     //Kilos
                     item.nombreUni = "Kilos";
@@ -310,7 +310,7 @@ namespace ShoppingApp.ViewModels
                         if (query != null && query.Articulo == articulo)
                         {
                             //Condición en la cual la unidad de compra siempre será 1
-                            if (id.UnidadCompra == Articulos.UnidadesCompra.Kilos)
+                            if (id.UnidadCompra == Articulos.UnidadesCompra.Peso)
                             {
                                 // For Kilos, an exact duplicate needs both Cantidad and Cajas to
                                 // match. A match on Cantidad alone still offers replacement.
@@ -622,7 +622,7 @@ namespace ShoppingApp.ViewModels
                                             item.bolsas = true;
                                         }
                                         //El enum declarado en ArticulosBuilder.cs
-                                        if (item.UnidadCompra == Articulos.UnidadesCompra.Kilos)
+                                        if (item.UnidadCompra == Articulos.UnidadesCompra.Peso)
                                         {
                                             //Este if nos indicará el sigguiente label "+- 1 unidad"
                                             if (item.Cantidad == 0 || item.Cantidad == null)
@@ -737,7 +737,7 @@ namespace ShoppingApp.ViewModels
                     {
                         query.bolsas = true;
                     }
-                    if (aux.UnidadCompra == Articulos.UnidadesCompra.Kilos)
+                    if (aux.UnidadCompra == Articulos.UnidadesCompra.Peso)
                     {
                         if (aux.Cantidad == 0 || aux.Cantidad == null)
                         {

@@ -1,4 +1,5 @@
 using ModelsDORVIVIO.Models;
+using Catalogo = ModelsDORVIVIO.Models.Catalogo;
 using ModelsDORVIVIO.Utils;
 using Newtonsoft.Json;
 using ShoppingApp.Controls;

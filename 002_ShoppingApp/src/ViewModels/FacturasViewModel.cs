@@ -1,4 +1,5 @@
 using ModelsDORVIVIO.Models;
+using Facturas = ModelsDORVIVIO.Models.Facturas;
 using ModelsDORVIVIO.Utils;
 using Newtonsoft.Json;
 using ShoppingApp.Controls;

@@ -3,6 +3,7 @@ using ModelsDORVIVIO.Utils;
 using Newtonsoft.Json;
 using ShoppingApp.Controls;
 using ShoppingApp.Views;
+using Catalogo = ShoppingApp.Views.Catalogo;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;

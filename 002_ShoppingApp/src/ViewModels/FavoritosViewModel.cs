@@ -406,7 +406,7 @@ namespace ShoppingApp.ViewModels
 
                 //Comprobar si tiene unidades por caja o unidades de compra
 
-                if (item.UnidadCompra == Articulos.UnidadesCompra.Kilos)
+                if (item.UnidadCompra == Articulos.UnidadesCompra.Peso)
                 {
                     item.nombreUni = "Kilos";
                     item.nombreCajas = "Unidades";
@@ -515,7 +515,7 @@ namespace ShoppingApp.ViewModels
                     // For kilos both the quantity and the box count are compared. For other units
                     // only the quantity decides whether the new entry differs from the line in the
                     // cart.
-                    if (id.UnidadCompra == Articulos.UnidadesCompra.Kilos)
+                    if (id.UnidadCompra == Articulos.UnidadesCompra.Peso)
                     {
                         if (query.Cantidad != cant)
                         {
@@ -760,7 +760,7 @@ namespace ShoppingApp.ViewModels
                                         {
                                             item.bolsas = true;
                                         }
-                                        if (item.UnidadCompra == Articulos.UnidadesCompra.Kilos)
+                                        if (item.UnidadCompra == Articulos.UnidadesCompra.Peso)
                                         {
                                             if (item.Cantidad == 0 || item.Cantidad == null)
                                             {
@@ -887,7 +887,7 @@ namespace ShoppingApp.ViewModels
                     {
                         listaArticulos.bolsas = true;
                     }
-                    if (aux.UnidadCompra == Articulos.UnidadesCompra.Kilos)
+                    if (aux.UnidadCompra == Articulos.UnidadesCompra.Peso)
                     {
                         if (aux.Cantidad == 0 || aux.Cantidad == null)
                         {

@@ -241,7 +241,7 @@ namespace ShoppingApp.ViewModels
         /// <summary>
         /// Handler para el evento de al seleccionar la opción de las fechas
         /// </summary>
-        private void ComboFecha_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void ComboFecha_SelectionChanged(object sender, Syncfusion.XForms.ComboBox.SelectionChangedEventArgs e)
         {
             //Segun el indice actual de la lista de opciones, se modifica el menú apra representar una selección u otra
             if (comboFecha.SelectedIndex == 1 )

@@ -159,7 +159,7 @@ namespace ShoppingApp.ViewModels
                     foreach (ArticuloHistorico item in AllArticulos.objHist)
                     {
                         //Si la unidad de compra del articulo es de unidad realiza una cosa, sino es de unidad realiza otra
-                        if (item.UnidadCompra == Articulos.UnidadesCompra.Unidad)
+                        if (item.UnidadCompra == Articulos.UnidadesCompra.Unidades)
                         {
                             // Labels per purchase unit: unit items show Unidades and Cajas, weight
                             // items Kilos and Unidades, bag items Bolsas and Cajas. Any other unit
@@ -167,12 +167,12 @@ namespace ShoppingApp.ViewModels
                             item.nombreUni = "Unidades";
                             item.nombreCajas = "Cajas";
                         }
-                        else if (item.UnidadCompra == Articulos.UnidadesCompra.A_peso)
+                        else if (item.UnidadCompra == Articulos.UnidadesCompra.Peso)
                         {
                             item.nombreUni = "Kilos";
                             item.nombreCajas = "Unidades";
                         }
-                        else if (item.UnidadCompra == Articulos.UnidadesCompra.Por_bolsa)
+                        else if (item.UnidadCompra == Articulos.UnidadesCompra.Bolsas)
                         {
                             item.nombreUni = "Bolsas";
                             item.nombreCajas = "Cajas";
@@ -231,7 +231,7 @@ namespace ShoppingApp.ViewModels
                             }
                             if (IPClient.BloquearKilos)
                             {
-                                if (item.UnidadCompra == Articulos.UnidadesCompra.A_peso)
+                                if (item.UnidadCompra == Articulos.UnidadesCompra.Peso)
                                 {
                                     // With BloquearKilos on, the flag is false for weight items
                                     // and true for all others.
@@ -355,7 +355,7 @@ namespace ShoppingApp.ViewModels
                         //el multiplpo de bango o toldigos sea 0, añadimos cualquier cantidad
                         //si el multiplo es difernete de 0, hacemos la operación de la división del resto, de manera que el resto 0 representaria un
                         //multiplo correcto
-                        if (item.UnidadCompra == Articulos.UnidadesCompra.Unidad)
+                        if (item.UnidadCompra == Articulos.UnidadesCompra.Unidades)
                         {
                             if (item.Multiplo == 0)
                             {

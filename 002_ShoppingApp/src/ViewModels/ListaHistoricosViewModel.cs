@@ -61,18 +61,18 @@ namespace ShoppingApp.ViewModels
                 // Each purchase unit maps to its own pair of labels. Unit values not listed keep
                 // their previous strings. Values are rounded to two places: 2.456 shows as "2.46
                 // Kilos".
-                if (article.UnidadCompra == Articulos.UnidadesCompra.Bolsa)
+                if (article.UnidadCompra == Articulos.UnidadesCompra.Bolsas)
                 {
                     // .Value throws when the quantity is null.
                     article.StringUnidades = Math.Round((double)article.Bolsas.Value, 2) + " Bolsas";
                     article.StringCajas = Math.Round((double)article.Cajas.Value, 2) + " Cajas";
                 }
-                else if (article.UnidadCompra == Articulos.UnidadesCompra.Caja)
+                else if (article.UnidadCompra == Articulos.UnidadesCompra.Unidades)
                 {
                     article.StringUnidades = Math.Round((double)article.Cantidad.Value, 2) + " Unidades";
                     article.StringCajas = Math.Round((double)article.Cajas.Value, 2) + " Cajas";
                 }
-                else if (article.UnidadCompra == Articulos.UnidadesCompra.Kilos)
+                else if (article.UnidadCompra == Articulos.UnidadesCompra.Peso)
                 {
                     article.StringUnidades = Math.Round((double)article.Cantidad.Value, 2) + " Kilos";
                     article.StringCajas = Math.Round((double)article.Cajas.Value, 2) + " Unidades";
@@ -198,7 +198,7 @@ namespace ShoppingApp.ViewModels
                 {
                     // For kilo articles, Cajas holds the unit count (cargarList labels it
                     // "Unidades"), so a change in either value counts as a different line.
-                    if (id.UnidadCompra == Articulos.UnidadesCompra.Kilos)
+                    if (id.UnidadCompra == Articulos.UnidadesCompra.Peso)
                     {
                         if (query.Cantidad != cant)
                         {
@@ -308,14 +308,14 @@ namespace ShoppingApp.ViewModels
                                             article.formato = null;
                                         }
 
-                                        if (article.UnidadCompra == Articulos.UnidadesCompra.Bolsa)
+                                        if (article.UnidadCompra == Articulos.UnidadesCompra.Bolsas)
                                         {
                                             article.bolsas = true;
                                         }
                                         // For kilo articles, kilos is set when the server line has
                                         // a quantity and no boxes. unidadesC is set when it has no
                                         // quantity. If both are present, neither flag is set.
-                                        if (article.UnidadCompra == Articulos.UnidadesCompra.Kilos)
+                                        if (article.UnidadCompra == Articulos.UnidadesCompra.Peso)
                                         {
                                             if (article.Cantidad != null && article.Cantidad != 0)
                                             {
@@ -326,7 +326,7 @@ namespace ShoppingApp.ViewModels
                                             }
                                             else article.unidadesC = true;
                                         }
-                                        if (article.UnidadCompra == Articulos.UnidadesCompra.Caja)
+                                        if (article.UnidadCompra == Articulos.UnidadesCompra.Unidades)
                                         {
                                             article.normal = true;
                                         }
@@ -438,11 +438,11 @@ namespace ShoppingApp.ViewModels
                         query.formato = null;
                     }
 
-                    if (aux.UnidadCompra == Articulos.UnidadesCompra.Bolsa)
+                    if (aux.UnidadCompra == Articulos.UnidadesCompra.Bolsas)
                     {
                         query.bolsas = true;
                     }
-                    if (aux.UnidadCompra == Articulos.UnidadesCompra.Kilos)
+                    if (aux.UnidadCompra == Articulos.UnidadesCompra.Peso)
                     {
                         // Unlike the offer path, the kilo flags here come from the history line's
                         // Cantidad, not the server's.
@@ -452,7 +452,7 @@ namespace ShoppingApp.ViewModels
                         }
                         else query.unidadesC = true;
                     }
-                    if (aux.UnidadCompra == Articulos.UnidadesCompra.Caja)
+                    if (aux.UnidadCompra == Articulos.UnidadesCompra.Unidades)
                     {
                         query.normal = true;
                     }

@@ -6,15 +6,10 @@ using System.Runtime.Serialization.Json;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using static ShoppingApp.Controls.ErroresList;
 using ShoppingApp.Controls;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using ModelsDORVIVIO.Models;
-using ShoppingApp.Views.Menu;
-using ShoppingApp.Controls.Menu_de_cuenta;
-using ShoppingApp.Views.Favoritos;
-using ShoppingApp.Controls.Almacenes;
 
 namespace ShoppingApp.ViewModels
 {

@@ -11,20 +11,14 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using ModelsDORVIVIO.Models;
 using Newtonsoft.Json;
-using ShoppingApp.ViewModels.Base;
 using ShoppingApp.Views;
 using ShoppingApp;
-using ShoppingApp.Views.Menu;
 using ShoppingApp.Controls;
-using ShoppingApp.Controls.ItemsCatalogo;
-using ShoppingApp.Controls.Menu_de_cuenta;
 using Syncfusion.ListView.XForms;
 using static ShoppingApp.App;
 using Xamarin.Essentials;
 using Plugin.Settings.Abstractions;
-using ShoppingApp.Controls.OrdenarCatalogo;
 using Plugin.Settings;
-using ShoppingApp.Controls.Almacenes;
 
 namespace ShoppingApp.ViewModels
 {

@@ -1,7 +1,6 @@
 using ModelsDORVIVIO.Models;
 using Newtonsoft.Json;
 using ShoppingApp.Controls;
-using ShoppingApp.Utils;
 using ShoppingApp.Views;
 using Syncfusion.XForms.ComboBox;
 using System;

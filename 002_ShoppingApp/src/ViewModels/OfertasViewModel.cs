@@ -70,6 +70,20 @@ namespace ShoppingApp.ViewModels
             set { _hayNotItems = value; OnPropertyChanged("hayNotItems"); }
         }
 
+        /// <summary>
+        /// The list the page shows; NovedadesViewModel and DestacadosViewModel show theirs.
+        /// </summary>
+        protected virtual ObservableCollection<Articulos> Lista => AllArticulos.objArt;
+
+        /// <summary>
+        /// The row to scroll back to on this page.
+        /// </summary>
+        protected virtual double LastItem
+        {
+            get => CarritoLista.LastItemOferta;
+            set => CarritoLista.LastItemOferta = value;
+        }
+
         //Controlar los datos al cargar la página
         public OfertasViewModel(SfListView ListViewOfertas)
         {
@@ -91,9 +105,9 @@ namespace ShoppingApp.ViewModels
             cantCarrito = CarritoLista.carro.Count().ToString();
             OnPropertyChanged("cantCarrito");
 
-            // AllArticulos.objArt must already be set, and the empty message shows only when it
-            // holds no items.
-            if (Controls.AllArticulos.objArt.Count == 0)
+            // The list must already be set, and the empty message shows only when it holds no
+            // items.
+            if (Lista.Count == 0)
             {
                 hayItems = false;
                 OnPropertyChanged("hayItems");
@@ -118,46 +132,56 @@ namespace ShoppingApp.ViewModels
             ListViewOfertas.IsEnabled = true;
             // Positions remembered for the other lists are cleared, so only this page's position
             // is restored.
+            double lastItem = LastItem;
+            CarritoLista.LastItemOferta = 0;
             CarritoLista.LastItemDestacados = 0;
             CarritoLista.LastItemNovedades = 0;
-            // LastItemOferta is the row index saved by irDetails. 0 is the top, so no scroll is
-            // needed then.
-            if (CarritoLista.LastItemOferta != 0)
+            LastItem = lastItem;
+            // LastItem is the row index saved by irDetails. 0 is the top, so no scroll is needed
+            // then.
+            if (LastItem != 0)
             {
-                ListViewOfertas.LayoutManager.ScrollToRowIndex(int.Parse(CarritoLista.LastItemOferta.ToString()), true);
+                ListViewOfertas.LayoutManager.ScrollToRowIndex(int.Parse(LastItem.ToString()), true);
             }
         }
 
         //Query ofertas
         public static async Task getQueryOfertas()
         {
+            // Generic offers are fetched when OfertasGenericas is set, otherwise the offers for
+            // this customer. Both send the customer code as id. On an error status
+            // AllArticulos.objArt keeps its previous contents and no alert is shown.
+            if (IPClient.OfertasGenericas)
+            {
+                AllArticulos.objArt = await getQueryArticulos("/api/ArticulosOferta/Genericas?id=") ?? AllArticulos.objArt;
+            }
+            else
+            {
+                AllArticulos.objArt = await getQueryArticulos("/api/ArticulosOferta?id=") ?? AllArticulos.objArt;
+            }
+        }
+
+        /// <summary>
+        /// Fetches the products of ruta for the customer and prepares them for the list; null on an
+        /// error status or a failure.
+        /// </summary>
+        protected static async Task<ObservableCollection<Articulos>> getQueryArticulos(string ruta)
+        {
+            ObservableCollection<Articulos> lista = null;
             try
             {
                 HttpClient client = new HttpClient();
                 client.BaseAddress = new Uri(IPClient.IP);
-                HttpResponseMessage response = null;
-                // Generic offers are fetched when OfertasGenericas is set, otherwise the offers
-                // for this customer. Both send the customer code as id.
-                if (IPClient.OfertasGenericas)
-                {
-                    response = await client.GetAsync(IPClient.Ruta + "/api/ArticulosOferta/Genericas?id=" + ActiveUser.user.Codigo.ToString());
-                }
-                else
-                {
-                    response = await client.GetAsync(IPClient.Ruta + "/api/ArticulosOferta?id=" + ActiveUser.user.Codigo.ToString());
-                }
-                
-                // On an error status AllArticulos.objArt keeps its previous contents and no alert
-                // is shown.
+                HttpResponseMessage response = await client.GetAsync(IPClient.Ruta + ruta + ActiveUser.user.Codigo.ToString());
+
                 if (response.IsSuccessStatusCode)
                 {
                     string resultado = await response.Content.ReadAsStringAsync();
-                    // objArt is replaced by a new collection, so a list still bound to the old one
-                    // shows nothing new until cargarOfertas assigns ItemsSource again.
-                    AllArticulos.objArt = new ObservableCollection<Articulos>();
-                    AllArticulos.objArt = JsonConvert.DeserializeObject<ObservableCollection<Articulos>>(resultado);
+                    // A new collection is returned, so a list still bound to the old one shows
+                    // nothing new until cargarOfertas assigns ItemsSource again.
+                    lista = JsonConvert.DeserializeObject<ObservableCollection<Articulos>>(resultado);
 
-                    foreach (var item in AllArticulos.objArt)
+                    foreach (var item in lista)
                     {
                         try
                         {
@@ -225,7 +249,7 @@ namespace ShoppingApp.ViewModels
                                 // This only applies with IPClient.BloquearKilos set. Kilo articles
                                 // get bloquearKilos false and all others get true. Without the
                                 // flag, the value from the server stays.
-                                if (item.UnidadCompra == Articulos.UnidadesCompra.Kilos)
+                                if (item.UnidadCompra == Articulos.UnidadesCompra.Peso)
                                 {
                                     item.bloquearKilos = false;
                                 }
@@ -250,15 +274,21 @@ namespace ShoppingApp.ViewModels
                 // the exception is not passed on.
                 await Application.Current.MainPage.DisplayAlert("Info", ex.Message + "----" + ex.StackTrace, "Vale");
             }
+            return lista;
+        }
+
+        public static void ComprobarCarrito()
+        {
+            ComprobarCarrito(AllArticulos.objArt);
         }
 
         /// <summary>
-        /// Marks each offer that already has a main cart line (isNotRef false) and clears every
-        /// quantity editor by setting Cant to 0. Reference lines do not mark an item.
+        /// Marks each product of the list that already has a main cart line (isNotRef false) and
+        /// clears every quantity editor by setting Cant to 0. Reference lines do not mark an item.
         /// </summary>
-        public static void ComprobarCarrito()
+        protected static void ComprobarCarrito(ObservableCollection<Articulos> lista)
         {
-            foreach (Articulos item in ShoppingApp.Controls.AllArticulos.objArt)
+            foreach (Articulos item in lista)
             {
                 if (CarritoLista.carro.Where(Carrito => Carrito.Articulo == item.Articulo && Carrito.isNotRef == false).Count() >= 1)
                 {
@@ -286,7 +316,7 @@ namespace ShoppingApp.ViewModels
                 ListViewOfertas.IsEnabled = true;
                 // Saves the tapped row's index so the page can scroll back to it when it is
                 // rebuilt. IndexOf returns -1 if the item is not in the current source.
-                CarritoLista.LastItemOferta = (ListViewOfertas.ItemsSource as ObservableCollection<Articulos>).ToList().IndexOf(aux);
+                LastItem = (ListViewOfertas.ItemsSource as ObservableCollection<Articulos>).ToList().IndexOf(aux);
                 await Application.Current.MainPage.Navigation.PushAsync(new Views.ProductoDetailPage());
             });
         }
@@ -347,9 +377,9 @@ namespace ShoppingApp.ViewModels
         {
             // Runs first so the in-cart marks and cleared quantities are in place before the list
             // is bound.
-            ComprobarCarrito();
+            ComprobarCarrito(Lista);
 
-            foreach (Articulos art in Controls.AllArticulos.objArt)
+            foreach (Articulos art in Lista)
             {
                 //Cargar el comando nuevo en los items del listview
                 art.ainadirAlCarro = new Command(addCarritoForm);
@@ -367,7 +397,7 @@ namespace ShoppingApp.ViewModels
                 }
 
                 //Cambiar el boton del articulo en funcion de tu unidad
-                if (art.UnidadCompra == Articulos.UnidadesCompra.Kilos)
+                if (art.UnidadCompra == Articulos.UnidadesCompra.Peso)
                 {
                     // Kilo articles are ordered in kilos or units, unit articles in units or
                     // boxes, and bag articles in bags or boxes. Cajas and Cant start at 0 only for
@@ -424,10 +454,10 @@ namespace ShoppingApp.ViewModels
                 art.FavCommand = new Command(irFav);
             }
 
-            // Clearing ItemsSource first makes the list rebind even when objArt is the same
+            // Clearing ItemsSource first makes the list rebind even when the list is the same
             // collection instance as before.
             ListViewOfertas.ItemsSource = null;
-            ListViewOfertas.ItemsSource = Controls.AllArticulos.objArt;
+            ListViewOfertas.ItemsSource = Lista;
         }
 
         //Añadir al carrrito Form
@@ -484,7 +514,7 @@ namespace ShoppingApp.ViewModels
                     if (query != null && query.Articulo == articulo)
                     {
                         //Controlar exepcion de afegir la mateixa quantitat
-                        if (id.UnidadCompra == Articulos.UnidadesCompra.Kilos)
+                        if (id.UnidadCompra == Articulos.UnidadesCompra.Peso)
                         {
                             if (query.Cantidad != cant)
                             {
@@ -726,7 +756,7 @@ namespace ShoppingApp.ViewModels
                                         {
                                             item.bolsas = true;
                                         }
-                                        if (item.UnidadCompra == Articulos.UnidadesCompra.Kilos)
+                                        if (item.UnidadCompra == Articulos.UnidadesCompra.Peso)
                                         {
                                             if (item.Cantidad == 0 || item.Cantidad == null)
                                             {
@@ -851,7 +881,7 @@ namespace ShoppingApp.ViewModels
                     {
                         objArt.bolsas = true;
                     }
-                    if (aux.UnidadCompra == Articulos.UnidadesCompra.Kilos)
+                    if (aux.UnidadCompra == Articulos.UnidadesCompra.Peso)
                     {
                         if (aux.Cantidad == 0 || aux.Cantidad == null)
                         {

@@ -344,7 +344,7 @@ namespace ShoppingApp.ViewModels
                             // the unit quantity and the box count match. Any difference asks the
                             // user whether to replace the line. For other units, only Cantidad is
                             // compared.
-                            if (id.UnidadCompra == UnidadesCompra.Kilos)
+                            if (id.UnidadCompra == UnidadesCompra.Peso)
                             {
                                 if (query.Cantidad == cant)
                                 {
@@ -579,7 +579,7 @@ namespace ShoppingApp.ViewModels
                                             query.formato = null;
                                         }
                                         if (query.UnidadCompra == UnidadesCompra.Bolsas) { query.bolsas = true; }
-                                        if (query.UnidadCompra == UnidadesCompra.Kilos)
+                                        if (query.UnidadCompra == UnidadesCompra.Peso)
                                         {
                                             if (query.Cantidad == 0 || query.Cantidad == null) { query.unidadesC = true; } else if (query.Cajas == 0 || query.Cajas == null) { query.kilos = true; }
 
@@ -681,7 +681,7 @@ namespace ShoppingApp.ViewModels
                         query.formato = null;
                     }
                     if (aux.UnidadCompra == UnidadesCompra.Bolsas) { query.bolsas = true; }
-                    if (aux.UnidadCompra == UnidadesCompra.Kilos)
+                    if (aux.UnidadCompra == UnidadesCompra.Peso)
                     {
                         if (aux.Cantidad == 0 || aux.Cantidad == null) { query.unidadesC = true; } else if (aux.Cajas == 0 || aux.Cajas == null) { query.kilos = true; }
 

@@ -168,7 +168,7 @@ namespace ShoppingApp.ViewModels
                         // bloquearKilos keeps whatever the JSON gave.
                         if (IPClient.BloquearKilos == true)
                         {
-                            if (AllArticulos.objSelectArt.UnidadCompra == Articulos.UnidadesCompra.Kilo)
+                            if (AllArticulos.objSelectArt.UnidadCompra == Articulos.UnidadesCompra.Peso)
                                 AllArticulos.objSelectArt.bloquearKilos = false;
                             else
                                 AllArticulos.objSelectArt.bloquearKilos = true;
@@ -318,21 +318,21 @@ namespace ShoppingApp.ViewModels
             AllArticulos.objSelectArt.ainadirAlCarro = new Command(addCarritoForm);
             // Kilo articles take kilos with units as the second amount. Unit and bag articles take
             // boxes as the second amount. Any other UnidadCompra keeps its labels and quantities.
-            if (AllArticulos.objSelectArt.UnidadCompra == Articulos.UnidadesCompra.Kilo)
+            if (AllArticulos.objSelectArt.UnidadCompra == Articulos.UnidadesCompra.Peso)
             {
                 AllArticulos.objSelectArt.nombreUni = "Kilos";
                 AllArticulos.objSelectArt.nombreCajas = "Unidades";
                 AllArticulos.objSelectArt.Cajas = 0;
                 AllArticulos.objSelectArt.Cant = 0;
             }
-            else if (AllArticulos.objSelectArt.UnidadCompra == Articulos.UnidadesCompra.Unidad)
+            else if (AllArticulos.objSelectArt.UnidadCompra == Articulos.UnidadesCompra.Unidades)
             {
                 AllArticulos.objSelectArt.nombreUni = "Unidades";
                 AllArticulos.objSelectArt.nombreCajas = "Cajas";
                 AllArticulos.objSelectArt.Cajas = 0;
                 AllArticulos.objSelectArt.Cant = 0;
             }
-            else if (AllArticulos.objSelectArt.UnidadCompra == Articulos.UnidadesCompra.Bolsa)
+            else if (AllArticulos.objSelectArt.UnidadCompra == Articulos.UnidadesCompra.Bolsas)
             {
                 AllArticulos.objSelectArt.nombreUni = "Bolsas";
                 AllArticulos.objSelectArt.nombreCajas = "Cajas";
@@ -426,7 +426,7 @@ namespace ShoppingApp.ViewModels
                             // Kilo articles count as changed on a different Cantidad or a
                             // different Cajas. Other units are compared on Cantidad only. Equal
                             // amounts only show a notice.
-                            if (id.UnidadCompra == Articulos.UnidadesCompra.Kilo)
+                            if (id.UnidadCompra == Articulos.UnidadesCompra.Peso)
                                 if (query.Cantidad != cant)
                                 {
                                     bool response = await Application.Current.MainPage.DisplayAlert("Articulo duplicado", "Desea reemplazar el valor nuevo por el anterior?", "Si", "No");
@@ -689,17 +689,17 @@ namespace ShoppingApp.ViewModels
 
 
                                         //Comprobacion para bolsas
-                                        if (item.UnidadCompra == Articulos.UnidadesCompra.Bolsa)
+                                        if (item.UnidadCompra == Articulos.UnidadesCompra.Bolsas)
                                             item.bolsas = true;
 
                                         //Comprobacion para kilos
-                                        if (item.UnidadCompra == Articulos.UnidadesCompra.Kilo)
+                                        if (item.UnidadCompra == Articulos.UnidadesCompra.Peso)
                                             if (item.Cantidad == null || item.Cantidad == 0)
                                                 item.unidadesC = true;
                                             else if (item.Cajas == 0 || item.Cajas == null)
                                                 item.kilos = true;
                                         //Comprobacion para unidad
-                                        if (item.UnidadCompra == Articulos.UnidadesCompra.Unidad)
+                                        if (item.UnidadCompra == Articulos.UnidadesCompra.Unidades)
                                             item.normal = true;
 
                                         // isRef and isNotRef are kept opposite. ComprobarCarrito
@@ -811,18 +811,18 @@ namespace ShoppingApp.ViewModels
                     }
 
                     //Comprobacion para bolsas
-                    if (aux.UnidadCompra == Articulos.UnidadesCompra.Bolsa)
+                    if (aux.UnidadCompra == Articulos.UnidadesCompra.Bolsas)
                         carritoAux.bolsas = true;
 
                     //Comprobacion para kilos
-                    if (aux.UnidadCompra == Articulos.UnidadesCompra.Kilo)
+                    if (aux.UnidadCompra == Articulos.UnidadesCompra.Peso)
                         if (aux.Cantidad == null || aux.Cantidad == 0)
                             carritoAux.unidadesC = true;
                         else if (aux.Cajas == 0 || aux.Cajas == null)
                             carritoAux.kilos = true;
 
                     //Comprobacion para unidad
-                    if (aux.UnidadCompra == Articulos.UnidadesCompra.Unidad)
+                    if (aux.UnidadCompra == Articulos.UnidadesCompra.Unidades)
                         carritoAux.normal = true;
 
 

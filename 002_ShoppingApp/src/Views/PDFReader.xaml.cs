@@ -1,6 +1,4 @@
-using Syncfusion.Pdf.Graphics;
 using Syncfusion.SfPdfViewer.XForms;
-using Syncfusion.Pdf.Parsing;
 using ShoppingApp.ViewModels;
 
 using Xamarin.Forms;
