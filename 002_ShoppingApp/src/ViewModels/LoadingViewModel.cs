@@ -106,14 +106,14 @@ namespace ShoppingApp.ViewModels
                 }
                 else if (!IPClient.VerNovedades && !IPClient.VerOfertas && IPClient.VerDestacados && IPClient.VerFavoritos)
                 {
-                    await OfertasViewModel.getQueryOfertas();
+                    await FavoritosViewModel.getQueryFavoritos();
                     this.valorProgreso = 0.9;
                     AllArticulos.isLogin = true;
                     Application.Current.MainPage = new MenuInicioDestFav();
                 }
                 else if (!IPClient.VerNovedades && !IPClient.VerOfertas && !IPClient.VerDestacados && IPClient.VerFavoritos)
                 {
-                    await OfertasViewModel.getQueryOfertas();
+                    await FavoritosViewModel.getQueryFavoritos();
                     this.valorProgreso = 0.9;
                     AllArticulos.isLogin = true;
                     Application.Current.MainPage = new MenuInicioFav();
@@ -127,14 +127,14 @@ namespace ShoppingApp.ViewModels
                 }
                 else if (IPClient.VerNovedades && !IPClient.VerOfertas && !IPClient.VerDestacados && IPClient.VerFavoritos)
                 {
-                    await OfertasViewModel.getQueryOfertas();
+                    await FavoritosViewModel.getQueryFavoritos();
                     this.valorProgreso = 0.9;
                     AllArticulos.isLogin = true;
                     Application.Current.MainPage = new MenuInicioNovFav();
                 }
                 else if (IPClient.VerNovedades && !IPClient.VerOfertas && IPClient.VerDestacados && IPClient.VerFavoritos)
                 {
-                    await OfertasViewModel.getQueryOfertas();
+                    await FavoritosViewModel.getQueryFavoritos();
                     this.valorProgreso = 0.9;
                     AllArticulos.isLogin = true;
                     Application.Current.MainPage = new MenuInicioNovDestFav();
