@@ -296,8 +296,6 @@ namespace ShoppingApp.ViewModels
             foreach (ArticuloHistorico item in AllArticulos.objHist)
             {
                 item.TapCommand = new Command(irDetails);
-                item.isSecCajas = false;
-                item.isSecCant = false;
                 // hayPrecios is always the inverse of OcultarPrecios.
                 if (IPClient.OcultarPrecios)
                 {
@@ -321,6 +319,13 @@ namespace ShoppingApp.ViewModels
             // instance, so the list reloads its rows.
             listViewHistoricos.ItemsSource = null;
             listViewHistoricos.ItemsSource = AllArticulos.objHist;
+            // Binding a row writes its Entries' values back (Cant, then Cajas), which opens the boxes
+            // section and drops the first quantity typed: no section is open until the user types.
+            foreach (ArticuloHistorico item in AllArticulos.objHist)
+            {
+                item.isSecCajas = false;
+                item.isSecCant = false;
+            }
 
 
         }
