@@ -47,6 +47,11 @@ namespace ShoppingApp.Tests
     {
         readonly ITestOutputHelper output;
 
+        /// <summary>
+        /// Errors the test has checked for (e.g. a call into the phone's own parts): Dispose lets them pass.
+        /// </summary>
+        protected readonly List<Exception> Esperados = new List<Exception>();
+
         protected AppTest(ITestOutputHelper output)
         {
             this.output = output;
@@ -125,7 +130,7 @@ namespace ShoppingApp.Tests
             foreach (var linea in Phone.Log) output.WriteLine(linea);
             var errores = Phone.Errors;
             Phone.Stop();
-            Assert.Empty(errores);
+            Assert.Empty(errores.Except(Esperados));
         }
     }
 }
