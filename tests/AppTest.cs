@@ -57,6 +57,8 @@ namespace ShoppingApp.Tests
             this.output = output;
             Servidor.Arrancar();
             Phone.Echo = false;
+            Phone.DataDir = Path.Combine(Path.GetTempPath(), "shoppingapp-tests-" + Environment.ProcessId);
+            Directory.CreateDirectory(Phone.FilesDir);
             Environment.SetEnvironmentVariable("SETTINGS_FILE", Path.Combine(Phone.DataDir, "settings.json"));
             while (Phone.Answers.TryDequeue(out _)) { }
         }

@@ -296,6 +296,8 @@ namespace ShoppingApp.ViewModels
             foreach (ArticuloHistorico item in AllArticulos.objHist)
             {
                 item.TapCommand = new Command(irDetails);
+                item.isSecCajas = false;
+                item.isSecCant = false;
                 // hayPrecios is always the inverse of OcultarPrecios.
                 if (IPClient.OcultarPrecios)
                 {
@@ -319,13 +321,6 @@ namespace ShoppingApp.ViewModels
             // instance, so the list reloads its rows.
             listViewHistoricos.ItemsSource = null;
             listViewHistoricos.ItemsSource = AllArticulos.objHist;
-            // Binding a row writes its Entries' values back (Cant, then Cajas), which opens the boxes
-            // section and drops the first quantity typed: no section is open until the user types.
-            foreach (ArticuloHistorico item in AllArticulos.objHist)
-            {
-                item.isSecCajas = false;
-                item.isSecCant = false;
-            }
 
 
         }
