@@ -43,17 +43,17 @@ namespace ShoppingApp.Views
                     if (IPClient.GranFamilias && granfam == false)
                     {
                         await FamiliaViewModel.getQueryGranFamilia(token);
-                        // objSearch is cleared after the await and only then refilled from objFam,
-                        // so it ends up holding only the families from this load.
+                        // objSearch is cleared after the await and only then refilled from objGranFam,
+                        // so it ends up holding only the groups from this load.
                         AllArticulos.objSearch.Clear();
-                        foreach (ModelsDORVIVIO.Models.Familias fam in AllArticulos.objFam)
+                        foreach (ModelsDORVIVIO.Models.GranFamilia fam in AllArticulos.objGranFam)
                         {
                             AllArticulos.objSearch.Add(new ModelsDORVIVIO.Models.Articulos()
                             {
                                 Nombre = fam.Texto,
                                 Imagen = null,
                                 ClaveSearch = "g",
-                                Articulo = fam.Familia
+                                Articulo = fam.Gfamilia
                             });
                         }
                         // The view model receives the list view and is bound only after objSearch
