@@ -99,6 +99,7 @@ namespace ShoppingApp.Controls
             else if(a.ClaveSearch == "g")
             {
                 //Granfam
+                await FamiliaViewModel.getQueryFamiliaNum((int)a.Articulo);
                 Familia.granfam = true;
                 await Application.Current.MainPage.Navigation.PushAsync(new Familia());
             }
