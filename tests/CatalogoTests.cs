@@ -178,7 +178,7 @@ namespace ShoppingApp.Tests
         [InlineData("tienda", "Aceites", 102, "10", null, "102:2.28:10", 22.8)]
         [InlineData("bar", "Vinos y cervezas", 211, "24", null, "211:0.52:24,900:0.1:24", 14.88)]
         [InlineData("tienda", "Aceites", 101, null, "2", "101:5.95:24", 142.8)]
-        [InlineData("tienda", "Frutas y verduras", 121, "12", null, "121:0.24:72", 17.28)]
+        [InlineData("tienda", "Frutas y verduras", 121, "6", null, "121:0.24:36", 8.64)]
         [InlineData("tienda", "Frutas y verduras", 120, "1.5", null, "120:1.23:1.5", 1.845)]
         public void QuantityAddsTheLinesPricedForTheCustomer(string usuario, string familia, double articulo, string cant, string cajas, string lineas, double total)
         {
