@@ -196,7 +196,7 @@ namespace ShoppingApp.ViewModels
 
             Device.BeginInvokeOnMainThread(async () =>
             {
-                CarritoLista.TotalIva = await getIvaListaPedido(listaArt, cliente);
+                PrecioTotalIva = CarritoLista.TotalIva = await getIvaListaPedido(listaArt, cliente);
             });
 
         }
