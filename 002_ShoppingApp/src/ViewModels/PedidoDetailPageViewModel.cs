@@ -671,7 +671,6 @@ namespace ShoppingApp.ViewModels
                     query.PrecioTotal = ((double)query.Precio * (double)aux.Cantidad);
                     query.Cant = aux.Cantidad;
                     query.isCant = true;
-                    query.Cajas = aux.Cajas;
                     if (IPClient.VerFormatos)
                     {
                         query.formato = aux.formato;
