@@ -80,7 +80,7 @@ void Api(string version, RouteGroupBuilder g)
     g.MapGet("/Familia", () => Results.Json(db.Familias.Select(FamOut).ToList()));
     g.MapGet("/Familia/GranFamilia", (string? gfamilia) => Results.Json(db.Familias.Where(f => f.Gfamilia == D(gfamilia)).Select(FamOut).ToList()));
     g.MapGet("/Articulos/getSearchableArticulos", (string? limitTablet) =>
-        Results.Json(db.Articulos.Where(p => limitTablet != "S" || !p.NoTablet).Select(p => db.Art(p, null)).ToList()));
+        Results.Json(db.Articulos.Where(p => !p.Baja && (limitTablet != "S" || !p.NoTablet)).Select(p => db.Art(p, null)).ToList()));
     g.MapGet("/ArtFam", (string? id, string? idFam) => Prods(id, (p, c) => p.Fam == D(idFam)));
     g.MapGet("/ArticulosOferta", (string? id) => Prods(id, (p, c) => db.Ofertas.Any(o => o.Art == p.Id && o.Grupo != "" && o.Grupo == c?.Grupo)));
     g.MapGet("/ArticulosOferta/Genericas", (string? id) => Prods(id, (p, c) => db.Ofertas.Any(o => o.Art == p.Id && o.Grupo == "")));
@@ -144,6 +144,7 @@ void Api(string version, RouteGroupBuilder g)
             double uds = N(l, "Cantidad"), cajas = N(l, "Cajas"), refArt = N(l, "ArticuloReferencia");
             if (uds <= 0 && cajas <= 0) continue;
             if (db.Prod(N(l, "Articulo")) is not { } p) return Err(400, $"Artículo desconocido: {N(l, "Articulo")}");
+            if (p.Baja) return Err(400, $"Artículo descatalogado: {p.Nombre}");
             lineas.Add(db.Linea(p, c, uds, cajas, N(l, "Cant"), N(l, "Bolsas"), S(P(l, "formato"), "Descripcion"), refArt > 0 && refArt != p.Id ? (int)refArt : null));
         }
         if (lineas.Count == 0) return Err(400, "El pedido está vacío");
@@ -190,7 +191,7 @@ void Api(string version, RouteGroupBuilder g)
 IResult Prods(string? cli, Func<Prod, Cli?, bool> keep)
 {
     var c = db.Cli(cli);
-    return Results.Json(db.Articulos.Where(p => keep(p, c)).Select(p => db.Art(p, c)).ToList());
+    return Results.Json(db.Articulos.Where(p => !p.Baja && keep(p, c)).Select(p => db.Art(p, c)).ToList());
 }
 IResult Fav(string? cli, string? art, Func<List<int>, int, bool> change) =>
     db.Cli(cli) is not { } c ? Err(404, "Cliente desconocido") : db.Prod(art) is not { } p ? Err(404, "Artículo no encontrado")

@@ -13,7 +13,7 @@ class Prod
     public int Id, Fam, Unidad; // Unidad: 0 Unidades, 1 Peso, 2 Bolsas
     public string Nombre = "", Desc = "", Barra = "";
     public double Precio, Iva, Caja = 1, Bolsa = 1, Multiplo;
-    public List<string>? Formatos; public bool Nov, Dest, NoTablet; public List<int> Vinc = new();
+    public List<string>? Formatos; public bool Nov, Dest, NoTablet, Baja; public List<int> Vinc = new(); // Baja: discontinued
 }
 class Oferta { public string Grupo = ""; public int Art; public double Precio; public string Texto = ""; }
 // Uds is the line's Cantidad: units (Unidades, Bolsas) or kilos (Peso); Cant is in the purchase unit.
