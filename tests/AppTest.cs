@@ -119,6 +119,16 @@ namespace ShoppingApp.Tests
         }
 
         /// <summary>
+        /// Taps the button with that text in a row of a list.
+        /// </summary>
+        protected static void Tocar(Layout<View> fila, string boton) => Phone.Click(Phone.Run(() => fila.Children.OfType<Button>().First(b => b.Text == boton)));
+
+        /// <summary>
+        /// Waits for a dialog with that message.
+        /// </summary>
+        protected static void Mensaje(string texto) => Esperar(() => Phone.Dialogs.Any(d => d.Message == texto));
+
+        /// <summary>
         /// Waits for an alert with that title and returns its message.
         /// </summary>
         protected static string Alerta(string titulo)

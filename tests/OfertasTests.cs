@@ -38,22 +38,18 @@ namespace ShoppingApp.Tests
         static StackLayout Fila(string lista, double articulo) => Phone.Run(() =>
             Phone.Find<SfListView>(lista).ItemViews.Cast<StackLayout>().First(v => ((Articulos)v.BindingContext).Articulo == articulo));
 
-        static void Boton(StackLayout fila, string texto) => Phone.Click(Phone.Run(() => fila.Children.OfType<Button>().First(b => b.Text == texto)));
-
         /// <summary>The first view of type T in the element's tree (the star of a row or a page).</summary>
         static T Primero<T>(Element e) where T : Element => Phone.Run(() => Buscar<T>(e));
 
         static T Buscar<T>(Element e) where T : Element
             => e as T ?? ((IElementController)e).LogicalChildren.Select(Buscar<T>).FirstOrDefault(x => x != null);
 
-        static void Mensaje(string texto) => Esperar(() => Phone.Dialogs.Any(d => d.Message == texto));
-
         /// <summary>Types boxes in the row, taps its add button and waits for the app's message.</summary>
         static void Anadir(string lista, double articulo, string cajas)
         {
             var fila = Fila(lista, articulo);
             Phone.Run(() => fila.Children.OfType<Entry>().Last().Text = cajas);
-            Boton(fila, "Añadir al carrito");
+            Tocar(fila, "Añadir al carrito");
             Mensaje("El articulo se ha añadido correctamente");
         }
 
@@ -104,7 +100,7 @@ namespace ShoppingApp.Tests
             Login("bar", "bar123");
             Abrir<Novedades>("Novedades");
             Assert.Equal(new double[] { 101, 111, 120, 202 }, Productos("ListViewNovedades"));
-            Boton(Fila("ListViewNovedades", 111), "Ver producto");
+            Tocar(Fila("ListViewNovedades", 111), "Ver producto");
             Phone.WaitForPage<ProductoDetailPage>();
             Assert.Equal("Tomate triturado 400 g", Phone.Run(() => AllArticulos.objSelectArt.Nombre));
             Phone.Back();
@@ -123,7 +119,7 @@ namespace ShoppingApp.Tests
             Login("bar", "bar123", "00005");
             Abrir<Destacados>("Destacados");
             Assert.Equal(new double[] { 110, 111, 201, 210 }, Productos("ListViewDestacados"));
-            Boton(Fila("ListViewDestacados", 210), "Ver producto");
+            Tocar(Fila("ListViewDestacados", 210), "Ver producto");
             Phone.WaitForPage<ProductoDetailPage>();
             Assert.Equal("Vino tinto Rioja crianza", Phone.Run(() => AllArticulos.objSelectArt.Nombre));
             Phone.Back();
@@ -150,7 +146,7 @@ namespace ShoppingApp.Tests
             Estrella("ListViewFavoritos", 210, 1003, 211);
             Assert.Equal("starE32.png", Phone.Run(() => ((Articulos)Fila("ListViewFavoritos", 210).BindingContext).favIcon));
 
-            Boton(Fila("ListViewFavoritos", 211), "Ver producto");
+            Tocar(Fila("ListViewFavoritos", 211), "Ver producto");
             var detalle = Phone.WaitForPage<ProductoDetailPage>();
             Esperar(() => detalle.BindingContext != null);
             Phone.Click(Primero<ImageButton>(detalle));

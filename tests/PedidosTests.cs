@@ -32,8 +32,6 @@ namespace ShoppingApp.Tests
             return fila;
         }
 
-        static void Tocar(Layout<View> fila, string boton) => Phone.Click(Phone.Run(() => fila.Children.OfType<Button>().First(b => b.Text == boton)));
-
         /// <summary>Keys a number of boxes into the product's row of the list shown and taps its add button.</summary>
         static void Añadir(string lista, string producto, string cajas)
         {
@@ -59,7 +57,6 @@ namespace ShoppingApp.Tests
             Assert.Equal(texto, Texto(nombre));
         }
 
-        static void Aviso(string mensaje) => Esperar(() => Phone.Dialogs.Any(d => d.Message == mensaje));
 
         static string Texto(string nombre) => Phone.Run(() => Phone.Find<Label>(nombre).Text);
 
@@ -141,7 +138,7 @@ namespace ShoppingApp.Tests
             Assert.True(Phone.Run(() => Phone.Find<StackLayout>("stackFecha").IsVisible));
             Phone.Run(() => Phone.Find<DatePicker>("pickerFecha").Date = fecha);
             Pulsar("btnFinalizar");
-            Aviso("Pedido finalizado");
+            Mensaje("Pedido finalizado");
             Phone.WaitForPage<Ofertas>();
             Assert.Equal(0, EnCarrito());
 
@@ -160,7 +157,7 @@ namespace ShoppingApp.Tests
             Añadir("ListViewOfertas", "Agua mineral 1,5 L", "1");
             AbrirCarrito();
             Finalizar("");
-            Aviso("Pedido finalizado");
+            Mensaje("Pedido finalizado");
             Phone.WaitForPage<Ofertas>();
             Assert.Equal(0, EnCarrito());
             var pedido = PedidosDe(1003)[0];
@@ -248,7 +245,7 @@ namespace ShoppingApp.Tests
             Finalizar("");
             Phone.WaitForPage<FechaEntrega>();
             Pulsar("btnFinalizar"); // usual delivery
-            Aviso("No se ha podido finalizar el pedido");
+            Mensaje("No se ha podido finalizar el pedido");
             Phone.WaitForPage<Carrito>();
             Assert.Equal("Gaseosa lata 33 cl", Phone.Run(() => CarritoLista.carro.Single().Nombre));
             Assert.Equal(ultimo, PedidosDe(1003)[0].GetProperty("NroPed").GetInt32());
