@@ -114,6 +114,21 @@ namespace ShoppingApp.Tests
         }
 
         [Fact]
+        public void OneKeyQuantityTypedOnANewProductIsAdded()
+        {
+            Login("hotel", "hotel123");
+            Abrir<Novedades>("Novedades");
+            Productos("ListViewNovedades");
+            var fila = Fila("ListViewNovedades", 101);
+            var unidades = Phone.Run(() => fila.Children.OfType<Entry>().First());
+            Phone.Run(() => unidades.Text = "");
+            Phone.Run(() => unidades.Text = "5");
+            Tocar(fila, "Añadir al carrito");
+            Mensaje("El articulo se ha añadido correctamente");
+            Assert.Equal(5, Phone.Run(() => CarritoLista.carro.Single().Cantidad));
+        }
+
+        [Fact]
         public void FeaturedProductsAreOpenedAddedAndMarkedFavourite()
         {
             Login("bar", "bar123", "00005");
@@ -178,6 +193,7 @@ namespace ShoppingApp.Tests
             Guardados(1001, abajo);
 
             Abrir<Ofertas>("Ofertas");
+            Productos("ListViewOfertas");
             Abrir<Favoritos>("Favoritos");
             Esperar(() => Muestra("ListViewFavoritos").SequenceEqual(abajo));
             Phone.Run(() => Phone.Find<SfListView>("ListViewFavoritos").Drop(2, 0));
@@ -187,11 +203,12 @@ namespace ShoppingApp.Tests
         /// <summary>Opens the reader, scans the code and waits for the reader page's answer to it.</summary>
         static ViewModels.CBLectorViewModel Escanear(string codigo)
         {
-            Abrir<CBLector>("Lector de códigos");
+            var lector = Abrir<CBLector>("Lector de códigos");
+            Esperar(() => lector.BindingContext != null);
             Pulsar("btnEscanear");
             var camara = Phone.WaitForPage<ZXingScannerPage>();
             Phone.Run(() => camara.Scan(codigo, BarcodeFormat.EAN_13));
-            var lector = Phone.WaitForPage<CBLector>();
+            lector = Phone.WaitForPage<CBLector>();
             Esperar(() => lector.BindingContext is ViewModels.CBLectorViewModel vm && vm.result == codigo && (vm.isVisible || vm.isNotVisible));
             return Phone.Run(() => (ViewModels.CBLectorViewModel)lector.BindingContext);
         }

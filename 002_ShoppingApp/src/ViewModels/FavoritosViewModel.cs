@@ -381,10 +381,6 @@ namespace ShoppingApp.ViewModels
         /// </summary>
         private void cargarOfertas()
         {
-            // This must run first so LblAinadido reflects the cart before the items are rebound.
-            // It also resets Cant on every item.
-            ComprobarCarrito();
-
             //Cargar la coleccion de articulos de la oferta y añadirles todo lo necesario (accesible desde cualquier parte)
             foreach (Articulos item in AllArticulos.objArt)
             {
@@ -448,6 +444,10 @@ namespace ShoppingApp.ViewModels
                 item.TapCommand = new Command(irDetails);
                 item.FavCommand = new Command(irFav);
             }
+            // Runs after the quantities are zeroed, as on the Catalogo page, so its Cant write
+            // takes the echo filter's count and the first quantity typed counts. LblAinadido
+            // reflects the cart before the items are rebound.
+            ComprobarCarrito();
             // Clearing first makes the list rebind even when objArt is the same instance it
             // already shows, since setting a bindable property to its current value raises no
             // change.

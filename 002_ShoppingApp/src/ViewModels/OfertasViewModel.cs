@@ -375,10 +375,6 @@ namespace ShoppingApp.ViewModels
         //Cargar el lyaout
         private void cargarOfertas()
         {
-            // Runs first so the in-cart marks and cleared quantities are in place before the list
-            // is bound.
-            ComprobarCarrito(Lista);
-
             foreach (Articulos art in Lista)
             {
                 //Cargar el comando nuevo en los items del listview
@@ -453,6 +449,11 @@ namespace ShoppingApp.ViewModels
                 art.TapCommand = new Command(irDetails);
                 art.FavCommand = new Command(irFav);
             }
+
+            // Runs after the quantities are zeroed, as on the Catalogo page, so its Cant write
+            // takes the echo filter's count and the first quantity typed counts. The in-cart marks
+            // are in place before the list is bound.
+            ComprobarCarrito(Lista);
 
             // Clearing ItemsSource first makes the list rebind even when the list is the same
             // collection instance as before.
