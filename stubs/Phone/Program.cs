@@ -87,7 +87,7 @@ namespace PhoneStandIn
                 Add(search, "", "search: " + search.Query);
                 if (!string.IsNullOrEmpty(search.Query) && search.ItemsSource != null)
                     foreach (var item in search.ItemsSource)
-                        Add(item, "  ", "suggestion " + (search.DisplayMemberName == null ? item : item.GetType().GetProperty(search.DisplayMemberName)?.GetValue(item)));
+                        Add(item, "  ", "suggestion " + Display(item, search.DisplayMemberName));
             }
             void Walk(Element element, string indent)
             {
@@ -113,10 +113,9 @@ namespace PhoneStandIn
                     case CheckBox check:
                         Add(check, indent, "check box " + (check.IsChecked ? "(checked)" : "(not checked)")); break;
                     case Picker picker:
-                        Add(picker, indent, $"picker: {(picker.SelectedIndex >= 0 ? picker.Items[picker.SelectedIndex] : "")}  ({string.Join(", ", picker.Items.Select((x, i) => i + " " + x))})"); break;
+                        Choices(picker, indent, "picker", picker.SelectedIndex, picker.Items.ToList<object>()); break;
                     case SfComboBox combo:
-                        var items = combo.DataSource?.Cast<object>().Select(x => combo.DisplayMemberPath == null ? x : x.GetType().GetProperty(combo.DisplayMemberPath)?.GetValue(x)).ToList() ?? new List<object>();
-                        Add(combo, indent, $"combo box: {(combo.SelectedIndex >= 0 ? items[combo.SelectedIndex] : "")}  ({string.Join(", ", items.Select((x, i) => i + " " + x))})"); break;
+                        Choices(combo, indent, "combo box", combo.SelectedIndex, combo.DataSource?.Cast<object>().Select(x => Display(x, combo.DisplayMemberPath)).ToList() ?? new List<object>()); break;
                     case DatePicker date:
                         Add(date, indent, $"date: {date.Date:yyyy-MM-dd}"); break;
                     case ContentView view: Walk(view.Content, indent); break;
@@ -126,6 +125,8 @@ namespace PhoneStandIn
                         break;
                 }
             }
+            void Choices(View view, string indent, string kind, int index, List<object> items)
+                => Add(view, indent, $"{kind}: {(index >= 0 ? items[index] : "")}  ({string.Join(", ", items.Select((x, i) => i + " " + x))})");
             void Rows(IEnumerable<Element> rows, string indent)
             {
                 int n = 0;
@@ -138,6 +139,9 @@ namespace PhoneStandIn
             if (page is ContentPage content) Walk(content.Content, "");
             return text.ToString();
         }
+
+        /// <summary>The item's text: its property named member, or the item itself.</summary>
+        static object Display(object item, string member) => member == null ? item : item.GetType().GetProperty(member)?.GetValue(item);
 
         /// <summary>The view numbered words[1] on the page shown, or null (having said so).</summary>
         static object Target(string[] words)
