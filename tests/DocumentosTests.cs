@@ -6,7 +6,6 @@ using ShoppingApp.Controls;
 using ShoppingApp.Views;
 using Syncfusion.ListView.XForms;
 using Syncfusion.SfPdfViewer.XForms;
-using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xunit;
 using Xunit.Abstractions;
@@ -45,6 +44,10 @@ namespace ShoppingApp.Tests
             return Phone.Run(() => ((MemoryStream)visor.InputFileStream).ToArray());
         }
 
+        /// <summary>Waits for the phone's share sheet to be handed the saved file of that name.</summary>
+        static void Compartido(string titulo, string nombre)
+            => Esperar(() => Phone.Log.Contains($"SHARED {titulo}: {nombre} ({new FileInfo(Path.Combine(Phone.FilesDir, nombre)).Length} bytes)"));
+
         static string Pdf(string carpeta, string nombre) => Path.Combine(System.AppContext.BaseDirectory, "pdf", carpeta, nombre);
 
         [Fact]
@@ -60,8 +63,7 @@ namespace ShoppingApp.Tests
             Assert.Equal(Documento(), File.ReadAllBytes(Path.Combine(Phone.FilesDir, "Catalogo_General.pdf")));
 
             Herramienta("Compartir");
-            Esperar(() => Phone.Errors.Count > 0);
-            Esperados.Add(Assert.IsType<NotImplementedInReferenceAssemblyException>(Assert.Single(Phone.Errors)));
+            Compartido("PDF factura: Catalogo_General", "Catalogo_General.pdf");
         }
 
         [Fact]
@@ -91,7 +93,8 @@ namespace ShoppingApp.Tests
             Assert.Equal("Fichero guardado correctamente", Alerta("Descarga de ficheros"));
             Assert.True(File.Exists(Path.Combine(Phone.FilesDir, "FAC-2003.pdf")));
 
-            Assert.Throws<NotImplementedInReferenceAssemblyException>(() => Herramienta("Compartir"));
+            Herramienta("Compartir");
+            Compartido("PDF factura: FAC-2003.pdf", "FAC-2003.pdf");
         }
 
         [Fact]

@@ -1,7 +1,7 @@
 // Stands in for the phone (the Android device and Xamarin.Forms' platform renderers, which are not here).
 // It plays the device's part for Xamarin.Forms' own core: a main-thread queue with a SynchronizationContext
 // (so `await` resumes on it), answers to DisplayAlert/DisplayActionSheet, IsPlatformEnabled and
-// Appearing/Disappearing for the pages shown, the app's IDownloader, and the start of ShoppingApp.App.
+// Appearing/Disappearing for the pages shown, the app's IDownloader, the share sheet, and the start of ShoppingApp.App.
 // Nothing is drawn or laid out. Tests drive the app through the static class Phone.
 using System;
 using System.Collections.Concurrent;
@@ -47,7 +47,7 @@ namespace PhoneStandIn
         public static ShoppingApp.App App { get; private set; }
         internal static MainLoop Loop { get; private set; }
 
-        /// <summary>START, PAGE, ALERT, ACTIONSHEET, BACK, SAVED, CRASH, ERROR lines.</summary>
+        /// <summary>START, PAGE, ALERT, ACTIONSHEET, BACK, SAVED, SHARED, CRASH, ERROR lines.</summary>
         public static IReadOnlyList<string> Log { get { lock (gate) return log.ToList(); } }
         public static IReadOnlyList<Dialog> Dialogs { get { lock (gate) return dialogs.ToList(); } }
         /// <summary>Exceptions escaping main-thread code (crashes), and answers matching no button.</summary>
@@ -179,9 +179,17 @@ namespace PhoneStandIn
             Device.SetFlags(new List<string>());
             DependencyService.RegisterSingleton<ISystemResourcesProvider>(new SystemResources());
             DependencyService.RegisterSingleton<IDownloader>(new Downloader());
+            Xamarin.Essentials.Share.Sheet = Share;
             // MessagingCenter keeps its subscribers weakly: the subscriber is a static field.
             MessagingCenter.Subscribe<Page, AlertArguments>(subscriber, Page.AlertSignalName, OnAlert);
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(subscriber, Page.ActionSheetSignalName, OnActionSheet);
+        }
+
+        // The share sheet (Xamarin.Essentials.Share): notes the file it is handed.
+        static Task Share(Xamarin.Essentials.ShareFileRequest request)
+        {
+            Note($"SHARED {request.Title}: {Path.GetFileName(request.File.FullPath)} ({new FileInfo(request.File.FullPath).Length} bytes)");
+            return Task.CompletedTask;
         }
 
         internal static void Note(string line)

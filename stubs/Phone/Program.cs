@@ -19,6 +19,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using Syncfusion.ListView.XForms;
+using Syncfusion.SfPdfViewer.XForms;
 using Syncfusion.XForms.ComboBox;
 using Xamarin.Forms;
 using ZXing;
@@ -118,6 +119,8 @@ namespace PhoneStandIn
                         Choices(combo, indent, "combo box", combo.SelectedIndex, combo.DataSource?.Cast<object>().Select(x => Display(x, combo.DisplayMemberPath)).ToList() ?? new List<object>()); break;
                     case DatePicker date:
                         Add(date, indent, $"date: {date.Date:yyyy-MM-dd}"); break;
+                    case SfPdfViewer pdf:
+                        text.AppendLine($"{indent}PDF: {pdf.InputFileStream?.Length ?? 0} bytes"); break;
                     case ContentView view: Walk(view.Content, indent); break;
                     case ScrollView scroll: Walk(scroll.Content, indent); break;
                     case Layout<View> layout:
