@@ -152,6 +152,7 @@ namespace ShoppingApp.Tests
             Assert.Equal("Cerrar sesión completado", Alerta("Info"));
             Phone.WaitForPage<MainPage>();
             Assert.Empty(CarritoLista.carro);
+            Assert.False(Phone.Back());
         }
 
         [Fact]
@@ -161,12 +162,16 @@ namespace ShoppingApp.Tests
             Abrir<CerrarSesion>("Cerrar sesión");
             Pulsar("btnCerrar");
             Phone.WaitForPage<MainPage>();
+            // The login page is the app's root again: back leaves the app, not into the Shell.
+            Assert.False(Phone.Back());
 
             Login("tienda", "tienda123");
             Phone.Answers.Enqueue("Cerrar sesión");
             Phone.Back();
             Phone.WaitForPage<MainPage>();
             Assert.Equal("Desea salir?", Phone.Dialogs.Last().Title);
+            Assert.False(Phone.Back());
+            Assert.IsType<MainPage>(Phone.CurrentPage);
         }
 
         [Fact]

@@ -66,7 +66,7 @@ namespace ShoppingApp
                         }
                         else
                         {
-                            await Application.Current.MainPage.Navigation.PushAsync(new MainPage());
+                            Application.Current.MainPage = new NavigationPage(new MainPage());
                             navigationSucces = true;
                         }
                         
@@ -80,7 +80,7 @@ namespace ShoppingApp
                         }
                         else
                         {
-                            System.Diagnostics.Process.GetCurrentProcess().CloseMainWindow();
+                            System.Diagnostics.Process.GetCurrentProcess().Kill();
                             navigationSucces = true;
                         }
                     }

@@ -42,7 +42,7 @@ namespace ShoppingApp
                         }
                         else
                         {
-                            await Application.Current.MainPage.Navigation.PushAsync(new MainPage());
+                            Application.Current.MainPage = new NavigationPage(new MainPage());
                             navigationSucces = true;
                         }
                     }
@@ -55,7 +55,7 @@ namespace ShoppingApp
                         }
                         else
                         {
-                            System.Diagnostics.Process.GetCurrentProcess().CloseMainWindow();
+                            System.Diagnostics.Process.GetCurrentProcess().Kill();
                             navigationSucces = true;
                         }
                     }

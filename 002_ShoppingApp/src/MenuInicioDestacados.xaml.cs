@@ -67,7 +67,7 @@ namespace ShoppingApp
                         }
                         else
                         {
-                            await Application.Current.MainPage.Navigation.PushAsync(new MainPage());
+                            Application.Current.MainPage = new NavigationPage(new MainPage());
                             navigationSucces = true;
                         }
 
@@ -81,7 +81,7 @@ namespace ShoppingApp
                         }
                         else
                         {
-                            System.Diagnostics.Process.GetCurrentProcess().CloseMainWindow();
+                            System.Diagnostics.Process.GetCurrentProcess().Kill();
                             navigationSucces = true;
                         }
                     }

@@ -78,13 +78,13 @@ namespace ShoppingApp
                             }
                             else
                             {
-                                await Application.Current.MainPage.Navigation.PushAsync(new MainPage());
+                                Application.Current.MainPage = new NavigationPage(new MainPage());
                                 ret = true;
                             }
                         }
                         else
                         {
-                            await Application.Current.MainPage.Navigation.PushAsync(new MainPage());
+                            Application.Current.MainPage = new NavigationPage(new MainPage());
                             ret = true;
                         }
                     }
@@ -98,13 +98,13 @@ namespace ShoppingApp
                             }
                             else
                             {
-                                System.Diagnostics.Process.GetCurrentProcess().CloseMainWindow();
+                                System.Diagnostics.Process.GetCurrentProcess().Kill();
                                 ret = true;
                             }
                         }
                         else
                         {
-                            System.Diagnostics.Process.GetCurrentProcess().CloseMainWindow();
+                            System.Diagnostics.Process.GetCurrentProcess().Kill();
                             ret = true;
                         }
                     }

@@ -68,9 +68,9 @@ namespace ShoppingApp
                         }
                         else
                         {
-                            // Logging out pushes a fresh MainPage onto the application's root
-                            // navigation.
-                            await Application.Current.MainPage.Navigation.PushAsync(new MainPage());
+                            // Logging out makes a fresh MainPage the application's root page, as at the
+                            // start, so the back button cannot return to the Shell.
+                            Application.Current.MainPage = new NavigationPage(new MainPage());
                             ret = true;
                         }
                     }
@@ -84,8 +84,8 @@ namespace ShoppingApp
                         else
                         {
                             var closer = System.Diagnostics.Process.GetCurrentProcess();
-                            // This asks the main window to close rather than killing the process.
-                            closer.CloseMainWindow();
+                            // A phone has no main window to close: ending the process exits the app.
+                            closer.Kill();
 
                             ret = true;
                         }

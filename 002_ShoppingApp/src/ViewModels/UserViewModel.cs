@@ -61,10 +61,10 @@ namespace ShoppingApp.ViewModels
             // The cart and its total are reset together so the total never counts removed items.
             CarritoLista.carro.Clear();
             CarritoLista.Total = 0;
-            // The alert and the navigation are not awaited. The new MainPage is pushed onto the
-            // stack while the alert is still showing.
+            // The alert is not awaited. The new MainPage replaces the Shell while the alert is
+            // still showing.
             Application.Current.MainPage.DisplayAlert("Info", "Cerrar sesión completado", "Vale");
-            Application.Current.MainPage.Navigation.PushAsync(new MainPage());
+            Application.Current.MainPage = new NavigationPage(new MainPage());
         }
 
 

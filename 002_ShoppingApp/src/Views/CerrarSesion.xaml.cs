@@ -13,9 +13,9 @@ namespace ShoppingApp.Views
         private void Button_Clicked(object sender, EventArgs e)
         {
             Application.Current.MainPage.DisplayAlert("Info", "Cerrar sesión completado", "Vale");
-            // The alert is not awaited, so this push starts without waiting for it to be
-            // dismissed.
-            Application.Current.MainPage.Navigation.PushAsync(new MainPage());
+            // The alert is not awaited, so the login page replaces the Shell without waiting for
+            // it to be dismissed.
+            Application.Current.MainPage = new NavigationPage(new MainPage());
         }
     }
 }
