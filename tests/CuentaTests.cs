@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using ModelsDORVIVIO.Models;
 using PhoneStandIn;
@@ -99,9 +101,10 @@ namespace ShoppingApp.Tests
             Assert.Equal("bar", Phone.Run(() => Phone.Find<Entry>("txtUser").Text));
             Assert.Equal("bar123", Phone.Run(() => Phone.Find<Entry>("txtPass").Text));
             Assert.True(Phone.Run(() => Phone.Find<CheckBox>("switchRecordad").IsChecked));
+            Assert.DoesNotContain("bar123", File.ReadAllText(Environment.GetEnvironmentVariable("SETTINGS_FILE")));
         }
 
-        static void Registrar(string usuario)
+        static void Registrar(string usuario, bool sinPais = false)
         {
             Pulsar("btnRegistro");
             var pagina = Phone.WaitForPage<RegisterPage>();

@@ -1,7 +1,7 @@
 // Stands in for the phone (the Android device and Xamarin.Forms' platform renderers, which are not here).
 // It plays the device's part for Xamarin.Forms' own core: a main-thread queue with a SynchronizationContext
 // (so `await` resumes on it), answers to DisplayAlert/DisplayActionSheet, IsPlatformEnabled and
-// Appearing/Disappearing for the pages shown, the app's IDownloader, the share sheet, and the start of ShoppingApp.App.
+// Appearing/Disappearing for the pages shown, the app's IDownloader, the share sheet, the key store folder, and the start of ShoppingApp.App.
 // Nothing is drawn or laid out. Tests drive the app through the static class Phone.
 using System;
 using System.Collections.Concurrent;
@@ -180,6 +180,7 @@ namespace PhoneStandIn
             DependencyService.RegisterSingleton<ISystemResourcesProvider>(new SystemResources());
             DependencyService.RegisterSingleton<IDownloader>(new Downloader());
             Xamarin.Essentials.Share.Sheet = Share;
+            Xamarin.Essentials.SecureStorage.Folder = () => Path.Combine(DataDir, "keystore");
             // MessagingCenter keeps its subscribers weakly: the subscriber is a static field.
             MessagingCenter.Subscribe<Page, AlertArguments>(subscriber, Page.AlertSignalName, OnAlert);
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(subscriber, Page.ActionSheetSignalName, OnActionSheet);

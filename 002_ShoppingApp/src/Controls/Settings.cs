@@ -4,7 +4,7 @@ using Plugin.Settings.Abstractions;
 namespace ShoppingApp.Controls
 {
     /// <summary>
-    /// Saves the login credentials in the platform settings store.
+    /// Saves the login credentials: the user name in the platform settings store, the password in its secure store.
     /// </summary>
     public static class Settings
     {
@@ -36,17 +36,17 @@ namespace ShoppingApp.Controls
             }
         }
         /// <summary>
-        /// Kept as plain text under the key "pass".
+        /// Kept in the platform's secure store (Xamarin.Essentials), not in the settings, under the key "pass".
         /// </summary>
         public static string UserPassword
         {
             get
             {
-                return AppSettings.GetValueOrDefault(UserPasswordKey, UserPasswordDefault);
+                return Xamarin.Essentials.SecureStorage.GetAsync(UserPasswordKey).Result ?? UserPasswordDefault;
             }
             set
             {
-                AppSettings.AddOrUpdateValue(UserPasswordKey, value);
+                Xamarin.Essentials.SecureStorage.SetAsync(UserPasswordKey, value).Wait();
             }
         }
     }
