@@ -205,22 +205,32 @@ namespace ShoppingApp.ViewModels
 
         private async Task<bool> getVersionApi()
         {
-            HttpClient client = new HttpClient();
-            client.BaseAddress = new Uri(IPClient.IP);
-            HttpResponseMessage response = await client.GetAsync(IPClient.Ruta + "/api/Version");
-            if (response.IsSuccessStatusCode)
+            try
             {
-                if (Convert.ToDouble(response.Content.ReadAsStringAsync().Result) == 2)
+                HttpClient client = new HttpClient();
+                client.BaseAddress = new Uri(IPClient.IP);
+                HttpResponseMessage response = await client.GetAsync(IPClient.Ruta + "/api/Version");
+                if (response.IsSuccessStatusCode)
                 {
-                    return true;
+                    if (Convert.ToDouble(response.Content.ReadAsStringAsync().Result) == 2)
+                    {
+                        return true;
+                    }
+                    else
+                    {
+                        return false;
+                    }
                 }
                 else
                 {
                     return false;
                 }
             }
-            else
+            catch (Exception e)
             {
+                error = "Error: " + e.Message;
+                lblError.Text = error;
+                this.lblError.IsVisible = true;
                 return false;
             }
 
@@ -272,13 +282,13 @@ namespace ShoppingApp.ViewModels
 
                 }
             }
-            catch (AggregateException e)
+            catch (Exception e)
             {
                 error = "Error: " + e.Message;
                 lblError.Text = error;
                 FinCargando();
                 this.lblError.IsVisible = true;
-                return null;
+                return error;
             }
 
 
@@ -308,7 +318,7 @@ namespace ShoppingApp.ViewModels
                     return false;
                 }
             }
-            catch (AggregateException e)
+            catch (Exception e)
             {
                 error = "Error: " + e.Message;
                 lblError.Text = error;
