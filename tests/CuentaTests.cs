@@ -119,6 +119,7 @@ namespace ShoppingApp.Tests
             Escribir("txtEmail", "frutas@example.com");
             Escribir("txtTelefono", "944000000");
             Assert.Equal("ESPAÑA", Phone.Run(() => ((Pais)Phone.Find<Syncfusion.XForms.ComboBox.SfComboBox>("comboPais").SelectedItem).Nombre));
+            if (sinPais) Phone.Run(() => Phone.Find<Syncfusion.XForms.ComboBox.SfComboBox>("comboPais").SelectedItem = null);
             Pulsar("btnRegistro");
         }
 
@@ -141,6 +142,15 @@ namespace ShoppingApp.Tests
             Arrancar();
             Registrar("tienda");
             Assert.Equal("El usuario tienda ya existe", Alerta("Error"));
+            Assert.IsType<RegisterPage>(Phone.CurrentPage);
+        }
+
+        [Fact]
+        public void RegistrationWithoutACountryAsksToCompleteTheFields()
+        {
+            Arrancar();
+            Registrar("sinpais", sinPais: true);
+            Assert.Equal("Complete todos los campos", Alerta("Error en los datos"));
             Assert.IsType<RegisterPage>(Phone.CurrentPage);
         }
 

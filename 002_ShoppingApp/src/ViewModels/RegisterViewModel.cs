@@ -35,8 +35,7 @@ namespace ShoppingApp.ViewModels
         public Command RegistroCliente { get; set; }
         public List<Pais> listaPaises { get; set; }
         /// <summary>
-        /// Shared with PostNuevoCliente, which stores each server reply here and returns this field
-        /// when posting throws.
+        /// Shared with PostNuevoCliente, which stores each server reply here.
         /// </summary>
         public HttpResponseMessage response = new HttpResponseMessage();
 
@@ -70,13 +69,14 @@ namespace ShoppingApp.ViewModels
         /// </summary>
         public async void GrabarUsuario(object obj)
         {
-            // Only user, password, address, name, city, phone and NIF are required to post.
+            // Only user, password, address, name, city, phone, NIF and country are required to post.
             // Surname, email and postal code may be empty, though they are still marked red below
             // when they are.
             if (!string.IsNullOrWhiteSpace(txtUser.Text) && !string.IsNullOrWhiteSpace(txtPassword.Text)
                 && !string.IsNullOrWhiteSpace(txtDireccion.Text) && !string.IsNullOrWhiteSpace(txtNombre.Text)
                 && !string.IsNullOrWhiteSpace(txtCiudad.Text)
-                && !string.IsNullOrWhiteSpace(txtTelefono.Text) && !string.IsNullOrWhiteSpace(txtNif.Text))
+                && !string.IsNullOrWhiteSpace(txtTelefono.Text) && !string.IsNullOrWhiteSpace(txtNif.Text)
+                && ComboPais.SelectedItem != null)
             {
                 // Length is counted in characters: "abcde" (5) is rejected and "abcdef" (6) is
                 // accepted.
@@ -102,8 +102,8 @@ namespace ShoppingApp.ViewModels
                         Password = txtPassword.Text
                     };
 
-                    // The result can be the server's reply or, after an exception, whatever the
-                    // shared field held.
+                    // The result is the server's reply or, after an exception, a failed reply
+                    // holding the exception's message.
                     HttpResponseMessage response = await PostNuevoCliente(clienteParam, nuevoCliente);
 
                     if (response.IsSuccessStatusCode)
@@ -203,10 +203,10 @@ namespace ShoppingApp.ViewModels
                             txtUser.BackgroundColor = Color.Transparent;
                         }
 
-                        // Expects the error body to be a JSON object with a Message property,
-                        // whose text is shown to the user. Reading .Result blocks until the body
-                        // has arrived.
-                        string mensaje = (string)JsonConvert.DeserializeObject<JObject>(response.Content.ReadAsStringAsync().Result)["Message"];
+                        // Shows the Message property of a JSON error body, else the body as it
+                        // came. Reading .Result blocks until the body has arrived.
+                        string mensaje = response.Content.ReadAsStringAsync().Result;
+                        try { mensaje = (string)JObject.Parse(mensaje)["Message"]; } catch (JsonReaderException) { }
                         await Application.Current.MainPage.DisplayAlert("Error", mensaje, "Ok");
                     }
                 }
@@ -349,11 +349,10 @@ namespace ShoppingApp.ViewModels
                     return await Task.FromResult(response);
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
-                // Any exception is swallowed. The caller then receives the last stored reply, or
-                // the message created with this object if none has been stored.
-                return await Task.FromResult(response);
+                // No reply: the caller shows the exception's message as a refused request.
+                return new HttpResponseMessage(System.Net.HttpStatusCode.ServiceUnavailable) { Content = new StringContent(e.Message) };
             }
         }
         void NotifyPropertyChanged([CallerMemberName]String propertyName = "")
