@@ -198,6 +198,7 @@ namespace ShoppingApp.Tests
         [InlineData("00003", typeof(MenuInicioFav), "Favoritos")]
         [InlineData("00004", typeof(MenuInicioOferNov), "Ofertas,Novedades")]
         [InlineData("00005", typeof(MenuInicioNovDest), "Novedades,Destacados")]
+        [InlineData("00008", typeof(MenuInicioOferNov), "Ofertas,Novedades")]
         public void EachInstallationGetsTheShellOfItsSwitches(string instalacion, System.Type menu, string primeras)
         {
             var shell = Login("tienda", "tienda123", instalacion);

@@ -62,7 +62,8 @@ namespace ShoppingApp.ViewModels
                     AllArticulos.isLogin = true;
                     Application.Current.MainPage = new MenuInicioDestacados();
                 }
-                else if (IPClient.VerNovedades && IPClient.VerOfertas && !IPClient.VerDestacados && !IPClient.VerFavoritos)
+                // No Shell has offers, new products and favourites without featured ones: that installation gets this one too.
+                else if (IPClient.VerNovedades && IPClient.VerOfertas && !IPClient.VerDestacados)
                 {
                     await OfertasViewModel.getQueryOfertas();
                     this.valorProgreso = 0.9;
@@ -146,8 +147,8 @@ namespace ShoppingApp.ViewModels
                     AllArticulos.isLogin = true;
                     Application.Current.MainPage = new MenuInicioNada();
                 }
+                this.valorProgreso = 1.0;
             });
-            this.valorProgreso = 1.0;
         }
 
         public async Task getParametro()
