@@ -277,6 +277,10 @@ namespace ShoppingApp
                     AllArticulos.objSearchAll = new System.Collections.ObjectModel.ObservableCollection<ModelsDORVIVIO.Models.Articulos>();
                     AllArticulos.objSearchAll = JsonConvert.DeserializeObject<System.Collections.ObjectModel.ObservableCollection<ModelsDORVIVIO.Models.Articulos>>(content);
                 }
+                else
+                {
+                    return false;
+                }
             }
             catch (Exception)
             {
