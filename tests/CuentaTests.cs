@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using ModelsDORVIVIO.Models;
 using PhoneStandIn;
@@ -99,9 +101,10 @@ namespace ShoppingApp.Tests
             Assert.Equal("bar", Phone.Run(() => Phone.Find<Entry>("txtUser").Text));
             Assert.Equal("bar123", Phone.Run(() => Phone.Find<Entry>("txtPass").Text));
             Assert.True(Phone.Run(() => Phone.Find<CheckBox>("switchRecordad").IsChecked));
+            Assert.DoesNotContain("bar123", File.ReadAllText(Environment.GetEnvironmentVariable("SETTINGS_FILE")));
         }
 
-        static void Registrar(string usuario)
+        static void Registrar(string usuario, bool sinPais = false)
         {
             Pulsar("btnRegistro");
             var pagina = Phone.WaitForPage<RegisterPage>();
@@ -116,6 +119,7 @@ namespace ShoppingApp.Tests
             Escribir("txtEmail", "frutas@example.com");
             Escribir("txtTelefono", "944000000");
             Assert.Equal("ESPAÑA", Phone.Run(() => ((Pais)Phone.Find<Syncfusion.XForms.ComboBox.SfComboBox>("comboPais").SelectedItem).Nombre));
+            if (sinPais) Phone.Run(() => Phone.Find<Syncfusion.XForms.ComboBox.SfComboBox>("comboPais").SelectedItem = null);
             Pulsar("btnRegistro");
         }
 
@@ -138,6 +142,15 @@ namespace ShoppingApp.Tests
             Arrancar();
             Registrar("tienda");
             Assert.Equal("El usuario tienda ya existe", Alerta("Error"));
+            Assert.IsType<RegisterPage>(Phone.CurrentPage);
+        }
+
+        [Fact]
+        public void RegistrationWithoutACountryAsksToCompleteTheFields()
+        {
+            Arrancar();
+            Registrar("sinpais", sinPais: true);
+            Assert.Equal("Complete todos los campos", Alerta("Error en los datos"));
             Assert.IsType<RegisterPage>(Phone.CurrentPage);
         }
 
@@ -190,6 +203,7 @@ namespace ShoppingApp.Tests
         [InlineData("00003", typeof(MenuInicioFav), "Favoritos")]
         [InlineData("00004", typeof(MenuInicioOferNov), "Ofertas,Novedades")]
         [InlineData("00005", typeof(MenuInicioNovDest), "Novedades,Destacados")]
+        [InlineData("00008", typeof(MenuInicioOferNov), "Ofertas,Novedades")]
         public void EachInstallationGetsTheShellOfItsSwitches(string instalacion, System.Type menu, string primeras)
         {
             var shell = Login("tienda", "tienda123", instalacion);
