@@ -466,16 +466,6 @@ namespace ShoppingApp.ViewModels
                 query = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == id.formato && Carrito.isNotRef == false).FirstOrDefault();
                 query1 = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).FirstOrDefault();
 
-                // An offer line's quantity is folded into the main line only when the offer is for
-                // the same article number.
-                if(query1 != null && query != null)
-                {
-                    if (query.Articulo == query1.Articulo)
-                    {
-                        query.Cant += query1.Cant;
-                    }
-                }
-                
 
 
                 // With no quantity and no boxes the tap does nothing: no request, no alert, and
@@ -498,25 +488,21 @@ namespace ShoppingApp.ViewModels
                             if (respuesta == true)
                             {
                                 var reemplazo = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == id.formato && Carrito.isNotRef == false).FirstOrDefault();
-                                var reemplazoRef = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).FirstOrDefault();
+                                var reemplazoRef = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).ToList();
 
                                 ObservableCollection<Articulos> lista = new ObservableCollection<Articulos>();
                                 lista.Add(reemplazo);
-                                if (reemplazoRef != null)
+                                foreach (Articulos referencia in reemplazoRef)
                                 {
-                                    lista.Add(reemplazoRef);
+                                    lista.Add(referencia);
                                 }
-                                // Both the main line and the first linked offer line are removed,
-                                // but only the main line's Cant * Precio is taken off the total.
-                                // For example, Cant 3 at 2.5 subtracts 7.5. The replacement lines
-                                // are then re-added and priced by getArticuloCarritoQuery.
+                                // The main line and every linked offer line are removed, each
+                                // taking off the total the PrecioTotal it added. The replacement
+                                // lines are then re-added and priced by getArticuloCarritoQuery.
                                 foreach (Articulos articles in lista)
                                 {
                                     CarritoLista.carro.Remove(articles);
-                                    if (articles.isNotRef == false)
-                                    {
-                                        restarprecio = restarprecio + (double)(articles.Cant * articles.Precio);
-                                    }
+                                    restarprecio = restarprecio + (double)articles.PrecioTotal;
                                 }
 
 
@@ -524,10 +510,28 @@ namespace ShoppingApp.ViewModels
                                 // restarprecio starts at 0 on each tap because only one replace
                                 // branch runs per call.
                                 CarritoLista.Total -= restarprecio;
-                                await getArticuloCarritoQuery(id);
+                                bool anadido = await getArticuloCarritoQuery(id);
+                                if (!anadido)
+                                {
+                                    // Nothing was added (the helper has shown why): the old lines and their amount go back.
+                                    foreach (Articulos linea in lista)
+                                    {
+                                        CarritoLista.carro.Add(linea);
+                                    }
+                                    CarritoLista.Total += restarprecio;
+                                }
                                 cargarArticulo();
                                 id.Cant = 0;
-                                await Application.Current.MainPage.DisplayAlert("Info", "El articulo se ha sobrescrito correctamente", "Vale");
+                                if (anadido)
+                                {
+                                    // Only here, once replaced, does the old main line take the Cant of a reference
+                                    // line of the same article, so a tap that replaces nothing leaves the cart as it is.
+                                    if (query1 != null && query != null && query.Articulo == query1.Articulo)
+                                    {
+                                        query.Cant += query1.Cant;
+                                    }
+                                    await Application.Current.MainPage.DisplayAlert("Info", "El articulo se ha sobrescrito correctamente", "Vale");
+                                }
                                 // The badge counts cart lines, offer lines included, not units.
                                 cantCarrito = CarritoLista.carro.Count().ToString();
                                 OnPropertyChanged(nameof(cantCarrito));
@@ -547,28 +551,43 @@ namespace ShoppingApp.ViewModels
                             if (respuesta == true)
                             {
                                 var reemplazo = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == id.formato && Carrito.isNotRef == false).FirstOrDefault();
-                                var reemplazoRef = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).FirstOrDefault();
+                                var reemplazoRef = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).ToList();
 
                                 ObservableCollection<Articulos> lista = new ObservableCollection<Articulos>();
                                 lista.Add(reemplazo);
-                                if (reemplazoRef != null)
+                                foreach (Articulos referencia in reemplazoRef)
                                 {
-                                    lista.Add(reemplazoRef);
+                                    lista.Add(referencia);
                                 }
                                 foreach (Articulos aux in lista)
                                 {
                                     CarritoLista.carro.Remove(aux);
-                                    if (aux.isNotRef == false)
-                                    {
-                                        restarprecio = restarprecio + (double)(aux.Cant * aux.Precio);
-                                    }
+                                    restarprecio = restarprecio + (double)aux.PrecioTotal;
                                 }
 
                                 CarritoLista.Total -= restarprecio;
-                                await getArticuloCarritoQuery(id);
+                                bool anadido = await getArticuloCarritoQuery(id);
+                                if (!anadido)
+                                {
+                                    // Nothing was added (the helper has shown why): the old lines and their amount go back.
+                                    foreach (Articulos linea in lista)
+                                    {
+                                        CarritoLista.carro.Add(linea);
+                                    }
+                                    CarritoLista.Total += restarprecio;
+                                }
                                 cargarArticulo();
                                 id.Cant = 0;
-                                await Application.Current.MainPage.DisplayAlert("Info", "El articulo se ha sobrescrito correctamente", "Vale");
+                                if (anadido)
+                                {
+                                    // Only here, once replaced, does the old main line take the Cant of a reference
+                                    // line of the same article, so a tap that replaces nothing leaves the cart as it is.
+                                    if (query1 != null && query != null && query.Articulo == query1.Articulo)
+                                    {
+                                        query.Cant += query1.Cant;
+                                    }
+                                    await Application.Current.MainPage.DisplayAlert("Info", "El articulo se ha sobrescrito correctamente", "Vale");
+                                }
                                 cantCarrito = CarritoLista.carro.Count().ToString();
                                 OnPropertyChanged(nameof(cantCarrito));
                             }
@@ -601,29 +620,43 @@ namespace ShoppingApp.ViewModels
                             {
                                 var reemplazo = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == id.formato && Carrito.isNotRef == false).FirstOrDefault();
 
-                                var reemplazoRef = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).FirstOrDefault();
+                                var reemplazoRef = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).ToList();
 
                                 ObservableCollection<Articulos> lista = new ObservableCollection<Articulos>();
                                 lista.Add(reemplazo);
-                                if (reemplazoRef != null)
+                                foreach (Articulos referencia in reemplazoRef)
                                 {
-                                    lista.Add(reemplazoRef);
+                                    lista.Add(referencia);
                                 }
                                 foreach (Articulos aux in lista)
                                 {
                                     CarritoLista.carro.Remove(aux);
-                                    if (aux.isNotRef == false)
-                                    {
-                                        restarprecio = restarprecio + (double)(aux.Cant * aux.Precio);
-
-                                    }
+                                    restarprecio = restarprecio + (double)aux.PrecioTotal;
                                 }
 
                                 CarritoLista.Total -= restarprecio;
-                                await getArticuloCarritoQuery(id);
+                                bool anadido = await getArticuloCarritoQuery(id);
+                                if (!anadido)
+                                {
+                                    // Nothing was added (the helper has shown why): the old lines and their amount go back.
+                                    foreach (Articulos linea in lista)
+                                    {
+                                        CarritoLista.carro.Add(linea);
+                                    }
+                                    CarritoLista.Total += restarprecio;
+                                }
                                 cargarArticulo();
                                 id.Cant = 0;
-                                await Application.Current.MainPage.DisplayAlert("Info", "El articulo se ha sobrescrito correctamente", "Vale");
+                                if (anadido)
+                                {
+                                    // Only here, once replaced, does the old main line take the Cant of a reference
+                                    // line of the same article, so a tap that replaces nothing leaves the cart as it is.
+                                    if (query1 != null && query != null && query.Articulo == query1.Articulo)
+                                    {
+                                        query.Cant += query1.Cant;
+                                    }
+                                    await Application.Current.MainPage.DisplayAlert("Info", "El articulo se ha sobrescrito correctamente", "Vale");
+                                }
                                 cantCarrito = CarritoLista.carro.Count().ToString();
                                 OnPropertyChanged(nameof(cantCarrito));
                             }
@@ -655,10 +688,13 @@ namespace ShoppingApp.ViewModels
                     // has returned.
                     Device.BeginInvokeOnMainThread(async () =>
                     {
-                        await getArticuloCarritoQuery(id);
+                        bool anadido = await getArticuloCarritoQuery(id);
                         cargarArticulo();
                         id.Cant = 0;
-                        await Application.Current.MainPage.DisplayAlert("Info", "El articulo se ha añadido correctamente", "Vale");
+                        if (anadido)
+                        {
+                            await Application.Current.MainPage.DisplayAlert("Info", "El articulo se ha añadido correctamente", "Vale");
+                        }
                         cantCarrito = CarritoLista.carro.Count().ToString();
                         OnPropertyChanged(nameof(cantCarrito));
                     });
@@ -669,7 +705,7 @@ namespace ShoppingApp.ViewModels
         }
 
 
-        public async static Task getArticuloCarritoQuery(Articulos a)
+        public async static Task<bool> getArticuloCarritoQuery(Articulos a)
         {
             int cont = 0;
             try
@@ -800,27 +836,29 @@ namespace ShoppingApp.ViewModels
                     {
                         // An empty offer list or a failed response falls back to adding the plain
                         // article as a single main line.
-                        await getQueryProductoCarrito(a);
+                        return await getQueryProductoCarrito(a);
                     }
 
 
                 }
                 else
                 {
-                    await getQueryProductoCarrito(a);
+                    return await getQueryProductoCarrito(a);
                 }
             }
             catch (Exception e)
             {
                 await Application.Current.MainPage.DisplayAlert("Info", e.Message + "----" + e.StackTrace, "Vale");
+                return false;
             }
+            return true;
         }
 
         /// <summary>
         /// Adds one main line (isRef) for the article, priced Precio * Cantidad. The unit flags are
-        /// taken from the requested article aux, not from the response.
+        /// taken from the requested article aux, not from the response. Returns whether it was added.
         /// </summary>
-        public async static Task getQueryProductoCarrito(Articulos aux)
+        public async static Task<bool> getQueryProductoCarrito(Articulos aux)
         {
             try
             {
@@ -884,6 +922,7 @@ namespace ShoppingApp.ViewModels
                     }
 
                     CarritoLista.carro.Add(query);
+                    return true;
 
 
 
@@ -903,6 +942,7 @@ namespace ShoppingApp.ViewModels
             {
                 await Application.Current.MainPage.DisplayAlert("Info", "Error en la carga de los articulos", "Vale");
             }
+            return false;
         }
 
 

@@ -295,14 +295,6 @@ namespace ShoppingApp.ViewModels
                                       && Carrito.formato == id.formato && Carrito.isNotRef == false).FirstOrDefault();
                     Articulos query1 = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo
                                       && Carrito.isNotRef == true).FirstOrDefault();
-                    // When a reference line points back to this article and has the same Articulo
-                    // as the main line, its Cant is folded into the main line in place, before any
-                    // duplicate check. For example, main Cant 4 plus reference Cant 2 leaves the
-                    // main line at 6.
-                    if (query1 != null && query != null && query.Articulo == query1.Articulo)
-                    {
-                        query.Cant = query.Cant + query1.Cant;
-                    }
                     // Nothing is added unless Cantidad or Cajas is nonzero. This path only
                     // re-enables the list and leaves id.Cant as it is.
                     if (cant != 0 || id.Cajas != 0)
@@ -338,32 +330,23 @@ namespace ShoppingApp.ViewModels
                                             //Usado para controlar los disablebuttons en la pestaña carrito
                                             Articulos aux = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo
                                                                                 && Carrito.formato == id.formato && Carrito.isNotRef == false).FirstOrDefault();
-                                            Articulos aux2 = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo
-                                                                                && Carrito.isNotRef == true).FirstOrDefault();
-                                            // aux matches the same filter as query and aux2 the
-                                            // same as query1, so these are the lines found
-                                            // earlier, including any Cant merged into aux. aux2 is
-                                            // included only when a reference line exists.
+                                            var aux2 = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo
+                                                                                && Carrito.isNotRef == true).ToList();
+                                            // aux matches the same filter as query, and aux2 holds
+                                            // every line that query1 is the first of.
                                             ObservableCollection<Articulos> colRef = new ObservableCollection<Articulos>();
                                             colRef.Add(aux);
-                                            if (aux2 != null)
+                                            foreach (Articulos referencia in aux2)
                                             {
-                                                colRef.Add(aux2);
+                                                colRef.Add(referencia);
                                             }
                                             //Eliminamos la linea del array, es necesario recorrer todos los items y posteriormente borrarlo en un foreach,
                                             //la eliminación directa con RemoveAt(index) no es posible en estos momentos.
                                             foreach (Articulos art in colRef)
                                             {
                                                 CarritoLista.carro.Remove(art);
-                                                //Restamos el precio si no es un produc referencia
-                                                if (!art.isNotRef)
-                                                {
-                                                    // Only non-reference lines take Cant × Precio off
-                                                    // Total. With the merged Cant 6 at Precio 2.5, 15 is
-                                                    // removed. Reference lines are dropped from the cart
-                                                    // without changing Total here.
-                                                    restarprecio = restarprecio + (double)(art.Cant * art.Precio);
-                                                }
+                                                //Restamos el precio total de cada linea, referencias incluidas
+                                                restarprecio = restarprecio + (double)art.PrecioTotal;
                                             }
                                             //Restamos el precio calculado al Total de precio del CarritoLista.cs
 
@@ -371,10 +354,28 @@ namespace ShoppingApp.ViewModels
 
                                             // The replacement lines are rebuilt from the server
                                             // with current prices. The old lines are already gone,
-                                            // so if the request throws, nothing is re-added.
-                                            await getArticuloCarritoQuery(id);
+                                            // so if nothing is re-added they are put back.
+                                            bool anadido = await getArticuloCarritoQuery(id);
+                                            if (!anadido)
+                                            {
+                                                // Nothing was added (the helper has shown why): the old lines and their amount go back.
+                                                foreach (Articulos linea in colRef)
+                                                {
+                                                    CarritoLista.carro.Add(linea);
+                                                }
+                                                CarritoLista.Total += restarprecio;
+                                            }
                                             id.Cant = 0;
-                                            await Application.Current.MainPage.DisplayAlert("Info", "El articulo se ha sobrescrito correctamente", "Vale");
+                                            if (anadido)
+                                            {
+                                                // Only here, once replaced, does the old main line take the Cant of a reference
+                                                // line of the same article, so a tap that replaces nothing leaves the cart as it is.
+                                                if (query1 != null && query != null && query.Articulo == query1.Articulo)
+                                                {
+                                                    query.Cant = query.Cant + query1.Cant;
+                                                }
+                                                await Application.Current.MainPage.DisplayAlert("Info", "El articulo se ha sobrescrito correctamente", "Vale");
+                                            }
                                             cantCarrito = CarritoLista.carro.Count().ToString();
                                             OnPropertyChanged("cantCarrito");
                                             ListViewCatalogo.IsEnabled = true;
@@ -398,32 +399,47 @@ namespace ShoppingApp.ViewModels
                                         //Usado para controlar los disablebuttons en la pestaña carrito
                                         Articulos aux = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo
                                                                             && Carrito.formato == id.formato && Carrito.isNotRef == false).FirstOrDefault();
-                                        Articulos aux2 = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo
-                                                                            && Carrito.isNotRef == true).FirstOrDefault();
+                                        var aux2 = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo
+                                                                            && Carrito.isNotRef == true).ToList();
                                         ObservableCollection<Articulos> colRef = new ObservableCollection<Articulos>();
                                         colRef.Add(aux);
-                                        if (aux2 != null)
+                                        foreach (Articulos referencia in aux2)
                                         {
-                                            colRef.Add(aux2);
+                                            colRef.Add(referencia);
                                         }
                                         //Eliminamos la linea del array, es necesario recorrer todos los items y posteriormente borrarlo en un foreach,
                                         //la eliminación directa con RemoveAt(index) no es posible en estos momentos.
                                         foreach (Articulos art in colRef)
                                         {
                                             CarritoLista.carro.Remove(art);
-                                            //Restamos el precio si no es un produc referencia
-                                            if (!art.isNotRef)
-                                            {
-                                                restarprecio = restarprecio + (double)(art.Cant * art.Precio);
-                                            }
+                                            //Restamos el precio total de cada linea, referencias incluidas
+                                            restarprecio = restarprecio + (double)art.PrecioTotal;
                                         }
                                         //Restamos el precio calculado al Total de precio del CarritoLista.cs
 
                                         CarritoLista.Total -= restarprecio;
 
-                                        await getArticuloCarritoQuery(id);
+                                        bool anadido = await getArticuloCarritoQuery(id);
+                                        if (!anadido)
+                                        {
+                                            // Nothing was added (the helper has shown why): the old lines and their amount go back.
+                                            foreach (Articulos linea in colRef)
+                                            {
+                                                CarritoLista.carro.Add(linea);
+                                            }
+                                            CarritoLista.Total += restarprecio;
+                                        }
                                         id.Cant = 0;
-                                        await Application.Current.MainPage.DisplayAlert("Info", "El articulo se ha sobrescrito correctamente", "Vale");
+                                        if (anadido)
+                                        {
+                                            // Only here, once replaced, does the old main line take the Cant of a reference
+                                            // line of the same article, so a tap that replaces nothing leaves the cart as it is.
+                                            if (query1 != null && query != null && query.Articulo == query1.Articulo)
+                                            {
+                                                query.Cant = query.Cant + query1.Cant;
+                                            }
+                                            await Application.Current.MainPage.DisplayAlert("Info", "El articulo se ha sobrescrito correctamente", "Vale");
+                                        }
                                         cantCarrito = CarritoLista.carro.Count().ToString();
                                         OnPropertyChanged("cantCarrito");
                                         ListViewCatalogo.IsEnabled = true;
@@ -469,32 +485,47 @@ namespace ShoppingApp.ViewModels
                                         //Usado para controlar los disablebuttons en la pestaña carrito
                                         Articulos aux = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo
                                                                                 && Carrito.formato == id.formato && Carrito.isNotRef == false).FirstOrDefault();
-                                        Articulos aux2 = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo
-                                                                                && Carrito.isNotRef == true).FirstOrDefault();
+                                        var aux2 = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo
+                                                                                && Carrito.isNotRef == true).ToList();
                                         ObservableCollection<Articulos> colRef = new ObservableCollection<Articulos>();
                                         colRef.Add(aux);
-                                        if (aux2 != null)
+                                        foreach (Articulos referencia in aux2)
                                         {
-                                            colRef.Add(aux2);
+                                            colRef.Add(referencia);
                                         }
                                         //Eliminamos la linea del array, es necesario recorrer todos los items y posteriormente borrarlo en un foreach,
                                         //la eliminación directa con RemoveAt(index) no es posible en estos momentos.
                                         foreach (Articulos art in colRef)
                                         {
                                             CarritoLista.carro.Remove(art);
-                                            //Restamos el precio si no es un produc referencia
-                                            if (!art.isNotRef)
-                                            {
-                                                restarprecio = restarprecio + (double)(art.Cant * art.Precio);
-                                            }
+                                            //Restamos el precio total de cada linea, referencias incluidas
+                                            restarprecio = restarprecio + (double)art.PrecioTotal;
                                         }
                                         //Restamos el precio calculado al Total de precio del CarritoLista.cs
 
                                         CarritoLista.Total -= restarprecio;
 
-                                        await getArticuloCarritoQuery(id);
+                                        bool anadido = await getArticuloCarritoQuery(id);
+                                        if (!anadido)
+                                        {
+                                            // Nothing was added (the helper has shown why): the old lines and their amount go back.
+                                            foreach (Articulos linea in colRef)
+                                            {
+                                                CarritoLista.carro.Add(linea);
+                                            }
+                                            CarritoLista.Total += restarprecio;
+                                        }
                                         id.Cant = 0;
-                                        await Application.Current.MainPage.DisplayAlert("Info", "El articulo se ha sobrescrito correctamente", "Vale");
+                                        if (anadido)
+                                        {
+                                            // Only here, once replaced, does the old main line take the Cant of a reference
+                                            // line of the same article, so a tap that replaces nothing leaves the cart as it is.
+                                            if (query1 != null && query != null && query.Articulo == query1.Articulo)
+                                            {
+                                                query.Cant = query.Cant + query1.Cant;
+                                            }
+                                            await Application.Current.MainPage.DisplayAlert("Info", "El articulo se ha sobrescrito correctamente", "Vale");
+                                        }
                                         cantCarrito = CarritoLista.carro.Count().ToString();
                                         OnPropertyChanged("cantCarrito");
                                         ListViewCatalogo.IsEnabled = true;
@@ -515,9 +546,12 @@ namespace ShoppingApp.ViewModels
                             //Script backend y añade al carro
                             Device.BeginInvokeOnMainThread(async () =>
                             {
-                                await getArticuloCarritoQuery(id);
+                                bool anadido = await getArticuloCarritoQuery(id);
                                 id.Cant = 0;
-                                await Application.Current.MainPage.DisplayAlert("Info", "El articulo se ha añadido correctamente", "Vale");
+                                if (anadido)
+                                {
+                                    await Application.Current.MainPage.DisplayAlert("Info", "El articulo se ha añadido correctamente", "Vale");
+                                }
                                 cantCarrito = CarritoLista.carro.Count().ToString();
                                 OnPropertyChanged("cantCarrito");
                                 ListViewCatalogo.IsEnabled = true;
@@ -535,8 +569,8 @@ namespace ShoppingApp.ViewModels
         /// Función que trata las propiedades al respecto del producto y lo añade a una colección
         /// </summary>
         /// <param name="a">Objeto Articulo</param>
-        /// <returns>void</returns>
-        public static async Task getArticuloCarritoQuery(Articulos a)
+        /// <returns>Whether the lines were added</returns>
+        public static async Task<bool> getArticuloCarritoQuery(Articulos a)
         {
             int cont = 0;
             try
@@ -681,13 +715,13 @@ namespace ShoppingApp.ViewModels
                     {
                         // An empty response falls back to the plain article lookup, which adds one
                         // main line.
-                        await getQueryProductoCarrito(a);
+                        return await getQueryProductoCarrito(a);
                     }
                 }
                 else
                 {
                     // A non-success status takes the same fallback.
-                    await getQueryProductoCarrito(a);
+                    return await getQueryProductoCarrito(a);
                 }
             }
             catch (Exception exeption)
@@ -695,14 +729,16 @@ namespace ShoppingApp.ViewModels
                 // Any other failure shows the message and stack trace and adds nothing further.
                 // Lines already added before the failure stay in the cart and in Total.
                 await Application.Current.MainPage.DisplayAlert("Info", exeption.Message + "----" + exeption.StackTrace, "Vale");
+                return false;
             }
+            return true;
         }
         /// <summary>
         /// Función que ejecuta la API del SqlServer ArticuloController( me retorna un producto en json)
         /// </summary>
         /// <param name="aux">Producto que se añade al carrito</param>
-        /// <returns>Void</returns>
-        public static async Task getQueryProductoCarrito(Articulos aux)
+        /// <returns>Whether the line was added</returns>
+        public static async Task<bool> getQueryProductoCarrito(Articulos aux)
         {
             try
             {
@@ -774,6 +810,7 @@ namespace ShoppingApp.ViewModels
                     }
                     //Añadimos el objeto al observable colection para la carga en la ventana carro
                     CarritoLista.carro.Add(query);
+                    return true;
                 }
                 else
                 {
@@ -786,6 +823,7 @@ namespace ShoppingApp.ViewModels
             {
                 await Application.Current.MainPage.DisplayAlert("Info", "Error en la carga de los articulos", "Vale");
             }
+            return false;
         }
         //Ir a la página carro
         private void irCarro()

@@ -495,16 +495,6 @@ namespace ShoppingApp.ViewModels
                 // reference line that points to this article through ArticuloReferencia.
                 Articulos query1 = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).FirstOrDefault();
 
-                if (query1 != null && query != null)
-                {
-                    // When both exist with the same article code, the reference line's Cant is
-                    // added into the main line's Cant before any of the checks below run.
-                    if (query.Articulo == query1.Articulo)
-                    {
-                        query.Cant = query.Cant + query1.Cant;
-                    }
-                }
-
                 // With no quantity and no boxes nothing is added; the list is only enabled again.
                 if (cant == 0 && id.Cajas == 0)
                 {
@@ -523,31 +513,45 @@ namespace ShoppingApp.ViewModels
                             if (restart)
                             {
                                 Articulos articulo1 = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == id.formato && Carrito.isNotRef == false).FirstOrDefault();
-                                Articulos articulo2 = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).FirstOrDefault();
+                                var articulo2 = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).ToList();
                                 ObservableCollection<Articulos> articulo3 = new ObservableCollection<Articulos>();
                                 articulo3.Add(articulo1);
-                                if (articulo2 != null)
+                                foreach (Articulos referencia in articulo2)
                                 {
-                                    articulo3.Add(articulo2);
+                                    articulo3.Add(referencia);
                                 }
-                                // Both the main line and its reference line leave the cart, but
-                                // only the main line's Cant × Precio comes off the total, e.g. 3 ×
-                                // 2.50 = 7.50.
+                                // The main line and its reference lines leave the cart, and each
+                                // takes off the PrecioTotal it added to the total.
                                 foreach (var item in articulo3)
                                 {
                                     CarritoLista.carro.Remove(item);
-                                    if (!item.isNotRef)
-                                    {
-                                        restarprecio = restarprecio + (double)(item.Cant * item.Precio);
-                                    }
+                                    restarprecio = restarprecio + (double)item.PrecioTotal;
                                 }
                                 CarritoLista.Total = CarritoLista.Total - restarprecio;
 
                                 // The entry is then fetched and added again, which puts its own
                                 // price back on the total.
-                                await getArticuloCarritoQuery(id);
+                                bool anadido = await getArticuloCarritoQuery(id);
+                                if (!anadido)
+                                {
+                                    // Nothing was added (the helper has shown why): the old lines and their amount go back.
+                                    foreach (Articulos linea in articulo3)
+                                    {
+                                        CarritoLista.carro.Add(linea);
+                                    }
+                                    CarritoLista.Total += restarprecio;
+                                }
                                 id.Cant = 0;
-                                await Application.Current.MainPage.DisplayAlert("Info", "El articulo se ha sobrescrito correctamente", "Vale");
+                                if (anadido)
+                                {
+                                    // Only here, once replaced, does the old main line take the Cant of a reference
+                                    // line of the same article, so a tap that replaces nothing leaves the cart as it is.
+                                    if (query1 != null && query != null && query.Articulo == query1.Articulo)
+                                    {
+                                        query.Cant = query.Cant + query1.Cant;
+                                    }
+                                    await Application.Current.MainPage.DisplayAlert("Info", "El articulo se ha sobrescrito correctamente", "Vale");
+                                }
                                 cantCarrito = CarritoLista.carro.Count().ToString();
                                 OnPropertyChanged("cantCarrito");
                                 FavoritosViewModel.ListViewFavoritos.IsEnabled = true;
@@ -568,26 +572,41 @@ namespace ShoppingApp.ViewModels
                             if (restart)
                             {
                                 Articulos articulo1 = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == id.formato && Carrito.isNotRef == false).FirstOrDefault();
-                                Articulos articulo2 = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).FirstOrDefault();
+                                var articulo2 = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).ToList();
                                 ObservableCollection<Articulos> articulo3 = new ObservableCollection<Articulos>();
                                 articulo3.Add(articulo1);
-                                if (articulo2 != null)
+                                foreach (Articulos referencia in articulo2)
                                 {
-                                    articulo3.Add(articulo2);
+                                    articulo3.Add(referencia);
                                 }
                                 foreach (var item in articulo3)
                                 {
                                     CarritoLista.carro.Remove(item);
-                                    if (!item.isNotRef)
-                                    {
-                                        restarprecio = restarprecio + (double)(item.Cant * item.Precio);
-                                    }
+                                    restarprecio = restarprecio + (double)item.PrecioTotal;
                                 }
                                 CarritoLista.Total = CarritoLista.Total - restarprecio;
 
-                                await getArticuloCarritoQuery(id);
+                                bool anadido = await getArticuloCarritoQuery(id);
+                                if (!anadido)
+                                {
+                                    // Nothing was added (the helper has shown why): the old lines and their amount go back.
+                                    foreach (Articulos linea in articulo3)
+                                    {
+                                        CarritoLista.carro.Add(linea);
+                                    }
+                                    CarritoLista.Total += restarprecio;
+                                }
                                 id.Cant = 0;
-                                await Application.Current.MainPage.DisplayAlert("Info", "El articulo se ha sobrescrito correctamente", "Vale");
+                                if (anadido)
+                                {
+                                    // Only here, once replaced, does the old main line take the Cant of a reference
+                                    // line of the same article, so a tap that replaces nothing leaves the cart as it is.
+                                    if (query1 != null && query != null && query.Articulo == query1.Articulo)
+                                    {
+                                        query.Cant = query.Cant + query1.Cant;
+                                    }
+                                    await Application.Current.MainPage.DisplayAlert("Info", "El articulo se ha sobrescrito correctamente", "Vale");
+                                }
                                 cantCarrito = CarritoLista.carro.Count().ToString();
                                 OnPropertyChanged("cantCarrito");
                                 FavoritosViewModel.ListViewFavoritos.IsEnabled = true;
@@ -622,26 +641,41 @@ namespace ShoppingApp.ViewModels
                             if (restart)
                             {
                                 Articulos articulo1 = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == id.formato && Carrito.isNotRef == false).FirstOrDefault();
-                                Articulos articulo2 = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).FirstOrDefault();
+                                var articulo2 = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).ToList();
                                 ObservableCollection<Articulos> articulo3 = new ObservableCollection<Articulos>();
                                 articulo3.Add(articulo1);
-                                if (articulo2 != null)
+                                foreach (Articulos referencia in articulo2)
                                 {
-                                    articulo3.Add(articulo2);
+                                    articulo3.Add(referencia);
                                 }
                                 foreach (var item in articulo3)
                                 {
                                     CarritoLista.carro.Remove(item);
-                                    if (!item.isNotRef)
-                                    {
-                                        restarprecio = restarprecio + (double)(item.Cant * item.Precio);
-                                    }
+                                    restarprecio = restarprecio + (double)item.PrecioTotal;
                                 }
                                 CarritoLista.Total = CarritoLista.Total - restarprecio;
 
-                                await getArticuloCarritoQuery(id);
+                                bool anadido = await getArticuloCarritoQuery(id);
+                                if (!anadido)
+                                {
+                                    // Nothing was added (the helper has shown why): the old lines and their amount go back.
+                                    foreach (Articulos linea in articulo3)
+                                    {
+                                        CarritoLista.carro.Add(linea);
+                                    }
+                                    CarritoLista.Total += restarprecio;
+                                }
                                 id.Cant = 0;
-                                await Application.Current.MainPage.DisplayAlert("Info", "El articulo se ha sobrescrito correctamente", "Vale");
+                                if (anadido)
+                                {
+                                    // Only here, once replaced, does the old main line take the Cant of a reference
+                                    // line of the same article, so a tap that replaces nothing leaves the cart as it is.
+                                    if (query1 != null && query != null && query.Articulo == query1.Articulo)
+                                    {
+                                        query.Cant = query.Cant + query1.Cant;
+                                    }
+                                    await Application.Current.MainPage.DisplayAlert("Info", "El articulo se ha sobrescrito correctamente", "Vale");
+                                }
                                 cantCarrito = CarritoLista.carro.Count().ToString();
                                 OnPropertyChanged("cantCarrito");
                                 FavoritosViewModel.ListViewFavoritos.IsEnabled = true;
@@ -673,10 +707,13 @@ namespace ShoppingApp.ViewModels
                     // until the add and its alert have completed.
                     Device.BeginInvokeOnMainThread(async () =>
                     {
-                        await getArticuloCarritoQuery(id);
+                        bool anadido = await getArticuloCarritoQuery(id);
                         id.Cant = 0;
 
-                        await Application.Current.MainPage.DisplayAlert("Info", "El articulo se ha añadido correctamente", "Vale");
+                        if (anadido)
+                        {
+                            await Application.Current.MainPage.DisplayAlert("Info", "El articulo se ha añadido correctamente", "Vale");
+                        }
                         cantCarrito = CarritoLista.carro.Count().ToString();
                         OnPropertyChanged("cantCarrito");
                         FavoritosViewModel.ListViewFavoritos.IsEnabled = true;
@@ -689,8 +726,8 @@ namespace ShoppingApp.ViewModels
         /// Función que busca en la API el artículo seleccionado para añadirlo al carrito
         /// </summary>
         /// <param name="a"></param>
-        /// <returns></returns>
-        public static async Task getArticuloCarritoQuery(Articulos a)
+        /// <returns>Si se ha añadido</returns>
+        public static async Task<bool> getArticuloCarritoQuery(Articulos a)
         {
             int cont = 0;
             try
@@ -712,7 +749,7 @@ namespace ShoppingApp.ViewModels
                     // plain article through getQueryProductoCarrito.
                     if (query.Count() == 0)
                     {
-                        await getQueryProductoCarrito(a);
+                        return await getQueryProductoCarrito(a);
                     }
                     else
                     {
@@ -831,15 +868,16 @@ namespace ShoppingApp.ViewModels
                 }
                 else
                 {
-                    await getQueryProductoCarrito(a);
+                    return await getQueryProductoCarrito(a);
                 }
 
             }
             catch (Exception e)
             {
                 await Application.Current.MainPage.DisplayAlert("Info", e.Message + "----" + e.StackTrace, "Vale");
+                return false;
             }
-
+            return true;
         }
 
         /// <summary>
@@ -847,8 +885,8 @@ namespace ShoppingApp.ViewModels
         /// En caso de no recibir nigun dato salta un mensaje de error.
         /// </summary>
         /// <param name="aux"></param>
-        /// <returns></returns>
-        public static async Task getQueryProductoCarrito(Articulos aux)
+        /// <returns>Si se ha añadido</returns>
+        public static async Task<bool> getQueryProductoCarrito(Articulos aux)
         {
             try
             {
@@ -918,6 +956,7 @@ namespace ShoppingApp.ViewModels
                     }
 
                     CarritoLista.carro.Add(listaArticulos);
+                    return true;
                 }
                 else
                 {
@@ -933,6 +972,7 @@ namespace ShoppingApp.ViewModels
             {
                 await Application.Current.MainPage.DisplayAlert("Info", "Error en la carga de los articulos", "Vale");
             }
+            return false;
         }
 
         /// <summary>

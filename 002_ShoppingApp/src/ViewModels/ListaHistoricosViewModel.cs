@@ -133,16 +133,6 @@ namespace ShoppingApp.ViewModels
                 var query = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == id.formato && !Carrito.isNotRef).FirstOrDefault();
                 var query1 = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef).FirstOrDefault();
 
-                if (query1 != null && query != null)
-                {
-                    // The quantities are merged only when the offer line carries the same article
-                    // id as the main line.
-                    if (query.Articulo == query1.Articulo)
-                    {
-                        query.Cant = query.Cant + query1.Cant;
-                    }
-                }
-
                 async Task reemplazarArticulo()
                 {
                     bool result = await Application.Current.MainPage.DisplayAlert("Articulo duplicado", "Desea reemplazar el valor nuevo por el anterior?", "Si", "No");
@@ -151,25 +141,31 @@ namespace ShoppingApp.ViewModels
                         // The lines are looked up again after the dialog's await, so the removed
                         // lines are the ones in the cart when the user confirms.
                         var @if = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == id.formato && !Carrito.isNotRef).FirstOrDefault();
-                        var @in = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef).FirstOrDefault();
+                        var @in = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef).ToList();
 
                         var a12 = new ObservableCollection<Articulos> { @if };
 
-                        if (@in != null) a12.Add(@in);
+                        foreach (Articulos referencia in @in) a12.Add(referencia);
 
                         foreach (Articulos el in a12)
                         {
                             CarritoLista.carro.Remove(el);
-                            // Only lines with isNotRef false take their Cant × Precio off
-                            // CarritoLista.Total. For example, Cant 4 at 2.50 subtracts 10.
-                            if (!el.isNotRef)
-                            {
-                                restarprecio = restarprecio + (double)(el.Cant * el.Precio);
-                            }
+                            // Each line, offer lines too, takes the PrecioTotal it added off
+                            // CarritoLista.Total.
+                            restarprecio = restarprecio + (double)el.PrecioTotal;
                         }
                         CarritoLista.Total -= restarprecio;
 
-                        await getArticuloCarritoQuery(id);
+                        bool anadido = await getArticuloCarritoQuery(id);
+                        if (!anadido)
+                        {
+                            // Nothing was added (the helper has shown why): the old lines and their amount go back.
+                            foreach (Articulos linea in a12)
+                            {
+                                CarritoLista.carro.Add(linea);
+                            }
+                            CarritoLista.Total += restarprecio;
+                        }
                         // The history lines are relabelled, and their tap commands rebound, after
                         // the cart changes.
                         cargarList();
@@ -178,7 +174,16 @@ namespace ShoppingApp.ViewModels
                         // quantity.
                         id.Cant = 0;
 
-                        await Application.Current.MainPage.DisplayAlert("Info", "El articulo se ha sobrescrito correctamente", "Vale");
+                        if (anadido)
+                        {
+                            // Only here, once replaced, does the old main line take the Cant of an offer
+                            // line of the same article, so a tap that replaces nothing leaves the cart as it is.
+                            if (query1 != null && query != null && query.Articulo == query1.Articulo)
+                            {
+                                query.Cant = query.Cant + query1.Cant;
+                            }
+                            await Application.Current.MainPage.DisplayAlert("Info", "El articulo se ha sobrescrito correctamente", "Vale");
+                        }
                     }
                     else
                     {
@@ -246,9 +251,10 @@ namespace ShoppingApp.ViewModels
 
         /// <summary>
         /// Asks the offer endpoint for the article and its offer or pack lines. Falls back to the
-        /// plain article endpoint when the call fails or returns an empty list.
+        /// plain article endpoint when the call fails or returns an empty list. Returns whether the
+        /// lines were added.
         /// </summary>
-        public static async Task getArticuloCarritoQuery(ArticuloHistorico a)
+        public static async Task<bool> getArticuloCarritoQuery(ArticuloHistorico a)
         {
             int cont = 0;
 
@@ -380,25 +386,27 @@ namespace ShoppingApp.ViewModels
                     else
                     {
                         // An empty offer list falls back to the plain article lookup.
-                        await getQueryProductoCarrito(a);
+                        return await getQueryProductoCarrito(a);
                     }
                 }
                 else
                 {
-                    await getQueryProductoCarrito(a);
+                    return await getQueryProductoCarrito(a);
                 }
             }
             catch (Exception ex)
             {
                 await Application.Current.MainPage.DisplayAlert("Info", ex.Message + "----" + ex.StackTrace , "Vale");
+                return false;
             }
+            return true;
         }
 
         /// <summary>
         /// Adds the article as a single main line with no offer lines. The total is Precio ×
-        /// aux.Cantidad.
+        /// aux.Cantidad. Returns whether it was added.
         /// </summary>
-        public static async Task getQueryProductoCarrito(ArticuloHistorico aux)
+        public static async Task<bool> getQueryProductoCarrito(ArticuloHistorico aux)
         {
             try
             {
@@ -465,6 +473,7 @@ namespace ShoppingApp.ViewModels
                     else query.Cajas = aux.Cajas;
 
                     CarritoLista.carro.Add(query);
+                    return true;
 
                 }
                 else await Application.Current.MainPage.DisplayAlert("Info", "Error en la carga de los articulos", "Vale");
@@ -478,6 +487,7 @@ namespace ShoppingApp.ViewModels
                 // Any other failure shows a generic load error. No line is added in that case.
                 await Application.Current.MainPage.DisplayAlert("Info", "Error en la carga de los articulos", "Vale");
             }
+            return false;
         }
 
 

@@ -494,14 +494,6 @@ namespace ShoppingApp.ViewModels
 
                 //Saber si hay referencia
                 Articulos query1 = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).FirstOrDefault();
-                // The reference line is the one whose ArticuloReferencia is this article. When it
-                // carries the same article code as the main line, its quantity is folded into the
-                // main line's Cant. This changes the cart line itself, before any duplicate check.
-                if (query1 != null && query != null && query.Articulo == query1.Articulo)
-                {
-                    //Sumar cantidad a la referencia
-                    query.Cant = query.Cant + query1.Cant;
-                }
 
                 // With neither units nor boxes entered there is nothing to add, so the list is
                 // only re-enabled.
@@ -523,34 +515,48 @@ namespace ShoppingApp.ViewModels
                                 {
                                     //Sobreescribir artiulo
                                     var query1Sobre = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == id.formato && Carrito.isNotRef == false).FirstOrDefault();
-                                    var queryRefSobre = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).FirstOrDefault();
+                                    var queryRefSobre = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).ToList();
                                     ObservableCollection<Articulos> items = new ObservableCollection<Articulos>();
                                     items.Add(query1Sobre);
-                                    if (queryRefSobre != null)
+                                    foreach (Articulos referencia in queryRefSobre)
                                     {
-                                        items.Add(queryRefSobre);
+                                        items.Add(referencia);
                                     }
-                                    // Only the main line's Cant × Precio is taken off the total,
-                                    // and a removed reference line adds nothing here. For example
-                                    // Cant 3 at 2.50 subtracts 7.50 before getArticuloCarritoQuery
-                                    // adds the new line's amount back.
+                                    // Every removed line, reference lines too, takes off the
+                                    // PrecioTotal it added, before getArticuloCarritoQuery adds
+                                    // the new lines' amount back.
                                     foreach (var item in items)
                                     {
                                         CarritoLista.carro.Remove(item);
-                                        if (item.isNotRef == false)
-                                        {
-                                            restarprecio = restarprecio + ((double)item.Cant * (double)item.Precio);
-                                        }
+                                        restarprecio = restarprecio + (double)item.PrecioTotal;
                                     }
 
                                     CarritoLista.Total -= restarprecio;
 
-                                    await getArticuloCarritoQuery(id);
+                                    bool anadido = await getArticuloCarritoQuery(id);
+                                    if (!anadido)
+                                    {
+                                        // Nothing was added (the helper has shown why): the old lines and their amount go back.
+                                        foreach (Articulos linea in items)
+                                        {
+                                            CarritoLista.carro.Add(linea);
+                                        }
+                                        CarritoLista.Total += restarprecio;
+                                    }
 
                                     id.Cant = 0;
                                     // The editor is cleared and the badge count refreshed only
                                     // after the new line has been added.
-                                    await Application.Current.MainPage.DisplayAlert("Info", "El articulo se ha sobrescrito correctamente", "Vale");
+                                    if (anadido)
+                                    {
+                                        // Only here, once replaced, does the old main line take the Cant of a reference
+                                        // line of the same article, so a tap that replaces nothing leaves the cart as it is.
+                                        if (query1 != null && query != null && query.Articulo == query1.Articulo)
+                                        {
+                                            query.Cant = query.Cant + query1.Cant;
+                                        }
+                                        await Application.Current.MainPage.DisplayAlert("Info", "El articulo se ha sobrescrito correctamente", "Vale");
+                                    }
                                     cantCarrito = CarritoLista.carro.Count().ToString();
                                     OnPropertyChanged("cantCarrito");
                                     ListViewOfertas.IsEnabled = true;
@@ -571,28 +577,43 @@ namespace ShoppingApp.ViewModels
                                 {
                                     //Sobreescribir artiulo
                                     var query1Sobre = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == id.formato && Carrito.isNotRef == false).FirstOrDefault();
-                                    var queryRefSobre = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).FirstOrDefault();
+                                    var queryRefSobre = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).ToList();
                                     ObservableCollection<Articulos> items = new ObservableCollection<Articulos>();
                                     items.Add(query1Sobre);
-                                    if (queryRefSobre != null)
+                                    foreach (Articulos referencia in queryRefSobre)
                                     {
-                                        items.Add(queryRefSobre);
+                                        items.Add(referencia);
                                     }
                                     foreach (var item in items)
                                     {
                                         CarritoLista.carro.Remove(item);
-                                        if (item.isNotRef == false)
-                                        {
-                                            restarprecio = restarprecio + ((double)item.Cant * (double)item.Precio);
-                                        }
+                                        restarprecio = restarprecio + (double)item.PrecioTotal;
                                     }
 
                                     CarritoLista.Total -= restarprecio;
 
-                                    await getArticuloCarritoQuery(id);
+                                    bool anadido = await getArticuloCarritoQuery(id);
+                                    if (!anadido)
+                                    {
+                                        // Nothing was added (the helper has shown why): the old lines and their amount go back.
+                                        foreach (Articulos linea in items)
+                                        {
+                                            CarritoLista.carro.Add(linea);
+                                        }
+                                        CarritoLista.Total += restarprecio;
+                                    }
 
                                     id.Cant = 0;
-                                    await Application.Current.MainPage.DisplayAlert("Info", "El articulo se ha sobrescrito correctamente", "Vale");
+                                    if (anadido)
+                                    {
+                                        // Only here, once replaced, does the old main line take the Cant of a reference
+                                        // line of the same article, so a tap that replaces nothing leaves the cart as it is.
+                                        if (query1 != null && query != null && query.Articulo == query1.Articulo)
+                                        {
+                                            query.Cant = query.Cant + query1.Cant;
+                                        }
+                                        await Application.Current.MainPage.DisplayAlert("Info", "El articulo se ha sobrescrito correctamente", "Vale");
+                                    }
                                     cantCarrito = CarritoLista.carro.Count().ToString();
                                     OnPropertyChanged("cantCarrito");
                                     ListViewOfertas.IsEnabled = true;
@@ -624,26 +645,41 @@ namespace ShoppingApp.ViewModels
                                 {
                                     //Sobreescribir artiulo
                                     var query1Sobre = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == id.formato && Carrito.isNotRef == false).FirstOrDefault();
-                                    var queryRefSobre = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).FirstOrDefault();
+                                    var queryRefSobre = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).ToList();
                                     ObservableCollection<Articulos> items = new ObservableCollection<Articulos>();
                                     items.Add(query1Sobre);
-                                    if (queryRefSobre != null)
+                                    foreach (Articulos referencia in queryRefSobre)
                                     {
-                                        items.Add(queryRefSobre);
+                                        items.Add(referencia);
                                     }
                                     foreach (var item in items)
                                     {
                                         CarritoLista.carro.Remove(item);
-                                        if (item.isNotRef == false)
-                                        {
-                                            restarprecio = restarprecio + ((double)item.Cant * (double)item.Precio);
-                                        }
+                                        restarprecio = restarprecio + (double)item.PrecioTotal;
                                     }
                                     CarritoLista.Total -= restarprecio;
 
-                                    await getArticuloCarritoQuery(id);
+                                    bool anadido = await getArticuloCarritoQuery(id);
+                                    if (!anadido)
+                                    {
+                                        // Nothing was added (the helper has shown why): the old lines and their amount go back.
+                                        foreach (Articulos linea in items)
+                                        {
+                                            CarritoLista.carro.Add(linea);
+                                        }
+                                        CarritoLista.Total += restarprecio;
+                                    }
                                     id.Cant = 0;
-                                    await Application.Current.MainPage.DisplayAlert("Info", "El articulo se ha sobrescrito correctamente", "Vale");
+                                    if (anadido)
+                                    {
+                                        // Only here, once replaced, does the old main line take the Cant of a reference
+                                        // line of the same article, so a tap that replaces nothing leaves the cart as it is.
+                                        if (query1 != null && query != null && query.Articulo == query1.Articulo)
+                                        {
+                                            query.Cant = query.Cant + query1.Cant;
+                                        }
+                                        await Application.Current.MainPage.DisplayAlert("Info", "El articulo se ha sobrescrito correctamente", "Vale");
+                                    }
                                     cantCarrito = CarritoLista.carro.Count().ToString();
                                     OnPropertyChanged("cantCarrito");
                                     ListViewOfertas.IsEnabled = true;
@@ -673,9 +709,12 @@ namespace ShoppingApp.ViewModels
                         // With no matching main line, the article is added as a new line.
                         Device.BeginInvokeOnMainThread(async () =>
                         {
-                            await getArticuloCarritoQuery(id);
+                            bool anadido = await getArticuloCarritoQuery(id);
                             id.Cant = 0;
-                            await Application.Current.MainPage.DisplayAlert("Info", "El articulo se ha añadido correctamente", "Vale");
+                            if (anadido)
+                            {
+                                await Application.Current.MainPage.DisplayAlert("Info", "El articulo se ha añadido correctamente", "Vale");
+                            }
                             cantCarrito = CarritoLista.carro.Count().ToString();
                             OnPropertyChanged("cantCarrito");
                             ListViewOfertas.IsEnabled = true;
@@ -687,8 +726,8 @@ namespace ShoppingApp.ViewModels
             });
         }
         
-        //Sacar información del articulo al carrito
-        public static async Task getArticuloCarritoQuery(Articulos a)
+        //Sacar información del articulo al carrito; dice si se ha añadido
+        public static async Task<bool> getArticuloCarritoQuery(Articulos a)
         {
             int cont = 0;
             try
@@ -828,7 +867,7 @@ namespace ShoppingApp.ViewModels
                     else
                     {
                         //Si la consulta da nula
-                        await getQueryProductoCarrito(a);
+                        return await getQueryProductoCarrito(a);
                     }
 
 
@@ -836,18 +875,20 @@ namespace ShoppingApp.ViewModels
                 else
                 {
                     //Si la consulta da nula
-                    await getQueryProductoCarrito(a);
+                    return await getQueryProductoCarrito(a);
                 }
 
             }
             catch (Exception ex)
             {
                 await Application.Current.MainPage.DisplayAlert("Info", ex.Message + "----" + ex.StackTrace, "Vale");
+                return false;
             }
+            return true;
         }
 
-        //Query si no hay oferta
-        public static async Task getQueryProductoCarrito(Articulos aux)
+        //Query si no hay oferta; dice si se ha añadido
+        public static async Task<bool> getQueryProductoCarrito(Articulos aux)
         {
             try
             {
@@ -911,6 +952,7 @@ namespace ShoppingApp.ViewModels
                         objArt.Cant = aux.Cant;
                     }
                     CarritoLista.carro.Add(objArt);
+                    return true;
                 }
                 else
                 {
@@ -925,6 +967,7 @@ namespace ShoppingApp.ViewModels
             {
                 await Application.Current.MainPage.DisplayAlert("Info", "Error en la carga de los articulos", "Vale");
             }
+            return false;
         }
 
         //Ir a carrito

@@ -323,17 +323,6 @@ namespace ShoppingApp.ViewModels
             {
                     var query = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == id.formato && !Carrito.isNotRef).FirstOrDefault();
                     var query1 = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef).FirstOrDefault();
-                    // When a reference line and a linked line both exist for this article, and the
-                    // linked line has the same article id, its quantity is folded into the
-                    // reference line.
-                    if (query1 != null && query != null)
-                    {
-                        if (query.Articulo == query1.Articulo)
-                        {
-                            query.Cant = query.Cant + query1.Cant;
-                        }
-                    }
-                    
                     // A line with neither units nor boxes adds nothing to the cart. It only
                     // re-enables the list.
                     if( cant!= 0 || id.Cajas != 0)
@@ -363,33 +352,45 @@ namespace ShoppingApp.ViewModels
                                             //Si answer recibe true significa que desea reemplazar el anterior articulo por el nuevo.
                                             //Para ello eliminamos el valor anterior y mantenemos el nuevo. Añadimos el precio al restarprecio para eliminarlo tambien del total del prod.
                                             var query2 = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == id.formato && !Carrito.isNotRef).FirstOrDefault();
-                                            var query3 = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef).FirstOrDefault();
+                                            var query3 = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef).ToList();
                                             ObservableCollection<Articulos> ax = new ObservableCollection<Articulos>();
                                             ax.Add(query2);
-                                            if (query3 != null) { ax.Add(query3); }
+                                            foreach (Articulos referencia in query3) { ax.Add(referencia); }
                                             foreach (var a in ax)
                                             {
-                                                // Both the reference line and its linked line leave
-                                                // the cart. Only the reference line's Cant × Precio
-                                                // is subtracted from the total, because the linked
-                                                // line is skipped by the isNotRef check. The cast
-                                                // throws if Cant or Precio is null.
+                                                // The reference line and all its linked lines leave
+                                                // the cart, each taking off the total the
+                                                // PrecioTotal it added.
                                                 CarritoLista.carro.Remove(a);
-                                                if (!(a.isNotRef))
-                                                {
-                                                    restarprecio += (double)(a.Cant * a.Precio);
-                                                    
-                                                }
+                                                restarprecio += (double)a.PrecioTotal;
                                             }
                                             CarritoLista.Total = CarritoLista.Total - restarprecio;
                                             // The article is fetched again and re-added, and this
                                             // adds its new price back to CarritoLista.Total. The
                                             // subtraction above must therefore come first, or the
                                             // old amount would stay counted.
-                                            await PedidoDetailPageViewModel.getArticuloCarritoQuery(id);
+                                            bool anadido = await PedidoDetailPageViewModel.getArticuloCarritoQuery(id);
+                                            if (!anadido)
+                                            {
+                                                // Nothing was added (the helper has shown why): the old lines and their amount go back.
+                                                foreach (Articulos linea in ax)
+                                                {
+                                                    CarritoLista.carro.Add(linea);
+                                                }
+                                                CarritoLista.Total += restarprecio;
+                                            }
                                             this.cargarLineas();
                                             id.Cant = 0;
-                                            await Application.Current.MainPage.DisplayAlert("Info", "El articulo se ha sobrescrito correctamente", "Vale");
+                                            if (anadido)
+                                            {
+                                                // Only here, once replaced, does the old reference line take the Cant of a linked
+                                                // line of the same article, so a tap that replaces nothing leaves the cart as it is.
+                                                if (query1 != null && query != null && query.Articulo == query1.Articulo)
+                                                {
+                                                    query.Cant = query.Cant + query1.Cant;
+                                                }
+                                                await Application.Current.MainPage.DisplayAlert("Info", "El articulo se ha sobrescrito correctamente", "Vale");
+                                            }
                                             this.cantCarrito = CarritoLista.carro.Count().ToString();
                                             OnPropertyChanged("cantCarrito");
                                         }
@@ -410,24 +411,38 @@ namespace ShoppingApp.ViewModels
                                         //Si answer recibe true significa que desea reemplazar el anterior articulo por el nuevo.
                                         //Para ello eliminamos el valor anterior y mantenemos el nuevo. Añadimos el precio al restarprecio para eliminarlo tambien del total del prod.
                                         var query2 = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == id.formato && !Carrito.isNotRef).FirstOrDefault();
-                                        var query3 = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef).FirstOrDefault();
+                                        var query3 = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef).ToList();
                                         ObservableCollection<Articulos> ax = new ObservableCollection<Articulos>();
                                         ax.Add(query2);
-                                        if (query3 != null) { ax.Add(query3); }
+                                        foreach (Articulos referencia in query3) { ax.Add(referencia); }
                                         foreach (var a in ax)
                                         {
                                             CarritoLista.carro.Remove(a);
-                                            if (!(a.isNotRef))
-                                            {
-                                                restarprecio += (double)(a.Cant * a.Precio);
-                                                
-                                            }
+                                            restarprecio += (double)a.PrecioTotal;
                                         }
                                         CarritoLista.Total = CarritoLista.Total - restarprecio;
-                                        await PedidoDetailPageViewModel.getArticuloCarritoQuery(id);
+                                        bool anadido = await PedidoDetailPageViewModel.getArticuloCarritoQuery(id);
+                                        if (!anadido)
+                                        {
+                                            // Nothing was added (the helper has shown why): the old lines and their amount go back.
+                                            foreach (Articulos linea in ax)
+                                            {
+                                                CarritoLista.carro.Add(linea);
+                                            }
+                                            CarritoLista.Total += restarprecio;
+                                        }
                                         this.cargarLineas();
                                         id.Cant = 0;
-                                        await Application.Current.MainPage.DisplayAlert("Info", "El articulo se ha sobrescrito correctamente", "Vale");
+                                        if (anadido)
+                                        {
+                                            // Only here, once replaced, does the old reference line take the Cant of a linked
+                                            // line of the same article, so a tap that replaces nothing leaves the cart as it is.
+                                            if (query1 != null && query != null && query.Articulo == query1.Articulo)
+                                            {
+                                                query.Cant = query.Cant + query1.Cant;
+                                            }
+                                            await Application.Current.MainPage.DisplayAlert("Info", "El articulo se ha sobrescrito correctamente", "Vale");
+                                        }
                                         this.cantCarrito = CarritoLista.carro.Count().ToString();
                                         OnPropertyChanged("cantCarrito");
                                     }
@@ -457,25 +472,39 @@ namespace ShoppingApp.ViewModels
                                         //Si answer recibe true significa que desea reemplazar el anterior articulo por el nuevo.
                                         //Para ello eliminamos el valor anterior y mantenemos el nuevo. Añadimos el precio al restarprecio para eliminarlo tambien del total del prod.
                                         var query2 = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == id.formato && !Carrito.isNotRef).FirstOrDefault();
-                                        var query3 = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef).FirstOrDefault();
+                                        var query3 = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef).ToList();
                                         ObservableCollection<Articulos> ax = new ObservableCollection<Articulos>();
                                         ax.Add(query2);
-                                        if (query3 != null) { ax.Add(query3); }
+                                        foreach (Articulos referencia in query3) { ax.Add(referencia); }
                                         foreach (var a in ax)
                                         {
                                             CarritoLista.carro.Remove(a);
-                                            if (!(a.isNotRef))
-                                            {
-                                                restarprecio += (double)(a.Cant * a.Precio);
-                                                
-                                            }
+                                            restarprecio += (double)a.PrecioTotal;
                                         }
                                         CarritoLista.Total = CarritoLista.Total - restarprecio;
 
-                                        await PedidoDetailPageViewModel.getArticuloCarritoQuery(id);
+                                        bool anadido = await PedidoDetailPageViewModel.getArticuloCarritoQuery(id);
+                                        if (!anadido)
+                                        {
+                                            // Nothing was added (the helper has shown why): the old lines and their amount go back.
+                                            foreach (Articulos linea in ax)
+                                            {
+                                                CarritoLista.carro.Add(linea);
+                                            }
+                                            CarritoLista.Total += restarprecio;
+                                        }
                                         this.cargarLineas();
                                         id.Cant = 0;
-                                        await Application.Current.MainPage.DisplayAlert("Info", "El articulo se ha sobrescrito correctamente", "Vale");
+                                        if (anadido)
+                                        {
+                                            // Only here, once replaced, does the old reference line take the Cant of a linked
+                                            // line of the same article, so a tap that replaces nothing leaves the cart as it is.
+                                            if (query1 != null && query != null && query.Articulo == query1.Articulo)
+                                            {
+                                                query.Cant = query.Cant + query1.Cant;
+                                            }
+                                            await Application.Current.MainPage.DisplayAlert("Info", "El articulo se ha sobrescrito correctamente", "Vale");
+                                        }
                                         this.cantCarrito = CarritoLista.carro.Count().ToString();
                                         OnPropertyChanged("cantCarrito");
                                     }
@@ -515,9 +544,10 @@ namespace ShoppingApp.ViewModels
 
         /// <summary>
         /// The offer endpoint is tried first. An empty result or a failed status falls back to the
-        /// plain article endpoint, so the article is still added, just without offer lines.
+        /// plain article endpoint, so the article is still added, just without offer lines. Returns
+        /// whether the lines were added.
         /// </summary>
-        public static async Task getArticuloCarritoQuery(Articulos a)
+        public static async Task<bool> getArticuloCarritoQuery(Articulos a)
         {
             int cont = 0;
             try
@@ -628,30 +658,31 @@ namespace ShoppingApp.ViewModels
                     else
                     {
                         /*En caso de que queryAux este vacio, lanzamos una llamada a getQueryProductoCarrito*/
-                        await PedidoDetailPageViewModel.getQueryProductoCarrito(a);
+                        return await PedidoDetailPageViewModel.getQueryProductoCarrito(a);
                     }
 
                 }
                 else
                 {
                     /*En caso de que responseMessage no sea SuccesStatus, lanzamos una llamada a getQueryProductoCarrito*/
-                    await PedidoDetailPageViewModel.getQueryProductoCarrito(a);
+                    return await PedidoDetailPageViewModel.getQueryProductoCarrito(a);
                   
                 }
             }
             catch (Exception e)
             {
                 await Application.Current.MainPage.DisplayAlert("Info", e.Message + "----" + e.StackTrace, "Vale");
+                return false;
             }
-
+            return true;
         }
 
         /// <summary>
         /// The order line's quantities are copied onto the fetched article. The catch blocks come
         /// before the Add call, so on any exception nothing reaches the cart. A null Precio or
-        /// Cantidad makes the casts throw before the total is touched.
+        /// Cantidad makes the casts throw before the total is touched. Returns whether it was added.
         /// </summary>
-        public static async Task getQueryProductoCarrito(Articulos aux)
+        public static async Task<bool> getQueryProductoCarrito(Articulos aux)
         {
             try
             {
@@ -704,6 +735,7 @@ namespace ShoppingApp.ViewModels
                         }
                     }
                     CarritoLista.carro.Add(query);
+                    return true;
                 }
                 else
                 {
@@ -718,7 +750,7 @@ namespace ShoppingApp.ViewModels
             {
                 await Application.Current.MainPage.DisplayAlert("Info", "Error en la carga de los articulos", "Vale");
             }
-
+            return false;
         }
         /// <summary>
         /// The navigation task is not awaited, so the command returns before the cart page is

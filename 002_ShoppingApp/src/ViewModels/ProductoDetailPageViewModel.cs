@@ -404,18 +404,6 @@ namespace ShoppingApp.ViewModels
                     Articulos query = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == id.formato && Carrito.isNotRef == false).FirstOrDefault();
                     Articulos query1 = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).FirstOrDefault();
 
-                    //Comprobar si el articulo es el primario o el oferta y seleccionar la cantidad correspondiente.
-                    if (query1 != null && query != null)
-                    {
-                        // When the offer is extra quantity of the same article, its Cant is folded
-                        // into the reference line's Cant. This runs before any prompt, so it stays
-                        // even if the user answers No.
-                        if (query.Articulo == query1.Articulo)
-                        {
-                            query.Cant = query.Cant + query1.Cant;
-                        }
-                    }
-
                     // With both Cantidad and Cajas at zero, nothing is added and no message is
                     // shown.
                     if (cant != 0 || (id.Cajas != 0))
@@ -433,25 +421,20 @@ namespace ShoppingApp.ViewModels
                                     if (response == true)
                                     {
                                         var ListOferta = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == id.formato && Carrito.isNotRef == false).FirstOrDefault();
-                                        var ListArt = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).FirstOrDefault();
+                                        var ListArt = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).ToList();
 
                                         ObservableCollection<Articulos> ListDelete = new ObservableCollection<Articulos> ();
 
                                         ListDelete.Add(ListOferta);
-                                        if(ListArt!=null)
-                                            ListDelete.Add(ListArt);
+                                        foreach (Articulos referencia in ListArt)
+                                            ListDelete.Add(referencia);
 
-                                        // Both the reference line and its offer line leave the
-                                        // cart. Only the reference line's Cant × Precio comes off
-                                        // the total: Cant 4 at 2.5 takes off 10. Offer lines are
-                                        // removed without touching the total.
+                                        // The reference line and all its offer lines leave the
+                                        // cart, each taking off the total the PrecioTotal it added.
                                         foreach (var item in ListDelete)
                                         {
                                             CarritoLista.carro.Remove(item);
-                                            if (item.isNotRef == false)
-                                            {
-                                                restarprecio = restarprecio + (double)(item.Cant * item.Precio);
-                                            }
+                                            restarprecio = restarprecio + (double)item.PrecioTotal;
                                                 
                                         }
                                         
@@ -461,11 +444,29 @@ namespace ShoppingApp.ViewModels
                                         CarritoLista.Total = CarritoLista.Total - restarprecio;
 
                                         //Comprobacion para el articulo
-                                        await getArticuloCarritoQuery(id);
+                                        bool anadido = await getArticuloCarritoQuery(id);
+                                        if (!anadido)
+                                        {
+                                            // Nothing was added (the helper has shown why): the old lines and their amount go back.
+                                            foreach (Articulos linea in ListDelete)
+                                            {
+                                                CarritoLista.carro.Add(linea);
+                                            }
+                                            CarritoLista.Total += restarprecio;
+                                        }
                                         cargarArticulo();
                                         id.Cant = 0;
 
-                                        await Application.Current.MainPage.DisplayAlert("Info", "El articulo se ha sobrescrito correctamente", "Vale");
+                                        if (anadido)
+                                        {
+                                            // Only here, once replaced, does the old reference line take the Cant of an offer
+                                            // line of the same article, so a tap that replaces nothing leaves the cart as it is.
+                                            if (query1 != null && query != null && query.Articulo == query1.Articulo)
+                                            {
+                                                query.Cant = query.Cant + query1.Cant;
+                                            }
+                                            await Application.Current.MainPage.DisplayAlert("Info", "El articulo se ha sobrescrito correctamente", "Vale");
+                                        }
 
                                         // The line count updates only after the alert is closed.
                                         // It counts offer lines too.
@@ -485,31 +486,48 @@ namespace ShoppingApp.ViewModels
                                     if (response == true)
                                     {
                                         var ListOferta = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == id.formato && Carrito.isNotRef == false).FirstOrDefault();
-                                        var ListArt = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).FirstOrDefault();
+                                        var ListArt = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).ToList();
 
                                         ObservableCollection < Articulos >  ListDelete = new ObservableCollection<Articulos>();
                                             
                                         ListDelete.Add(ListOferta);
-                                        if (ListArt != null)
-                                            ListDelete.Add(ListArt);
+                                        foreach (Articulos referencia in ListArt)
+                                            ListDelete.Add(referencia);
                                         
                                         foreach (var item in ListDelete)
                                         {
                                             CarritoLista.carro.Remove(item);
-                                            if (item.isNotRef == false)
-                                                restarprecio = restarprecio + (double)(item.Cant * item.Precio);
+                                            restarprecio = restarprecio + (double)item.PrecioTotal;
                                         }
                                         
 
                                         CarritoLista.Total = CarritoLista.Total - restarprecio;
 
                                         //Comprobacion para el articulo
-                                        await getArticuloCarritoQuery(id);
+                                        bool anadido = await getArticuloCarritoQuery(id);
+                                        if (!anadido)
+                                        {
+                                            // Nothing was added (the helper has shown why): the old lines and their amount go back.
+                                            foreach (Articulos linea in ListDelete)
+                                            {
+                                                CarritoLista.carro.Add(linea);
+                                            }
+                                            CarritoLista.Total += restarprecio;
+                                        }
 
                                         cargarArticulo();
                                         id.Cant = 0;
 
-                                        await Application.Current.MainPage.DisplayAlert("Info", "El articulo se ha sobrescrito correctamente", "Vale");
+                                        if (anadido)
+                                        {
+                                            // Only here, once replaced, does the old reference line take the Cant of an offer
+                                            // line of the same article, so a tap that replaces nothing leaves the cart as it is.
+                                            if (query1 != null && query != null && query.Articulo == query1.Articulo)
+                                            {
+                                                query.Cant = query.Cant + query1.Cant;
+                                            }
+                                            await Application.Current.MainPage.DisplayAlert("Info", "El articulo se ha sobrescrito correctamente", "Vale");
+                                        }
 
                                         cantCarrito = CarritoLista.carro.Count().ToString();
                                         OnPropertyChanged("cantCarrito");
@@ -539,30 +557,47 @@ namespace ShoppingApp.ViewModels
                                     if (response == true)
                                     {
                                         var ListOferta = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == id.formato && Carrito.isNotRef == false).FirstOrDefault();
-                                        var ListArt = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).FirstOrDefault();
+                                        var ListArt = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).ToList();
 
                                         ObservableCollection<Articulos> ListDelete = new ObservableCollection<Articulos>();
 
                                         ListDelete.Add(ListOferta);
-                                        if(ListArt!=null)
-                                            ListDelete.Add(ListArt);
+                                        foreach (Articulos referencia in ListArt)
+                                            ListDelete.Add(referencia);
 
                                         foreach (var item in ListDelete)
                                         {
                                             CarritoLista.carro.Remove(item);
-                                            if (item.isNotRef == false)
-                                                restarprecio = restarprecio + (double)(item.Cant * item.Precio);
+                                            restarprecio = restarprecio + (double)item.PrecioTotal;
                                         }
 
                                         CarritoLista.Total = CarritoLista.Total - restarprecio;
 
                                         //Comprobacion para el articulo
-                                        await getArticuloCarritoQuery(id);
+                                        bool anadido = await getArticuloCarritoQuery(id);
+                                        if (!anadido)
+                                        {
+                                            // Nothing was added (the helper has shown why): the old lines and their amount go back.
+                                            foreach (Articulos linea in ListDelete)
+                                            {
+                                                CarritoLista.carro.Add(linea);
+                                            }
+                                            CarritoLista.Total += restarprecio;
+                                        }
 
                                         cargarArticulo();
                                         id.Cant = 0;
 
-                                        await Application.Current.MainPage.DisplayAlert("Info", "El articulo se ha sobrescrito correctamente", "Vale");
+                                        if (anadido)
+                                        {
+                                            // Only here, once replaced, does the old reference line take the Cant of an offer
+                                            // line of the same article, so a tap that replaces nothing leaves the cart as it is.
+                                            if (query1 != null && query != null && query.Articulo == query1.Articulo)
+                                            {
+                                                query.Cant = query.Cant + query1.Cant;
+                                            }
+                                            await Application.Current.MainPage.DisplayAlert("Info", "El articulo se ha sobrescrito correctamente", "Vale");
+                                        }
 
                                         cantCarrito = CarritoLista.carro.Count().ToString();
                                         OnPropertyChanged("cantCarrito");
@@ -591,11 +626,14 @@ namespace ShoppingApp.ViewModels
                             // reach the catch below.
                             Device.BeginInvokeOnMainThread(async () =>
                             {
-                                await getArticuloCarritoQuery(id);
+                                bool anadido = await getArticuloCarritoQuery(id);
                                 cargarArticulo();
                                 id.Cant = 0;
 
-                                await Application.Current.MainPage.DisplayAlert("Info", "El articulo se ha añadido correctamente", "Vale");
+                                if (anadido)
+                                {
+                                    await Application.Current.MainPage.DisplayAlert("Info", "El articulo se ha añadido correctamente", "Vale");
+                                }
 
                                 cantCarrito = CarritoLista.carro.Count().ToString();
                                 OnPropertyChanged("cantCarrito");
@@ -616,9 +654,9 @@ namespace ShoppingApp.ViewModels
         /// Asks the offer API which lines to add for article a. The first item in the reply becomes
         /// the reference line; each later one becomes an offer line linked by ArticuloReferencia.
         /// An empty reply or a failed status falls back to getQueryProductoCarrito, which adds the
-        /// plain article.
+        /// plain article. Returns whether the lines were added.
         /// </summary>
-        public async static Task getArticuloCarritoQuery(Articulos a)
+        public async static Task<bool> getArticuloCarritoQuery(Articulos a)
         {
             int cont = 0;
             try
@@ -752,7 +790,7 @@ namespace ShoppingApp.ViewModels
                     }
                     else
                     {
-                        await getQueryProductoCarrito(a);
+                        return await getQueryProductoCarrito(a);
                     }
 
 
@@ -760,23 +798,25 @@ namespace ShoppingApp.ViewModels
                 }
                 else
                 {
-                    await getQueryProductoCarrito(a);
+                    return await getQueryProductoCarrito(a);
                 }
             }
             catch (Exception ex)
             {
 
                 await Application.Current.MainPage.DisplayAlert("Info", ex.Message + "----" + ex.StackTrace, "Vale");
+                return false;
             }
-
+            return true;
 
         }
 
         /// <summary>
         /// Adds the article itself as a reference line at its list price, with no offer lines. The
-        /// unit flags come from the requested article aux, not from the reply.
+        /// unit flags come from the requested article aux, not from the reply. Returns whether it
+        /// was added.
         /// </summary>
-        public async static Task getQueryProductoCarrito(Articulos aux)
+        public async static Task<bool> getQueryProductoCarrito(Articulos aux)
         {
             try
             {
@@ -842,6 +882,7 @@ namespace ShoppingApp.ViewModels
                     }
 
                     CarritoLista.carro.Add(carritoAux);
+                    return true;
 
                 }
                 else
@@ -857,6 +898,7 @@ namespace ShoppingApp.ViewModels
             {
                 await Application.Current.MainPage.DisplayAlert("Info", "Error en la carga de los articulos", "Vale");
             }
+            return false;
         }
 
         /// <summary>
