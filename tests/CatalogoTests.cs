@@ -206,6 +206,56 @@ namespace ShoppingApp.Tests
             Assert.Equal(total, CarritoLista.Total, 6);
         }
 
+        // The beer's deposit line, and lemons typed in bags (Cant 6, Cantidad 36): each replaced
+        // line comes off the total with what it added.
+        [Theory]
+        [InlineData("bar", "Vinos y cervezas", 211, "24", "48", "211:0.52:48,900:0.1:48", 29.76)]
+        [InlineData("tienda", "Frutas y verduras", 121, "6", "12", "121:0.24:72", 17.28)]
+        public void ReplacingALineTakesOffWhatEachOfItsLinesAdded(string usuario, string familia, double articulo, string antes, string despues, string lineas, double total)
+        {
+            Login(usuario, usuario + "123", "00002");
+            AbrirCatalogo(familia);
+            Anadir(articulo, antes);
+            Phone.Answers.Enqueue("Si");
+            Anadir(articulo, despues, dialogos: 2);
+            Assert.Equal("El articulo se ha sobrescrito correctamente", Alerta("Info"));
+            Assert.Equal(lineas, Lineas());
+            Assert.Equal(total, CarritoLista.Total, 6);
+        }
+
+        // The tuna's offer line is the same article.
+        [Fact]
+        public void DecliningAReplacementLeavesTheLineAsItWas()
+        {
+            Login("tienda", "tienda123", "00002");
+            AbrirCatalogo("Conservas");
+            Anadir(110, "3");
+            for (int i = 0; i < 2; i++)
+            {
+                Phone.Answers.Enqueue("No");
+                Anadir(110, "5");
+            }
+            Assert.Equal("110:3.04:3,110:3.04:3", Lineas());
+            Assert.Equal(3, Phone.Run(() => CarritoLista.carro[0].Cant));
+            Assert.Equal(18.24, CarritoLista.Total, 6);
+        }
+
+        [Fact]
+        public void ReplacementThatCannotBeFetchedKeepsTheOldLines()
+        {
+            Login("bar", "bar123", "00002");
+            AbrirCatalogo("Vinos y cervezas");
+            Anadir(211, "24");
+            var ip = IPClient.IP;
+            Phone.Run(() => IPClient.IP = "http://127.0.0.1:1");
+            Phone.Answers.Enqueue("Si");
+            Anadir(211, "48", dialogos: 2);
+            Phone.Run(() => IPClient.IP = ip);
+            Assert.DoesNotContain(Phone.Dialogs, d => d.Message == "El articulo se ha sobrescrito correctamente");
+            Assert.Equal("211:0.52:24,900:0.1:24", Lineas());
+            Assert.Equal(14.88, CarritoLista.Total, 6);
+        }
+
         [Fact]
         public void SearchListsMatchingProductsAndOpensTheChosenOne()
         {

@@ -112,6 +112,20 @@ namespace ShoppingApp.Tests
         }
 
         [Fact]
+        public void ReplacingTheBeerReplacesItsDepositInTheTotal()
+        {
+            Login("hotel", "hotel123");
+            Añadir("ListViewOfertas", Cerveza, "2");
+            Phone.Answers.Enqueue("Si");
+            Añadir("ListViewOfertas", Cerveza, "1");
+            Mensaje("El articulo se ha sobrescrito correctamente");
+            AbrirCarrito();
+            // 24 beers at 0.52 with their 24 deposits at 0.10
+            Assert.Equal(new[] { Cerveza, "Envase retornable botellín" }, Phone.Run(() => CarritoLista.carro.Select(a => a.Nombre).ToArray()));
+            Assert.Equal("Total: 14.88 €", Texto("lblTotal"));
+        }
+
+        [Fact]
         public void VatTotalTakesEachLinesRate()
         {
             Login("hotel", "hotel123", "00004");
