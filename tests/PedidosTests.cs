@@ -177,6 +177,33 @@ namespace ShoppingApp.Tests
         }
 
         [Fact]
+        public void AnsweringNoToFinishLeavesTheButtonWorking()
+        {
+            Login("hotel", "hotel123");
+            Añadir("ListViewOfertas", Vino, "1");
+            AbrirCarrito();
+            Phone.Answers.Enqueue("No");
+            Pulsar("btnAinadir");
+            Alerta("Finalizar la compra");
+            Observaciones();
+        }
+
+        [Fact]
+        public void NotSignedInAnsweringNoToLoginLeavesTheButtonWorking()
+        {
+            Login("hotel", "hotel123");
+            Añadir("ListViewOfertas", Vino, "1");
+            Phone.Run(() => ActiveUser.user.Nombre = null); // the customer's data not loaded
+            AbrirCarrito();
+            Phone.Answers.Enqueue("No");
+            Phone.Answers.Enqueue("No");
+            Pulsar("btnAinadir");
+            Alerta("Inicio de sesión necesario");
+            Pulsar("btnAinadir");
+            Esperar(() => Phone.Dialogs.Count(d => d.Title == "Inicio de sesión necesario") == 2);
+        }
+
+        [Fact]
         public void RemarksAreCutAtOneHundredCharacters()
         {
             Login("hotel", "hotel123");

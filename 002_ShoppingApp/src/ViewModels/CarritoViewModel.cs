@@ -418,6 +418,10 @@ namespace ShoppingApp.ViewModels
 
                         Application.Current.MainPage = new NavigationPage(new MainPage());
                     }
+                    else
+                    {
+                        btnAinadir.IsEnabled = true;
+                    }
 
                 }
                 else if (cantCarrito == 0)
@@ -437,8 +441,11 @@ namespace ShoppingApp.ViewModels
                     }
                     else
                     {
-                        // On "No", the cart is rebuilt and canFinish is re-evaluated.
+                        // On "No", the cart is rebuilt, canFinish is re-evaluated and the button
+                        // works again.
                         recibirDatos();
+
+                        btnAinadir.IsEnabled = true;
                     }
                 }
             });
