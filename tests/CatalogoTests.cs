@@ -109,6 +109,17 @@ namespace ShoppingApp.Tests
         }
 
         [Fact]
+        public void GroupsLeaveTheOffersListAsItWas()
+        {
+            Login("hotel", "hotel123");
+            var ofertas = Phone.Run(() => AllArticulos.objArt.Select(a => a.Nombre).ToList());
+            Assert.NotEmpty(ofertas);
+            Abrir<Familia>("Familias");
+            Filas();
+            Assert.Equal(ofertas, Phone.Run(() => AllArticulos.objArt.Select(a => a.Nombre).ToList()));
+        }
+
+        [Fact]
         public void FamiliesOpenTheirProductsMarkedWhenInTheCart()
         {
             Login("tienda", "tienda123", "00002");

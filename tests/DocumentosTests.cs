@@ -153,6 +153,16 @@ namespace ShoppingApp.Tests
         }
 
         [Fact]
+        public void PurchaseHistoryLeavesTheOffersListAsItWas()
+        {
+            Login("hotel", "hotel123");
+            var ofertas = Phone.Run(() => AllArticulos.objArt.Select(a => a.Nombre).ToList());
+            Assert.NotEmpty(ofertas);
+            Historial();
+            Assert.Equal(ofertas, Phone.Run(() => AllArticulos.objArt.Select(a => a.Nombre).ToList()));
+        }
+
+        [Fact]
         public void PurchaseHistoryRefusesNothingTypedAndQuantitiesNotMultiples()
         {
             Login("tienda", "tienda123");

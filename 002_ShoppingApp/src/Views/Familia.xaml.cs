@@ -2,6 +2,7 @@ using ModelsDORVIVIO.Models;
 using ShoppingApp.Controls;
 using ShoppingApp.ViewModels;
 using System;
+using System.Collections.ObjectModel;
 using System.Reflection;
 using System.Threading;
 using Xamarin.Forms;
@@ -43,9 +44,10 @@ namespace ShoppingApp.Views
                     if (IPClient.GranFamilias && granfam == false)
                     {
                         await FamiliaViewModel.getQueryGranFamilia(token);
-                        // objSearch is cleared after the await and only then refilled from objGranFam,
-                        // so it ends up holding only the groups from this load.
-                        AllArticulos.objSearch.Clear();
+                        // objSearch gets a new list after the await, filled from objGranFam, so it
+                        // holds only the groups from this load and a product list it was shared
+                        // with stays as it was.
+                        AllArticulos.objSearch = new ObservableCollection<ModelsDORVIVIO.Models.Articulos>();
                         foreach (ModelsDORVIVIO.Models.GranFamilia fam in AllArticulos.objGranFam)
                         {
                             AllArticulos.objSearch.Add(new ModelsDORVIVIO.Models.Articulos()
@@ -64,7 +66,7 @@ namespace ShoppingApp.Views
                     else if (!IPClient.GranFamilias && granfam == false)
                     {
                         await FamiliaViewModel.getQueryFamilia(token);
-                        AllArticulos.objSearch.Clear();
+                        AllArticulos.objSearch = new ObservableCollection<ModelsDORVIVIO.Models.Articulos>();
                         foreach (ModelsDORVIVIO.Models.Familias fam in AllArticulos.objFam)
                         {
                             AllArticulos.objSearch.Add(new ModelsDORVIVIO.Models.Articulos()
@@ -80,7 +82,7 @@ namespace ShoppingApp.Views
                     }else if (!IPClient.GranFamilias && granfam == true)
                     {
                         await FamiliaViewModel.getQueryFamilia(token);
-                        AllArticulos.objSearch.Clear();
+                        AllArticulos.objSearch = new ObservableCollection<ModelsDORVIVIO.Models.Articulos>();
                         foreach (ModelsDORVIVIO.Models.Familias fam in AllArticulos.objFam)
                         {
                             AllArticulos.objSearch.Add(new ModelsDORVIVIO.Models.Articulos()
@@ -97,7 +99,7 @@ namespace ShoppingApp.Views
                     {
                         // Unlike the other branches, this one runs no query. objSearch is rebuilt
                         // from whatever objFam already holds.
-                        AllArticulos.objSearch.Clear();
+                        AllArticulos.objSearch = new ObservableCollection<ModelsDORVIVIO.Models.Articulos>();
                         foreach (ModelsDORVIVIO.Models.Familias fam in AllArticulos.objFam)
                         {
                             AllArticulos.objSearch.Add(new ModelsDORVIVIO.Models.Articulos()

@@ -1,5 +1,6 @@
 using Syncfusion.ListView.XForms;
 using System;
+using System.Collections.ObjectModel;
 using ShoppingApp.ViewModels;
 using ShoppingApp.Controls;
 using ModelsDORVIVIO.Models;
@@ -34,9 +35,9 @@ namespace ShoppingApp.Views
                     AllArticulos.isLogin = false;
                 }
 
-                // The search list is rebuilt in place from the history, carrying only name, image
-                // and product code.
-                AllArticulos.objSearch.Clear();
+                // The search list is rebuilt as a new list from the history, carrying only name,
+                // image and product code, so a product list it was shared with stays as it was.
+                AllArticulos.objSearch = new ObservableCollection<Articulos>();
                 foreach (ArticuloHistorico x in AllArticulos.objHist)
                 {
                     AllArticulos.objSearch.Add(new Articulos() { Nombre = x.Nombre, Imagen = x.Imagen, Articulo = x.Articulo });
