@@ -95,7 +95,7 @@ namespace ShoppingApp.ViewModels
 
         /// <summary>
         /// Replaces objCatPDF only on a success status. Otherwise the previous list stays. A body
-        /// of "null" deserializes to null. Any exception is shown in an alert.
+        /// of "null" leaves it empty. Any exception is shown in an alert.
         /// </summary>
         public static async Task getQueryCatalogos()
         {
@@ -111,7 +111,7 @@ namespace ShoppingApp.ViewModels
                 {
                     String responseUser = await response.Content.ReadAsStringAsync();
                     AllArticulos.objCatPDF = new ObservableCollection<Catalogo>();
-                    AllArticulos.objCatPDF = JsonConvert.DeserializeObject<ObservableCollection<Catalogo>>(responseUser);
+                    AllArticulos.objCatPDF = JsonConvert.DeserializeObject<ObservableCollection<Catalogo>>(responseUser) ?? AllArticulos.objCatPDF;
                 }
             }
             catch (Exception ex)
