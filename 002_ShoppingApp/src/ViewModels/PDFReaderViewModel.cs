@@ -200,7 +200,7 @@ namespace ShoppingApp.ViewModels
                     {
                         // The match is an exact full-path string compare using a "/" separator, so
                         // a path in any other form counts as not found.
-                        string[] paths = Directory.GetFiles(ShoppingApp.Controls.AllArticulos.objSelectCatPDFRuta);
+                        string[] paths = Directory.Exists(ShoppingApp.Controls.AllArticulos.objSelectCatPDFRuta) ? Directory.GetFiles(ShoppingApp.Controls.AllArticulos.objSelectCatPDFRuta) : new string[0];
                         {
                             bool found = false;
                             for (int i = 0; i < paths.Count(); i++)
@@ -240,36 +240,46 @@ namespace ShoppingApp.ViewModels
             else
             {
                 downloader.GetRuta(ShoppingApp.Controls.AllArticulos.objSelectFac.PDF);
-                string[] paths = Directory.GetFiles(ShoppingApp.Controls.AllArticulos.objSelectFacRuta);
+                Device.BeginInvokeOnMainThread(async () =>
                 {
-                    bool found = false;
-                    for (int i = 0; i < paths.Count(); i++)
+                    if (await PERMISOS())
                     {
-                        // The invoice file name already includes its extension, so nothing is
-                        // appended here.
-                        if (paths[i] == ShoppingApp.Controls.AllArticulos.objSelectFacRuta + "/" + ShoppingApp.Controls.AllArticulos.objSelectFac.PDF)
+                        string[] paths = Directory.Exists(ShoppingApp.Controls.AllArticulos.objSelectFacRuta) ? Directory.GetFiles(ShoppingApp.Controls.AllArticulos.objSelectFacRuta) : new string[0];
                         {
-                            Xamarin.Essentials.Share.RequestAsync(new ShareFileRequest
+                            bool found = false;
+                            for (int i = 0; i < paths.Count(); i++)
                             {
-                                Title = $"PDF factura: {ShoppingApp.Controls.AllArticulos.objSelectFac.PDF}",
-                                File = new ShareFile(ShoppingApp.Controls.AllArticulos.objSelectFacRuta + "/" + ShoppingApp.Controls.AllArticulos.objSelectFac.PDF)
-                            });
+                                // The invoice file name already includes its extension, so nothing is
+                                // appended here.
+                                if (paths[i] == ShoppingApp.Controls.AllArticulos.objSelectFacRuta + "/" + ShoppingApp.Controls.AllArticulos.objSelectFac.PDF)
+                                {
+                                    await Xamarin.Essentials.Share.RequestAsync(new ShareFileRequest
+                                    {
+                                        Title = $"PDF factura: {ShoppingApp.Controls.AllArticulos.objSelectFac.PDF}",
+                                        File = new ShareFile(ShoppingApp.Controls.AllArticulos.objSelectFacRuta + "/" + ShoppingApp.Controls.AllArticulos.objSelectFac.PDF)
+                                    });
 
-                            found = true;
+                                    found = true;
+                                }
+                            }
+
+                            if (!found)
+                            {
+                                Device.BeginInvokeOnMainThread(async () =>
+                                {
+                                    if (await Application.Current.MainPage.DisplayAlert("Error", "No se encuentra el archivo. Desea descargarlo?", "Aceptar", "Cancelar"))
+                                    {
+                                        descargarPDF();
+                                    }
+                                });
+                            }
                         }
                     }
-
-                    if (!found)
+                    else
                     {
-                        Device.BeginInvokeOnMainThread(async () =>
-                        {
-                            if (await Application.Current.MainPage.DisplayAlert("Error", "No se encuentra el archivo. Desea descargarlo?", "Aceptar", "Cancelar"))
-                            {
-                                descargarPDF();
-                            }
-                        });
+                        await Application.Current.MainPage.DisplayAlert("Error", "Se debe aceptar el permiso de almacenamiento antes de poder descargar", "Aceptar");
                     }
-                }
+                });
             }
         }
 
