@@ -68,10 +68,10 @@ namespace ShoppingApp.ViewModels
             }
 
         }
-        void verPed(Object obj)
+        async void verPed(Object obj)
         {
-            // Disabling the list for the length of this call keeps a second tap from being handled
-            // while the selection is stored and the page is pushed.
+            // Disabling the list until the push has completed keeps a second tap from being
+            // handled while the selection is stored and the page is pushed.
             if (ListViewPedidos.IsEnabled)
             {
                 ListViewPedidos.IsEnabled = false;
@@ -79,7 +79,7 @@ namespace ShoppingApp.ViewModels
                 // before the page is pushed.
                 AllArticulos.objSelectPed = new Pedido();
                 AllArticulos.objSelectPed = (Pedido)obj;
-                Application.Current.MainPage.Navigation.PushAsync(new PedidoDetailPage());
+                await Application.Current.MainPage.Navigation.PushAsync(new PedidoDetailPage());
                 ListViewPedidos.IsEnabled = true;
             }
 
