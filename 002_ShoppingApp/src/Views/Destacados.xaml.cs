@@ -13,8 +13,8 @@ namespace ShoppingApp.Views
     {
         CancellationToken token;
         /// <summary>
-        /// One source per page instance; once OnDisappearing cancels it, it stays cancelled on
-        /// later appearances.
+        /// A new source on each appearance; OnDisappearing cancels it, so a fetch still running
+        /// then does not rebind the page.
         /// </summary>
         CancellationTokenSource source = new CancellationTokenSource();
 
@@ -27,6 +27,7 @@ namespace ShoppingApp.Views
         {
             base.OnAppearing();
             AllArticulos.notLimit = false;
+            source = new CancellationTokenSource();
             token = source.Token;
             Device.BeginInvokeOnMainThread(async () =>
             {
@@ -41,7 +42,12 @@ namespace ShoppingApp.Views
                     AllArticulos.isLogin = false;
 
                 }
-                // Runs only after the fetch completes, or at once when it was skipped.
+                // Runs only after the fetch completes, or at once when it was skipped, and only
+                // while the page is still shown.
+                if (token.IsCancellationRequested)
+                {
+                    return;
+                }
                 DestacadosViewModel.ComprobarCarrito();
                 AllArticulos.objSearch = AllArticulos.objDest;
                 BindingContext = new DestacadosViewModel(ListViewDestacados);
