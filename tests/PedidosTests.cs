@@ -298,5 +298,18 @@ namespace ShoppingApp.Tests
             VerPedido<PedidoComercialDetailPage>(5001);
             Assert.False(Phone.Run(() => Phone.Find<Button>("btnGestionar").IsVisible));
         }
+
+        [Fact]
+        public void SalesRepsOrderLinesAddUpToItsTotal()
+        {
+            Login("c/ana", "ana123");
+            Phone.WaitForPage<PedidosComercial>();
+            Listados(5003);
+            VerPedido<PedidoComercialDetailPage>(5003);
+            // tienda's 5 % is in the prices; the lemons are 2 bags of 6 at 0.24 each
+            var importes = Phone.Run(() => Phone.Rows(Phone.Find<ListView>("ListViewLineas")).Select(c => (Articulos)c.BindingContext).ToDictionary(a => a.Nombre, a => a.PrecioTotal.Value));
+            Assert.Equal(2.88, importes["Limones en malla"], 2);
+            Assert.Equal(78.59, importes.Values.Sum(), 2);
+        }
     }
 }

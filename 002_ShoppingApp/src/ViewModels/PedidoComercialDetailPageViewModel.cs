@@ -160,7 +160,8 @@ namespace ShoppingApp.ViewModels
                 {
                     // This is the unit price after the percentage, e.g. Precio 10 with Dto 20
                     // gives 8. It is used only to test for zero. At 100% the line total is 0;
-                    // otherwise the total stays Precio * Cant, e.g. 10 * 3 = 30.
+                    // otherwise the total stays Precio * Cantidad (units, also for a line in
+                    // bags), e.g. 10 * 3 = 30.
                     PrecioDeProducto = linea.Precio - (linea.Precio * (linea.Dto / 100));
 
                     if (PrecioDeProducto == 0)
@@ -178,7 +179,7 @@ namespace ShoppingApp.ViewModels
                     }
                     else
                     {
-                        linea.PrecioTotal = linea.Precio * linea.Cant;
+                        linea.PrecioTotal = linea.Precio * linea.Cantidad;
 
                         if (linea.OfertaTxt == "" || linea.OfertaTxt == null)
                         {
@@ -192,7 +193,7 @@ namespace ShoppingApp.ViewModels
                 }
                 else
                 {
-                    linea.PrecioTotal = linea.Precio * linea.Cant;
+                    linea.PrecioTotal = linea.Precio * linea.Cantidad;
                 }
 
                 // /// ahora si hay descuento con Importe pues se resta
