@@ -278,7 +278,7 @@ namespace ShoppingApp.ViewModels
                     var res = await response.Content.ReadAsStringAsync();
                     ShoppingApp.Controls.AllArticulos.objLinCom = new ObservableCollection<Articulos>();
 
-                    ShoppingApp.Controls.AllArticulos.objLinCom = JsonConvert.DeserializeObject<ObservableCollection<ModelsDORVIVIO.Models.Articulos>>(res);
+                    ShoppingApp.Controls.AllArticulos.objLinCom = JsonConvert.DeserializeObject<ObservableCollection<ModelsDORVIVIO.Models.Articulos>>(res) ?? ShoppingApp.Controls.AllArticulos.objLinCom;
                 }
                 else
                 {

@@ -132,7 +132,7 @@ namespace ShoppingApp.ViewModels
 
                     AllArticulos.objPed = new ObservableCollection<Pedido>();
 
-                    AllArticulos.objPed = JsonConvert.DeserializeObject<ObservableCollection<Pedido>>(usersJson);
+                    AllArticulos.objPed = JsonConvert.DeserializeObject<ObservableCollection<Pedido>>(usersJson) ?? AllArticulos.objPed;
 
                 }
 
