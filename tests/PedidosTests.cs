@@ -191,6 +191,33 @@ namespace ShoppingApp.Tests
         }
 
         [Fact]
+        public void AnsweringNoToFinishLeavesTheButtonWorking()
+        {
+            Login("hotel", "hotel123");
+            Añadir("ListViewOfertas", Vino, "1");
+            AbrirCarrito();
+            Phone.Answers.Enqueue("No");
+            Pulsar("btnAinadir");
+            Alerta("Finalizar la compra");
+            Observaciones();
+        }
+
+        [Fact]
+        public void NotSignedInAnsweringNoToLoginLeavesTheButtonWorking()
+        {
+            Login("hotel", "hotel123");
+            Añadir("ListViewOfertas", Vino, "1");
+            Phone.Run(() => ActiveUser.user.Nombre = null); // the customer's data not loaded
+            AbrirCarrito();
+            Phone.Answers.Enqueue("No");
+            Phone.Answers.Enqueue("No");
+            Pulsar("btnAinadir");
+            Alerta("Inicio de sesión necesario");
+            Pulsar("btnAinadir");
+            Esperar(() => Phone.Dialogs.Count(d => d.Title == "Inicio de sesión necesario") == 2);
+        }
+
+        [Fact]
         public void RemarksAreCutAtOneHundredCharacters()
         {
             Login("hotel", "hotel123");
@@ -284,6 +311,19 @@ namespace ShoppingApp.Tests
             Esperar(() => Phone.Rows(Phone.Find<ListView>("ListViewPedidos")).Any(c => c.BindingContext is Pedido { NroPed: 5001, Estado: "Gestionado" }));
             VerPedido<PedidoComercialDetailPage>(5001);
             Assert.False(Phone.Run(() => Phone.Find<Button>("btnGestionar").IsVisible));
+        }
+
+        [Fact]
+        public void SalesRepsOrderLinesAddUpToItsTotal()
+        {
+            Login("c/ana", "ana123");
+            Phone.WaitForPage<PedidosComercial>();
+            Listados(5003);
+            VerPedido<PedidoComercialDetailPage>(5003);
+            // tienda's 5 % is in the prices; the lemons are 2 bags of 6 at 0.24 each
+            var importes = Phone.Run(() => Phone.Rows(Phone.Find<ListView>("ListViewLineas")).Select(c => (Articulos)c.BindingContext).ToDictionary(a => a.Nombre, a => a.PrecioTotal.Value));
+            Assert.Equal(2.88, importes["Limones en malla"], 2);
+            Assert.Equal(78.59, importes.Values.Sum(), 2);
         }
     }
 }
