@@ -97,6 +97,27 @@ namespace ShoppingApp.Tests
         }
 
         [Fact]
+        public void QuantityTypedAfterBoxesCountsAndTheBoxesEchoIsDropped()
+        {
+            var art = Producto(Articulos.UnidadesCompra.Unidades);
+            art.Cajas = 2;
+            art.Cant = 30;
+            Assert.Equal(30, art.Cantidad);
+            Assert.Equal(1.25, art.Cajas);
+
+            // The quantity entry writes back the kilos the boxes gave: the boxes stay.
+            art = Producto(Articulos.UnidadesCompra.Peso, conEco: true);
+            art.PropertyChanged += (s, e) => { if (e.PropertyName == "Cant" && art.isSecCajas) art.Cant = art.Cant; };
+            art.Cant = 2.5;
+            art.Cajas = 2;
+            Assert.Equal(2, art.Cajas);
+            Assert.Equal(0, art.Cantidad);
+            art.Cant = 3;
+            Assert.Equal(3, art.Cantidad);
+            Assert.Equal(0, art.Cajas);
+        }
+
+        [Fact]
         public void OutsideApiModeQuantitiesAreOnlyStored()
         {
             var art = new Articulos { UnidadCompra = Articulos.UnidadesCompra.Unidades, UnidadesCaja = 24 };

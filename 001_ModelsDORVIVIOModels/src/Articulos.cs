@@ -138,8 +138,8 @@ namespace ModelsDORVIVIO.Models
             isSecCant = false;
 
             _Cajas = value;
-            // Stays true until the end of the method. A Cant write that arrives meanwhile is
-            // applied through cantSec.
+            // Stays true until the end of the method, so a Cant write made from the "Cant"
+            // notification below is treated as an echo.
             comeCajas = true;
             // Zero or negative clears every quantity. Null fails this test and goes on to the
             // branches below, where the multiplications give null.
@@ -301,21 +301,23 @@ namespace ModelsDORVIVIO.Models
                     }
                     else if (isSecCant == false && isSecCajas == true)
                     {
-                        // Boxes are the active section, and the test is the inverse of the Cajas
-                        // rule. While CajasSec runs (comeCajas true) the write is applied.
-                        // Otherwise the first write is counted and dropped, and the next one makes
-                        // quantity active without applying its value.
-                        if (contCant == 0 && comeCajas == false)
+                        // Boxes are the active section, and the test mirrors the Cajas rule. The
+                        // first write while CajasSec runs (comeCajas true) is the echo of the
+                        // quantity it just raised, so it is counted and dropped. A write outside
+                        // CajasSec is the user's own edit and makes quantity the active section.
+                        if (contCant == 0 && comeCajas == true)
                         {
                             contCant++;
                         }
-                        else if (comeCajas == true)
+                        else if (comeCajas == false)
                         {
                             cantSec(value);
                             isSecCant = true;
                         }
                         else
                         {
+                            // A further write during CajasSec is also dropped, and the counter is
+                            // reset for the next edit.
                             isSecCant = true;
                             contCant = 0;
                         }
