@@ -229,6 +229,9 @@ namespace ShoppingApp.ViewModels
                                 }
 
                             }
+                            else {
+                                item.hayFormatos = false; 
+                            }
                             if (IPClient.BloquearKilos)
                             {
                                 if (item.UnidadCompra == Articulos.UnidadesCompra.Peso)
@@ -241,9 +244,6 @@ namespace ShoppingApp.ViewModels
                                 {
                                     item.bloquearKilos = true;
                                 }
-                            }
-                            else {
-                                item.hayFormatos = false; 
                             }
                         }
                         catch (NullReferenceException nref)
