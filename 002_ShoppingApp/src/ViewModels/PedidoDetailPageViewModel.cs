@@ -315,9 +315,8 @@ namespace ShoppingApp.ViewModels
             double restarprecio = 0;
 
             double cant = 0;
-            // The cast throws InvalidOperationException when Cantidad is null. Every line passed
-            // in must therefore carry a unit quantity, even if it is zero.
-            cant = (double)id.Cantidad;
+            // A box-only line may carry no unit quantity: null counts as 0.
+            cant = id.Cantidad ?? 0;
 
             Device.BeginInvokeOnMainThread(async() =>
             {
