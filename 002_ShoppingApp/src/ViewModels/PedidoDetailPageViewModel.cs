@@ -161,7 +161,7 @@ namespace ShoppingApp.ViewModels
 
                 // The amount discount is applied after the percentage step, to whatever total that
                 // step left. Example: Precio 4, Cant 3 and DescuentoImporte 2 give 10. If a
-                // percentage was already set, OfertaTxt is replaced here, not appended to.
+                // percentage was already set, the amount goes on a line of its own after it.
                 if (a.DescuentoImporte != 0 && a.DescuentoImporte != null)
                 {
                     a.PrecioTotal = (a.PrecioTotal - a.DescuentoImporte);
@@ -171,7 +171,7 @@ namespace ShoppingApp.ViewModels
                     }
                     else
                     {
-                        a.OfertaTxt = Environment.NewLine + "Descuento de " + a.DescuentoImporte + "€";
+                        a.OfertaTxt += Environment.NewLine + "Descuento de " + a.DescuentoImporte + "€";
                     }
                    
                 }
