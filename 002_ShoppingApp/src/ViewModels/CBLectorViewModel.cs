@@ -235,8 +235,8 @@ namespace ShoppingApp.ViewModels
                 var http = new HttpClient();
                 http.BaseAddress = new Uri(IPClient.IP);
 
-                // The scanned text goes into the query string unescaped.
-                HttpResponseMessage response = await http.GetAsync(IPClient.Ruta + "/api/Articulos/QR?barra=" + resultado);
+                // The scanned text is escaped, so it stays one query value.
+                HttpResponseMessage response = await http.GetAsync(IPClient.Ruta + "/api/Articulos/QR?barra=" + Uri.EscapeDataString(resultado));
 
                 if (response.IsSuccessStatusCode)
                 {
