@@ -266,6 +266,8 @@ namespace ShoppingApp.Tests
             Assert.DoesNotContain(Listados(5003), p => p.NroPed == 5004); // 400 days old, the installation asks for 12 months
             Assert.Equal("Pedido 5003", VerPedido<PedidoDetailPage>(5003).Title);
             Assert.Equal(new[] { "Aceite de oliva virgen extra 1 L 12", "Limones en malla 2", "Naranjas de mesa 3.5" }, Lineas());
+            // the lemons' 2 bags are priced by their 12 units, so the lines add up to the order's total
+            Assert.Equal(78.59, Phone.Run(() => Phone.Rows(Phone.Find<ListView>("ListViewLineas")).Sum(c => ((Articulos)c.BindingContext).PrecioTotal.Value)), 2);
 
             // units, bags and kilos come back into the cart at today's prices
             Repetir(3);

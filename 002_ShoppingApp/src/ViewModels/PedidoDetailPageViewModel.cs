@@ -124,8 +124,9 @@ namespace ShoppingApp.ViewModels
                 {
                     // Example: Precio 10 and Dto 25 give dto = 7.5. The value only detects a 100%
                     // discount (dto == 0), which zeroes the line total. For any other percentage
-                    // the total stays Precio × Cant, and the percentage appears only in the offer
-                    // text. A null Precio makes dto null, which takes the else branch.
+                    // the total stays Precio × Cantidad (units, also for a line in bags), and the
+                    // percentage appears only in the offer text. A null Precio makes dto null,
+                    // which takes the else branch.
                     dto = ((a.Precio) - (a.Precio * (a.Dto / 100)));
                     if (dto == 0)
                     {
@@ -142,7 +143,7 @@ namespace ShoppingApp.ViewModels
                     }
                     else
                     {
-                        a.PrecioTotal = ((a.Precio) * a.Cant);
+                        a.PrecioTotal = ((a.Precio) * a.Cantidad);
                         if (a.OfertaTxt == "" || a.OfertaTxt == null)
                         {
                             a.OfertaTxt = "Descuento del " + a.Dto + "%";
@@ -156,11 +157,11 @@ namespace ShoppingApp.ViewModels
                 }
                 else
                 {
-                    a.PrecioTotal = ((a.Precio) * a.Cant);
+                    a.PrecioTotal = ((a.Precio) * a.Cantidad);
                 }
 
                 // The amount discount is applied after the percentage step, to whatever total that
-                // step left. Example: Precio 4, Cant 3 and DescuentoImporte 2 give 10. If a
+                // step left. Example: Precio 4, Cantidad 3 and DescuentoImporte 2 give 10. If a
                 // percentage was already set, the amount goes on a line of its own after it.
                 if (a.DescuentoImporte != 0 && a.DescuentoImporte != null)
                 {
