@@ -444,9 +444,8 @@ namespace ShoppingApp.ViewModels
                 item.TapCommand = new Command(irDetails);
                 item.FavCommand = new Command(irFav);
             }
-            // Runs after the quantities are zeroed, as on the Catalogo page, so its Cant write
-            // takes the echo filter's count and the first quantity typed counts. LblAinadido
-            // reflects the cart before the items are rebound.
+            // Runs after the quantities are zeroed, as on the Catalogo page. LblAinadido reflects
+            // the cart before the items are rebound.
             ComprobarCarrito();
             // Clearing first makes the list rebind even when objArt is the same instance it
             // already shows, since setting a bindable property to its current value raises no

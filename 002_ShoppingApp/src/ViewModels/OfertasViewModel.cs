@@ -450,9 +450,8 @@ namespace ShoppingApp.ViewModels
                 art.FavCommand = new Command(irFav);
             }
 
-            // Runs after the quantities are zeroed, as on the Catalogo page, so its Cant write
-            // takes the echo filter's count and the first quantity typed counts. The in-cart marks
-            // are in place before the list is bound.
+            // Runs after the quantities are zeroed, as on the Catalogo page. The in-cart marks are
+            // in place before the list is bound.
             ComprobarCarrito(Lista);
 
             // Clearing ItemsSource first makes the list rebind even when the list is the same
