@@ -60,6 +60,18 @@ namespace ShoppingApp.Tests
         }
 
         [Fact]
+        public void UnreachableServerShowsItsErrorInsteadOfCrashing()
+        {
+            Arrancar();
+            Phone.Run(() => IPClient.IP = "http://127.0.0.1:1"); // nothing listens there
+            Entrar("tienda", "tienda123");
+            var error = Phone.Find<Label>("lblError");
+            Esperar(() => error.IsVisible);
+            Assert.StartsWith("Error: ", Phone.Run(() => error.Text));
+            Assert.IsType<MainPage>(Phone.CurrentPage);
+        }
+
+        [Fact]
         public void ApiOfAnotherVersionIsRefused()
         {
             Arrancar("00006");
