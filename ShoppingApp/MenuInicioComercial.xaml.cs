@@ -23,11 +23,11 @@ namespace ShoppingApp
 
         protected override bool OnBackButtonPressed()
         {
-            var currentPage = Shell.Current.CurrentItem.CurrentItem.Stack;
+            var stack = Shell.Current.CurrentItem.CurrentItem.Stack;
 
             bool navigationSucces = true;
 
-            if (currentPage.Count() == 1)
+            if (stack.Count() == 1)
             {
                 Device.BeginInvokeOnMainThread(async () =>
                 {

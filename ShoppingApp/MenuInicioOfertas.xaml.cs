@@ -48,11 +48,11 @@ namespace ShoppingApp
         /// </summary>
         protected override bool OnBackButtonPressed()
         {
-            var bound = Shell.Current.CurrentItem.CurrentItem.Stack;
+            var stack = Shell.Current.CurrentItem.CurrentItem.Stack;
             bool ret = true;
 
             // A single entry means only the section's root page is showing.
-            if (bound.Count() == 1)
+            if (stack.Count() == 1)
             {
                 Device.BeginInvokeOnMainThread(async () =>
                 {
@@ -85,9 +85,8 @@ namespace ShoppingApp
                         }
                         else
                         {
-                            var closer = System.Diagnostics.Process.GetCurrentProcess();
                             // A phone has no main window to close: ending the process exits the app.
-                            closer.Kill();
+                            System.Diagnostics.Process.GetCurrentProcess().Kill();
 
                             ret = true;
                         }
