@@ -209,14 +209,12 @@ namespace ShoppingApp
                 var clienteIP = new System.Net.Http.HttpClient();
                 clienteIP.BaseAddress = new System.Uri("http://" + Dns.GetHostAddresses(IPClient.ServidorConfig ?? "config-server.example")[0] + ":1234");
 
-                System.Net.Http.HttpResponseMessage response2 = null;
-                response2 = await clienteIP.GetAsync("/IPApi/api/IP?idInstalacion=" + IPClient.IDinstalacion);
+                System.Net.Http.HttpResponseMessage response = await clienteIP.GetAsync("/IPApi/api/IP?idInstalacion=" + IPClient.IDinstalacion);
 
-                if (response2.IsSuccessStatusCode)
+                if (response.IsSuccessStatusCode)
                 {
-                    string content = await response2.Content.ReadAsStringAsync();
-                    ParametroPropio ip = new ParametroPropio();
-                    ip = JsonConvert.DeserializeObject<ParametroPropio>(content);
+                    string content = await response.Content.ReadAsStringAsync();
+                    ParametroPropio ip = JsonConvert.DeserializeObject<ParametroPropio>(content);
                     IPClient.IP = "http://" + ip.IP.Trim() + ":" + ip.Puerto.Trim();
                     IPClient.Ruta = "/" + ip.NombreAPI.Trim();
                     IPClient.VerOfertas = ip.VerOfertas == "1" ? true : false;
@@ -261,18 +259,18 @@ namespace ShoppingApp
             try
             {
                 
-                var clienteIP = new System.Net.Http.HttpClient();
-                clienteIP.BaseAddress = new System.Uri(IPClient.IP);
+                var cliente = new System.Net.Http.HttpClient();
+                cliente.BaseAddress = new System.Uri(IPClient.IP);
 
-                System.Net.Http.HttpResponseMessage response2 = null;
+                System.Net.Http.HttpResponseMessage response;
                 if (IPClient.LimitSearchByTablet)
-                    response2 = await clienteIP.GetAsync(IPClient.Ruta + "/api/Articulos/getSearchableArticulos?limitTablet=S");
+                    response = await cliente.GetAsync(IPClient.Ruta + "/api/Articulos/getSearchableArticulos?limitTablet=S");
                 else
-                    response2 = await clienteIP.GetAsync(IPClient.Ruta + "/api/Articulos/getSearchableArticulos");
+                    response = await cliente.GetAsync(IPClient.Ruta + "/api/Articulos/getSearchableArticulos");
 
-                if (response2.IsSuccessStatusCode)
+                if (response.IsSuccessStatusCode)
                 {
-                    string content = await response2.Content.ReadAsStringAsync();
+                    string content = await response.Content.ReadAsStringAsync();
 
                     AllArticulos.objSearchAll = new System.Collections.ObjectModel.ObservableCollection<ModelsDORVIVIO.Models.Articulos>();
                     AllArticulos.objSearchAll = JsonConvert.DeserializeObject<System.Collections.ObjectModel.ObservableCollection<ModelsDORVIVIO.Models.Articulos>>(content);
@@ -296,14 +294,11 @@ namespace ShoppingApp
                 var cliente = new System.Net.Http.HttpClient();
                 cliente.BaseAddress = new System.Uri("http://" + (IPClient.ServidorConfig ?? "203.0.113.10") + ":1234");
 
-                System.Net.Http.HttpResponseMessage responseCliente = null;
-                responseCliente = await cliente.GetAsync("/IPApi/api/Cliente?IdInstalacion=" + IPClient.IDinstalacion);
+                System.Net.Http.HttpResponseMessage responseCliente = await cliente.GetAsync("/IPApi/api/Cliente?IdInstalacion=" + IPClient.IDinstalacion);
 
                 if (responseCliente.IsSuccessStatusCode)
                 {
                     string content = await responseCliente.Content.ReadAsStringAsync();
-
-                    new ParametroPropioCliente();
 
                     return JsonConvert.DeserializeObject<ParametroPropioCliente>(content);
                 }

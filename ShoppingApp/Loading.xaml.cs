@@ -13,8 +13,7 @@ namespace ShoppingApp
         protected override void OnAppearing()
         {
             base.OnAppearing();
-            ViewModels.LoadingViewModel item = new ViewModels.LoadingViewModel();
-            BindingContext = item;
+            BindingContext = new ViewModels.LoadingViewModel();
         }
 	}
 }

@@ -156,7 +156,7 @@ namespace ModelsDORVIVIO.Models
             else
             {
                 // Example: 3 boxes with UnidadesCaja 12 give Cantidad and Cant of 36.
-                if ((int)UnidadCompra == (int)Articulos.UnidadesCompra.Unidades)
+                if (UnidadCompra == Articulos.UnidadesCompra.Unidades)
                 {
                     //Cantidad
                     _Cantidad = value * UnidadesCaja;
@@ -368,7 +368,7 @@ namespace ModelsDORVIVIO.Models
             {
                 // Example: 30 units with UnidadesCaja 12 give 2.5 boxes, and fractional boxes are
                 // kept.
-                if ((int)UnidadCompra == (int)Articulos.UnidadesCompra.Unidades)
+                if (UnidadCompra == Articulos.UnidadesCompra.Unidades)
                 {
                     //Cantidad
                     _Cantidad = value;

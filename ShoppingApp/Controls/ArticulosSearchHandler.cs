@@ -60,11 +60,11 @@ namespace ShoppingApp.Controls
                 ItemsSource = articulo.Where(producto => producto.Nombre.ToLower().Contains(newValue.ToLower())).ToList();
 
                 // Empty image strings become null, so the image binding treats them as no image.
-                foreach (Articulos q in ItemsSource)
+                foreach (Articulos producto in ItemsSource)
                 {
-                    if (q.Imagen == "")
+                    if (producto.Imagen == "")
                     {
-                        q.Imagen = null;
+                        producto.Imagen = null;
                     }
                 }
                 
@@ -81,14 +81,14 @@ namespace ShoppingApp.Controls
             // Short pause before reading the item and navigating, after the base selection
             // handling has run.
             await Task.Delay(250);
-            Articulos a = (Articulos)item;
+            Articulos seleccionado = (Articulos)item;
 
             // ClaveSearch tags the result: "s" opens a catalogue, "g" opens the family group page,
             // and anything else opens product detail.
-            if (a.ClaveSearch == "s") //Cat
+            if (seleccionado.ClaveSearch == "s") //Cat
             {
                 //Select Catalogo
-                var resul = await FamiliaViewModel.getQueryCatalogo((int)a.Articulo);
+                var resul = await FamiliaViewModel.getQueryCatalogo((int)seleccionado.Articulo);
 
                 // Navigation happens only if the catalogue query returns true.
                 if (resul)
@@ -96,10 +96,10 @@ namespace ShoppingApp.Controls
                     await Application.Current.MainPage.Navigation.PushAsync(new Views.Catalogo());
                 }
             }
-            else if(a.ClaveSearch == "g")
+            else if(seleccionado.ClaveSearch == "g")
             {
                 //Granfam
-                await FamiliaViewModel.getQueryFamiliaNum((int)a.Articulo);
+                await FamiliaViewModel.getQueryFamiliaNum((int)seleccionado.Articulo);
                 Familia.granfam = true;
                 await Application.Current.MainPage.Navigation.PushAsync(new Familia());
             }
@@ -108,7 +108,7 @@ namespace ShoppingApp.Controls
             {
                 // The product must be loaded before the detail page is pushed, because the page
                 // follows that query.
-                await ProductoDetailPageViewModel.getQueryProducto(((Articulos)item).Articulo); //Select Producto
+                await ProductoDetailPageViewModel.getQueryProducto(seleccionado.Articulo); //Select Producto
 
                 await Shell.Current.Navigation.PushAsync(new ProductoDetailPage());
             }

@@ -12,7 +12,7 @@ namespace ShoppingApp.Controls
     {
 
         public static ObservableCollection<Articulos> carro = new ObservableCollection<Articulos>();
-        public static ObservableCollection<CarritoViewModel.ArtiIva> carro2 = new ObservableCollection<CarritoViewModel.ArtiIva>();
+        public static ObservableCollection<CarritoViewModel.ArtiIva> carroIva = new ObservableCollection<CarritoViewModel.ArtiIva>();
         /// <summary>
         /// Cart total without tax; TotalIva holds the total with tax.
         /// </summary>

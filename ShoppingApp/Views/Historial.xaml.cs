@@ -38,9 +38,9 @@ namespace ShoppingApp.Views
                 // The search list is rebuilt as a new list from the history, carrying only name,
                 // image and product code, so a product list it was shared with stays as it was.
                 AllArticulos.objSearch = new ObservableCollection<Articulos>();
-                foreach (ArticuloHistorico x in AllArticulos.objHist)
+                foreach (ArticuloHistorico historico in AllArticulos.objHist)
                 {
-                    AllArticulos.objSearch.Add(new Articulos() { Nombre = x.Nombre, Imagen = x.Imagen, Articulo = x.Articulo });
+                    AllArticulos.objSearch.Add(new Articulos() { Nombre = historico.Nombre, Imagen = historico.Imagen, Articulo = historico.Articulo });
                 }
                 var VM = new HistoricosViewModel(listViewHistoricos);
                 BindingContext = VM;
