@@ -13,7 +13,7 @@ using Catalogo = ShoppingApp.Views.Catalogo;
 namespace ShoppingApp.Tests
 {
     /// <summary>
-    /// Catalogue jobs: product groups and families, a family's products, product detail, quantities
+    /// The catalogue: product groups and families, a family's products, product detail, quantities
     /// and add to cart, and the search box.
     /// </summary>
     public class CatalogoTests : AppTest

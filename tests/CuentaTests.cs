@@ -12,7 +12,7 @@ using Xunit.Abstractions;
 namespace ShoppingApp.Tests
 {
     /// <summary>
-    /// Start and account jobs: configuration, login, remembered credentials, registration, account
+    /// Start and account: configuration, login, remembered credentials, registration, account
     /// page and log out, about page, and the Shell each installation's switches pick.
     /// </summary>
     public class CuentaTests : AppTest

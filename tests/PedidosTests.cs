@@ -15,7 +15,7 @@ using Xunit.Abstractions;
 namespace ShoppingApp.Tests
 {
     /// <summary>
-    /// Order jobs: the cart (lines, totals, VAT, line info, deleting a line), checkout (remarks,
+    /// Orders: the cart (lines, totals, VAT, line info, deleting a line), checkout (remarks,
     /// delivery date, order sent), my orders (list, lines, repeat) and the sales rep's orders.
     /// Orders are sent for hotel (1003) only; the sales rep marks order 5001 managed.
     /// </summary>
