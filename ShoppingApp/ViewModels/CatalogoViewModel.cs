@@ -112,7 +112,7 @@ namespace ShoppingApp.ViewModels
             // skips the scroll, which is also the case when the first row was opened.
             if (CarritoLista.LastItemCatalogo != 0)
             {
-                CatalogoViewModel.ListViewCatalogo.LayoutManager.ScrollToRowIndex(int.Parse(CarritoLista.LastItemCatalogo.ToString()), true);
+                CatalogoViewModel.ListViewCatalogo.LayoutManager.ScrollToRowIndex((int)CarritoLista.LastItemCatalogo, true);
             }
         }
         /// <summary>
@@ -257,32 +257,16 @@ namespace ShoppingApp.ViewModels
             //Declaración de variables, son necesarias precalcularlas en local para posteriormente crear la api. no hay tiempo
             //para hacer esta llamada ya que el producto se añade antes y provoca que no salgan los precios correctos
             double articulo = 0;
-            double precio = 0;
             double restarprecio = 0;
             double cant = 0;
             //Deshabilita el ListView para que el scroll no se mueva
             ListViewCatalogo.IsEnabled = false;
             //Declaramos un nuevo objeto y obtenemos el producto al que se le ha pulsado el botón "añadir al carro"
-            Articulos id = (Articulos)obj;
+            Articulos articuloPulsado = (Articulos)obj;
             //Ha mediados de asignar el precio, se suman los valores que han sido calculados en el backend
-            articulo = id.Articulo;
-            string nombre = id.Nombre;
-            //------------------------------------
-            //Este if es para calcular el precio total, antes del siguiente IF, ya que no bien calculado se pondría
-            //el mismo precio
-            if (id.Precio == null)
-            {
-                precio = 0;
-            }
-            else
-            {
-                precio = (double)id.Precio;
-            }
-            // The cast requires Cantidad to hold a value, whereas a missing Precio counts as 0
-            // above.
-            cant = (double)id.Cantidad;
-            //Calculo del precio total
-            double preciototal = Math.Round((precio * Convert.ToDouble(cant)), 2);
+            articulo = articuloPulsado.Articulo;
+            // The cast requires Cantidad to hold a value.
+            cant = (double)articuloPulsado.Cantidad;
             // Every path in this callback ends by setting ListViewCatalogo.IsEnabled back to true.
             // A new branch must do the same, or the list stays disabled after the tap.
             Device.BeginInvokeOnMainThread(async () =>
@@ -292,57 +276,57 @@ namespace ShoppingApp.ViewModels
                     // query1 is a reference line whose ArticuloReferencia points at this article.
                     // Both are null when the article is not in the cart.
                     Articulos query = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo
-                                      && Carrito.formato == id.formato && Carrito.isNotRef == false).FirstOrDefault();
+                                      && Carrito.formato == articuloPulsado.formato && Carrito.isNotRef == false).FirstOrDefault();
                     Articulos query1 = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo
                                       && Carrito.isNotRef == true).FirstOrDefault();
                     // Nothing is added unless Cantidad or Cajas is nonzero. This path only
-                    // re-enables the list and leaves id.Cant as it is.
-                    if (cant != 0 || id.Cajas != 0)
+                    // re-enables the list and leaves articuloPulsado.Cant as it is.
+                    if (cant != 0 || articuloPulsado.Cajas != 0)
                     {
                         if (query != null && query.Articulo == articulo)
                         {
                             //Condición en la cual la unidad de compra siempre será 1
-                            if (id.UnidadCompra == Articulos.UnidadesCompra.Peso)
+                            if (articuloPulsado.UnidadCompra == Articulos.UnidadesCompra.Peso)
                             {
                                 // For Kilos, an exact duplicate needs both Cantidad and Cajas to
                                 // match. A match on Cantidad alone still offers replacement.
                                 if (query.Cantidad == cant)
                                 {
-                                    if (query.Cajas == id.Cajas)
+                                    if (query.Cajas == articuloPulsado.Cajas)
                                     {
                                         await Application.Current.MainPage.DisplayAlert(
                                         "Articulo duplicado",
                                         "La cantidad de la linea intoducida y la que intenta introducir son iguales. Cambiela si desea modificar la linea.", "Vale");
                                         // Clearing Cant empties the row's input, so the next entry
                                         // starts from zero.
-                                        id.Cant = 0;
+                                        articuloPulsado.Cant = 0;
                                         cantCarrito = CarritoLista.carro.Count().ToString();
                                         OnPropertyChanged("cantCarrito");
                                         ListViewCatalogo.IsEnabled = true;
                                     }
                                     else
                                     {
-                                        var answer = await Application.Current.MainPage.DisplayAlert(
+                                        var reemplazar = await Application.Current.MainPage.DisplayAlert(
                                             "Articulo duplicado",
                                             "Desea reemplazar el valor nuevo por el anterior?", "Si", "No");
-                                        if (answer == true)
+                                        if (reemplazar == true)
                                         {
                                             //Usado para controlar los disablebuttons en la pestaña carrito
-                                            Articulos aux = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo
-                                                                                && Carrito.formato == id.formato && Carrito.isNotRef == false).FirstOrDefault();
-                                            var aux2 = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo
+                                            Articulos principal = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo
+                                                                                && Carrito.formato == articuloPulsado.formato && Carrito.isNotRef == false).FirstOrDefault();
+                                            var referencias = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo
                                                                                 && Carrito.isNotRef == true).ToList();
-                                            // aux matches the same filter as query, and aux2 holds
-                                            // every line that query1 is the first of.
-                                            ObservableCollection<Articulos> colRef = new ObservableCollection<Articulos>();
-                                            colRef.Add(aux);
-                                            foreach (Articulos referencia in aux2)
+                                            // principal matches the same filter as query, and referencias
+                                            // holds every line that query1 is the first of.
+                                            ObservableCollection<Articulos> lineasBorradas = new ObservableCollection<Articulos>();
+                                            lineasBorradas.Add(principal);
+                                            foreach (Articulos referencia in referencias)
                                             {
-                                                colRef.Add(referencia);
+                                                lineasBorradas.Add(referencia);
                                             }
                                             //Eliminamos la linea del array, es necesario recorrer todos los items y posteriormente borrarlo en un foreach,
                                             //la eliminación directa con RemoveAt(index) no es posible en estos momentos.
-                                            foreach (Articulos art in colRef)
+                                            foreach (Articulos art in lineasBorradas)
                                             {
                                                 CarritoLista.carro.Remove(art);
                                                 //Restamos el precio total de cada linea, referencias incluidas
@@ -355,17 +339,17 @@ namespace ShoppingApp.ViewModels
                                             // The replacement lines are rebuilt from the server
                                             // with current prices. The old lines are already gone,
                                             // so if nothing is re-added they are put back.
-                                            bool anadido = await getArticuloCarritoQuery(id);
+                                            bool anadido = await getArticuloCarritoQuery(articuloPulsado);
                                             if (!anadido)
                                             {
                                                 // Nothing was added (the helper has shown why): the old lines and their amount go back.
-                                                foreach (Articulos linea in colRef)
+                                                foreach (Articulos linea in lineasBorradas)
                                                 {
                                                     CarritoLista.carro.Add(linea);
                                                 }
                                                 CarritoLista.Total += restarprecio;
                                             }
-                                            id.Cant = 0;
+                                            articuloPulsado.Cant = 0;
                                             if (anadido)
                                             {
                                                 // Only here, once replaced, does the old main line take the Cant of a reference
@@ -382,7 +366,7 @@ namespace ShoppingApp.ViewModels
                                         }
                                         else
                                         {
-                                            id.Cant = 0;
+                                            articuloPulsado.Cant = 0;
                                             cantCarrito = CarritoLista.carro.Count().ToString();
                                             OnPropertyChanged("cantCarrito");
                                             ListViewCatalogo.IsEnabled = true;
@@ -391,25 +375,25 @@ namespace ShoppingApp.ViewModels
                                 }
                                 else
                                 {
-                                    var answer = await Application.Current.MainPage.DisplayAlert(
+                                    var reemplazar = await Application.Current.MainPage.DisplayAlert(
                                         "Articulo duplicado",
                                         "Desea reemplazar el valor nuevo por el anterior?", "Si", "No");
-                                    if (answer == true)
+                                    if (reemplazar == true)
                                     {
                                         //Usado para controlar los disablebuttons en la pestaña carrito
-                                        Articulos aux = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo
-                                                                            && Carrito.formato == id.formato && Carrito.isNotRef == false).FirstOrDefault();
-                                        var aux2 = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo
+                                        Articulos principal = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo
+                                                                            && Carrito.formato == articuloPulsado.formato && Carrito.isNotRef == false).FirstOrDefault();
+                                        var referencias = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo
                                                                             && Carrito.isNotRef == true).ToList();
-                                        ObservableCollection<Articulos> colRef = new ObservableCollection<Articulos>();
-                                        colRef.Add(aux);
-                                        foreach (Articulos referencia in aux2)
+                                        ObservableCollection<Articulos> lineasBorradas = new ObservableCollection<Articulos>();
+                                        lineasBorradas.Add(principal);
+                                        foreach (Articulos referencia in referencias)
                                         {
-                                            colRef.Add(referencia);
+                                            lineasBorradas.Add(referencia);
                                         }
                                         //Eliminamos la linea del array, es necesario recorrer todos los items y posteriormente borrarlo en un foreach,
                                         //la eliminación directa con RemoveAt(index) no es posible en estos momentos.
-                                        foreach (Articulos art in colRef)
+                                        foreach (Articulos art in lineasBorradas)
                                         {
                                             CarritoLista.carro.Remove(art);
                                             //Restamos el precio total de cada linea, referencias incluidas
@@ -419,17 +403,17 @@ namespace ShoppingApp.ViewModels
 
                                         CarritoLista.Total -= restarprecio;
 
-                                        bool anadido = await getArticuloCarritoQuery(id);
+                                        bool anadido = await getArticuloCarritoQuery(articuloPulsado);
                                         if (!anadido)
                                         {
                                             // Nothing was added (the helper has shown why): the old lines and their amount go back.
-                                            foreach (Articulos linea in colRef)
+                                            foreach (Articulos linea in lineasBorradas)
                                             {
                                                 CarritoLista.carro.Add(linea);
                                             }
                                             CarritoLista.Total += restarprecio;
                                         }
-                                        id.Cant = 0;
+                                        articuloPulsado.Cant = 0;
                                         if (anadido)
                                         {
                                             // Only here, once replaced, does the old main line take the Cant of a reference
@@ -446,7 +430,7 @@ namespace ShoppingApp.ViewModels
                                     }
                                     else
                                     {
-                                        id.Cant = 0;
+                                        articuloPulsado.Cant = 0;
                                         cantCarrito = CarritoLista.carro.Count().ToString();
                                         OnPropertyChanged("cantCarrito");
                                         ListViewCatalogo.IsEnabled = true;
@@ -467,7 +451,7 @@ namespace ShoppingApp.ViewModels
                                     await Application.Current.MainPage.DisplayAlert(
                                     "Articulo duplicado",
                                     "La cantidad de la linea intoducida y la que intenta introducir son iguales. Cambiela si desea modificar la linea.", "Vale");
-                                    id.Cant = 0;
+                                    articuloPulsado.Cant = 0;
                                     cantCarrito = CarritoLista.carro.Count().ToString();
                                     OnPropertyChanged("cantCarrito");
                                     ListViewCatalogo.IsEnabled = true;
@@ -475,27 +459,27 @@ namespace ShoppingApp.ViewModels
                                 else
                                 {
                                     //Comprobación que indica reemplazar el producto por el anterior
-                                    var answer = await Application.Current.MainPage.DisplayAlert(
+                                    var reemplazar = await Application.Current.MainPage.DisplayAlert(
                                         "Articulo duplicado",
                                         "Desea reemplazar el valor nuevo por el anterior?", "Si", "No");
                                     //Si es "Si": se procase a añadir el producto en el carrito, antes se ejecuta el query para poner a 0 la cantidad actual
                                     //y posteriormente es reemplazado. 
-                                    if (answer == true)
+                                    if (reemplazar == true)
                                     {
                                         //Usado para controlar los disablebuttons en la pestaña carrito
-                                        Articulos aux = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo
-                                                                                && Carrito.formato == id.formato && Carrito.isNotRef == false).FirstOrDefault();
-                                        var aux2 = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo
+                                        Articulos principal = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo
+                                                                                && Carrito.formato == articuloPulsado.formato && Carrito.isNotRef == false).FirstOrDefault();
+                                        var referencias = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo
                                                                                 && Carrito.isNotRef == true).ToList();
-                                        ObservableCollection<Articulos> colRef = new ObservableCollection<Articulos>();
-                                        colRef.Add(aux);
-                                        foreach (Articulos referencia in aux2)
+                                        ObservableCollection<Articulos> lineasBorradas = new ObservableCollection<Articulos>();
+                                        lineasBorradas.Add(principal);
+                                        foreach (Articulos referencia in referencias)
                                         {
-                                            colRef.Add(referencia);
+                                            lineasBorradas.Add(referencia);
                                         }
                                         //Eliminamos la linea del array, es necesario recorrer todos los items y posteriormente borrarlo en un foreach,
                                         //la eliminación directa con RemoveAt(index) no es posible en estos momentos.
-                                        foreach (Articulos art in colRef)
+                                        foreach (Articulos art in lineasBorradas)
                                         {
                                             CarritoLista.carro.Remove(art);
                                             //Restamos el precio total de cada linea, referencias incluidas
@@ -505,17 +489,17 @@ namespace ShoppingApp.ViewModels
 
                                         CarritoLista.Total -= restarprecio;
 
-                                        bool anadido = await getArticuloCarritoQuery(id);
+                                        bool anadido = await getArticuloCarritoQuery(articuloPulsado);
                                         if (!anadido)
                                         {
                                             // Nothing was added (the helper has shown why): the old lines and their amount go back.
-                                            foreach (Articulos linea in colRef)
+                                            foreach (Articulos linea in lineasBorradas)
                                             {
                                                 CarritoLista.carro.Add(linea);
                                             }
                                             CarritoLista.Total += restarprecio;
                                         }
-                                        id.Cant = 0;
+                                        articuloPulsado.Cant = 0;
                                         if (anadido)
                                         {
                                             // Only here, once replaced, does the old main line take the Cant of a reference
@@ -532,7 +516,7 @@ namespace ShoppingApp.ViewModels
                                     }
                                     else
                                     {
-                                        id.Cant = 0;
+                                        articuloPulsado.Cant = 0;
                                         cantCarrito = CarritoLista.carro.Count().ToString();
                                         OnPropertyChanged("cantCarrito");
                                         ListViewCatalogo.IsEnabled = true;
@@ -546,8 +530,8 @@ namespace ShoppingApp.ViewModels
                             //Script backend y añade al carro
                             Device.BeginInvokeOnMainThread(async () =>
                             {
-                                bool anadido = await getArticuloCarritoQuery(id);
-                                id.Cant = 0;
+                                bool anadido = await getArticuloCarritoQuery(articuloPulsado);
+                                articuloPulsado.Cant = 0;
                                 if (anadido)
                                 {
                                     await Application.Current.MainPage.DisplayAlert("Info", "El articulo se ha añadido correctamente", "Vale");
@@ -578,10 +562,9 @@ namespace ShoppingApp.ViewModels
                 var client = new HttpClient();
                 client.BaseAddress = new Uri(IPClient.IP);
                 //Producto referencia
-                HttpResponseMessage response = null;
                 // Cantidad is sent with any decimal comma turned into a dot, so 2,5 becomes 2.5.
                 // Cajas is appended as its ToString gives it.
-                response = await client.GetAsync(IPClient.Ruta + "/api/ArtiOferta?idArticulo=" + a.Articulo +
+                HttpResponseMessage response = await client.GetAsync(IPClient.Ruta + "/api/ArtiOferta?idArticulo=" + a.Articulo +
                "&codCliente=" + ActiveUser.user.Codigo +
                "&cantUnidades=" + a.Cantidad.ToString().Replace(',', '.') +
                "&cantCajas=" + a.Cajas);
@@ -724,11 +707,11 @@ namespace ShoppingApp.ViewModels
                     return await getQueryProductoCarrito(a);
                 }
             }
-            catch (Exception exeption)
+            catch (Exception ex)
             {
                 // Any other failure shows the message and stack trace and adds nothing further.
                 // Lines already added before the failure stay in the cart and in Total.
-                await Application.Current.MainPage.DisplayAlert("Info", exeption.Message + "----" + exeption.StackTrace, "Vale");
+                await Application.Current.MainPage.DisplayAlert("Info", ex.Message + "----" + ex.StackTrace, "Vale");
                 return false;
             }
             return true;
@@ -742,10 +725,9 @@ namespace ShoppingApp.ViewModels
         {
             try
             {
-                double Artic = aux.Articulo;
                 var client = new HttpClient();
                 client.BaseAddress = new Uri(IPClient.IP);
-                HttpResponseMessage response = await client.GetAsync(IPClient.Ruta + "/api/Articulo?idArticulo=" + Artic.ToString() +
+                HttpResponseMessage response = await client.GetAsync(IPClient.Ruta + "/api/Articulo?idArticulo=" + aux.Articulo.ToString() +
                 "&codClient=" + ActiveUser.user.Codigo);
                 if (response.IsSuccessStatusCode)
                 {
