@@ -85,7 +85,6 @@ namespace ShoppingApp.ViewModels
             FavoritosViewModel.ListViewFavoritos = ListViewFavoritos;
             FavoritosViewModel.ListViewFavoritos.IsEnabled = false;
 
-            FavoritosViewModel.ListViewFavoritos = ListViewFavoritos;
             FavoritosViewModel.ListViewFavoritos.IsEnabled = true;
 
             irAlCarro = new Command(irCarro);
@@ -129,7 +128,7 @@ namespace ShoppingApp.ViewModels
             // list at the top.
             if (CarritoLista.LastItemOferta != 0)
             {
-                FavoritosViewModel.ListViewFavoritos.LayoutManager.ScrollToRowIndex(int.Parse(CarritoLista.LastItemOferta.ToString()), true);
+                FavoritosViewModel.ListViewFavoritos.LayoutManager.ScrollToRowIndex((int)CarritoLista.LastItemOferta, true);
             }
         }
 
@@ -148,11 +147,10 @@ namespace ShoppingApp.ViewModels
             try
             {
                 client.BaseAddress = new Uri(IPClient.IP);
-                HttpResponseMessage response = null;
 
                 // The customer code in the query always comes from the active user. A failed
                 // status or an exception shows an alert and is not rethrown.
-                response = await client.GetAsync(IPClient.Ruta + "/api/Favoritos/Orden?CodCliente=" + ActiveUser.user.Codigo.ToString() + "&Articulo=" + Articulo.ToString() + "&inicial=" + inicial.ToString() + "&final=" + final.ToString() + "");
+                HttpResponseMessage response = await client.GetAsync(IPClient.Ruta + "/api/Favoritos/Orden?CodCliente=" + ActiveUser.user.Codigo.ToString() + "&Articulo=" + Articulo.ToString() + "&inicial=" + inicial.ToString() + "&final=" + final.ToString() + "");
 
                 if (!response.IsSuccessStatusCode)
                 {
@@ -177,12 +175,11 @@ namespace ShoppingApp.ViewModels
 
                 HttpClient client = new HttpClient();
                 client.BaseAddress = new Uri(IPClient.IP);
-                HttpResponseMessage response = null;
 
                 // Only a success status replaces the shared list. On any other status the previous
                 // list stays and nothing is shown, and exceptions show an alert instead of
                 // propagating.
-                response = await client.GetAsync(IPClient.Ruta + "/api/Favoritos?CodCliente=" + ActiveUser.user.Codigo.ToString() + "");
+                HttpResponseMessage response = await client.GetAsync(IPClient.Ruta + "/api/Favoritos?CodCliente=" + ActiveUser.user.Codigo.ToString() + "");
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -311,15 +308,13 @@ namespace ShoppingApp.ViewModels
             FavoritosViewModel.ListViewFavoritos.IsEnabled = false;
 
             Device.BeginInvokeOnMainThread(async () => {
-                Articulos articulos = (Articulos)obj;
-                await ProductoDetailPageViewModel.getQueryProducto(articulos.Articulo);
+                Articulos articulo = (Articulos)obj;
+                await ProductoDetailPageViewModel.getQueryProducto(articulo.Articulo);
                 FavoritosViewModel.ListViewFavoritos.IsEnabled = true;
-                List<Articulos> lista_original = new List<Articulos>();
                 // ItemsSource must be an ObservableCollection<Articulos>, as cargarOfertas sets
                 // it. The tapped item's index is stored so the constructor can scroll back to that
                 // row.
-                lista_original = (FavoritosViewModel.ListViewFavoritos.ItemsSource as ObservableCollection<Articulos>).ToList();
-                CarritoLista.LastItemOferta = lista_original.IndexOf(articulos);
+                CarritoLista.LastItemOferta = (FavoritosViewModel.ListViewFavoritos.ItemsSource as ObservableCollection<Articulos>).ToList().IndexOf(articulo);
                 await Application.Current.MainPage.Navigation.PushAsync(new ProductoDetailPage());
             });
         }
@@ -332,41 +327,41 @@ namespace ShoppingApp.ViewModels
         {
             FavoritosViewModel.ListViewFavoritos.IsEnabled = false;
             Device.BeginInvokeOnMainThread(async () => {
-                Articulos articulos = (Articulos)obj;
+                Articulos articulo = (Articulos)obj;
 
                 // The flag and star change locally before the request. Only an exception shows an
                 // alert, because the response status is not read.
-                if (articulos.esFav)
+                if (articulo.esFav)
                 {
-                    articulos.esFav = false;
-                    articulos.favIcon = "starE32.png";
+                    articulo.esFav = false;
+                    articulo.favIcon = "starE32.png";
                     HttpClient client = new HttpClient();
                     client.BaseAddress = new Uri(IPClient.IP);
 
                     try
                     {
-                        await client.GetAsync(IPClient.Ruta + "/api/Favoritos/del?CodCliente=" + ActiveUser.user.Codigo.ToString() + "&Articulo=" + articulos.Articulo.ToString() + "");
+                        await client.GetAsync(IPClient.Ruta + "/api/Favoritos/del?CodCliente=" + ActiveUser.user.Codigo.ToString() + "&Articulo=" + articulo.Articulo.ToString() + "");
                     }
                     catch
                     {
-                        await Application.Current.MainPage.DisplayAlert("Error", "Error al borrar el favorito de " + articulos.Articulo.ToString() + "", "Vale");
+                        await Application.Current.MainPage.DisplayAlert("Error", "Error al borrar el favorito de " + articulo.Articulo.ToString() + "", "Vale");
                     }
                 }
                 else
                 {
-                    articulos.esFav = true;
-                    articulos.favIcon = "starF32.png";
+                    articulo.esFav = true;
+                    articulo.favIcon = "starF32.png";
 
                     HttpClient client = new HttpClient();
                     client.BaseAddress = new Uri(IPClient.IP);
 
                     try
                     {
-                        await client.GetAsync(IPClient.Ruta + "/api/Favoritos/add?CodCliente=" + ActiveUser.user.Codigo.ToString() + "&Articulo=" + articulos.Articulo.ToString() + "");
+                        await client.GetAsync(IPClient.Ruta + "/api/Favoritos/add?CodCliente=" + ActiveUser.user.Codigo.ToString() + "&Articulo=" + articulo.Articulo.ToString() + "");
                     }
                     catch (Exception e)
                     {
-                        await Application.Current.MainPage.DisplayAlert("Error", "Error al añadir el favorito de " + articulos.Articulo.ToString() + "", "Vale");
+                        await Application.Current.MainPage.DisplayAlert("Error", "Error al añadir el favorito de " + articulo.Articulo.ToString() + "", "Vale");
                     }
                 }
 
@@ -377,7 +372,7 @@ namespace ShoppingApp.ViewModels
         }
 
         /// <summary>
-        /// Función que añade todos los artículos de la colección AllArticulos y sus comandos y informaciones283
+        /// Función que añade todos los artículos de la colección AllArticulos y sus comandos y informaciones
         /// </summary>
         private void cargarOfertas()
         {
@@ -463,39 +458,26 @@ namespace ShoppingApp.ViewModels
         private void addCarritoForm(object obj)
         {
             double articulo = 0;
-            double precio = 0;
             double cant = 0;
             FavoritosViewModel.ListViewFavoritos.IsEnabled = false;
 
-            Articulos id = (Articulos)obj;
+            Articulos articuloPulsado = (Articulos)obj;
 
-            articulo = id.Articulo;
-            string nombre = id.Nombre;
+            articulo = articuloPulsado.Articulo;
             double restarprecio = 0;
 
-            // An article without a price counts as 0.
-            if (!id.Precio.HasValue)
-            {
-                precio = 0;
-            }
-            else
-            {
-                precio = (double)id.Precio;
-            }
-
-            cant = (double)id.Cantidad;
-            double preciolinea = Math.Round(precio * Convert.ToDouble(cant), 2);
+            cant = (double)articuloPulsado.Cantidad;
 
             Device.BeginInvokeOnMainThread(async () =>
             {
                 //Comprobar que el articulo no haya sido ya añadido en el carrito
-                Articulos query = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == id.formato && Carrito.isNotRef == false).FirstOrDefault();
+                Articulos query = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == articuloPulsado.formato && Carrito.isNotRef == false).FirstOrDefault();
                 // query is the existing main line for this article and format. query1 is a
                 // reference line that points to this article through ArticuloReferencia.
                 Articulos query1 = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).FirstOrDefault();
 
                 // With no quantity and no boxes nothing is added; the list is only enabled again.
-                if (cant == 0 && id.Cajas == 0)
+                if (cant == 0 && articuloPulsado.Cajas == 0)
                 {
                     FavoritosViewModel.ListViewFavoritos.IsEnabled = true;
                 }
@@ -504,24 +486,24 @@ namespace ShoppingApp.ViewModels
                     // For kilos both the quantity and the box count are compared. For other units
                     // only the quantity decides whether the new entry differs from the line in the
                     // cart.
-                    if (id.UnidadCompra == Articulos.UnidadesCompra.Peso)
+                    if (articuloPulsado.UnidadCompra == Articulos.UnidadesCompra.Peso)
                     {
                         if (query.Cantidad != cant)
                         {
-                            Boolean restart = await Application.Current.MainPage.DisplayAlert("Articulo duplicado", "Desea reemplazar el valor nuevo por el anterior?", "Si", "No");
-                            if (restart)
+                            Boolean reemplazar = await Application.Current.MainPage.DisplayAlert("Articulo duplicado", "Desea reemplazar el valor nuevo por el anterior?", "Si", "No");
+                            if (reemplazar)
                             {
-                                Articulos articulo1 = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == id.formato && Carrito.isNotRef == false).FirstOrDefault();
-                                var articulo2 = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).ToList();
-                                ObservableCollection<Articulos> articulo3 = new ObservableCollection<Articulos>();
-                                articulo3.Add(articulo1);
-                                foreach (Articulos referencia in articulo2)
+                                Articulos principal = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == articuloPulsado.formato && Carrito.isNotRef == false).FirstOrDefault();
+                                var referencias = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).ToList();
+                                ObservableCollection<Articulos> lineasBorradas = new ObservableCollection<Articulos>();
+                                lineasBorradas.Add(principal);
+                                foreach (Articulos referencia in referencias)
                                 {
-                                    articulo3.Add(referencia);
+                                    lineasBorradas.Add(referencia);
                                 }
                                 // The main line and its reference lines leave the cart, and each
                                 // takes off the PrecioTotal it added to the total.
-                                foreach (var item in articulo3)
+                                foreach (var item in lineasBorradas)
                                 {
                                     CarritoLista.carro.Remove(item);
                                     restarprecio = restarprecio + (double)item.PrecioTotal;
@@ -530,17 +512,17 @@ namespace ShoppingApp.ViewModels
 
                                 // The entry is then fetched and added again, which puts its own
                                 // price back on the total.
-                                bool anadido = await getArticuloCarritoQuery(id);
+                                bool anadido = await getArticuloCarritoQuery(articuloPulsado);
                                 if (!anadido)
                                 {
                                     // Nothing was added (the helper has shown why): the old lines and their amount go back.
-                                    foreach (Articulos linea in articulo3)
+                                    foreach (Articulos linea in lineasBorradas)
                                     {
                                         CarritoLista.carro.Add(linea);
                                     }
                                     CarritoLista.Total += restarprecio;
                                 }
-                                id.Cant = 0;
+                                articuloPulsado.Cant = 0;
                                 if (anadido)
                                 {
                                     // Only here, once replaced, does the old main line take the Cant of a reference
@@ -558,44 +540,44 @@ namespace ShoppingApp.ViewModels
                             }
                             else
                             {
-                                id.Cant = 0;
+                                articuloPulsado.Cant = 0;
                                 cantCarrito = CarritoLista.carro.Count().ToString();
                                 OnPropertyChanged("cantCarrito");
                                 FavoritosViewModel.ListViewFavoritos.IsEnabled = true;
                                 return;
                             }
                         }
-                        else if (query.Cajas != id.Cajas)
+                        else if (query.Cajas != articuloPulsado.Cajas)
                         {
-                            Boolean restart = await Application.Current.MainPage.DisplayAlert("Articulo duplicado", "Desea reemplazar el valor nuevo por el anterior?", "Si", "No");
-                            if (restart)
+                            Boolean reemplazar = await Application.Current.MainPage.DisplayAlert("Articulo duplicado", "Desea reemplazar el valor nuevo por el anterior?", "Si", "No");
+                            if (reemplazar)
                             {
-                                Articulos articulo1 = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == id.formato && Carrito.isNotRef == false).FirstOrDefault();
-                                var articulo2 = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).ToList();
-                                ObservableCollection<Articulos> articulo3 = new ObservableCollection<Articulos>();
-                                articulo3.Add(articulo1);
-                                foreach (Articulos referencia in articulo2)
+                                Articulos principal = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == articuloPulsado.formato && Carrito.isNotRef == false).FirstOrDefault();
+                                var referencias = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).ToList();
+                                ObservableCollection<Articulos> lineasBorradas = new ObservableCollection<Articulos>();
+                                lineasBorradas.Add(principal);
+                                foreach (Articulos referencia in referencias)
                                 {
-                                    articulo3.Add(referencia);
+                                    lineasBorradas.Add(referencia);
                                 }
-                                foreach (var item in articulo3)
+                                foreach (var item in lineasBorradas)
                                 {
                                     CarritoLista.carro.Remove(item);
                                     restarprecio = restarprecio + (double)item.PrecioTotal;
                                 }
                                 CarritoLista.Total = CarritoLista.Total - restarprecio;
 
-                                bool anadido = await getArticuloCarritoQuery(id);
+                                bool anadido = await getArticuloCarritoQuery(articuloPulsado);
                                 if (!anadido)
                                 {
                                     // Nothing was added (the helper has shown why): the old lines and their amount go back.
-                                    foreach (Articulos linea in articulo3)
+                                    foreach (Articulos linea in lineasBorradas)
                                     {
                                         CarritoLista.carro.Add(linea);
                                     }
                                     CarritoLista.Total += restarprecio;
                                 }
-                                id.Cant = 0;
+                                articuloPulsado.Cant = 0;
                                 if (anadido)
                                 {
                                     // Only here, once replaced, does the old main line take the Cant of a reference
@@ -613,7 +595,7 @@ namespace ShoppingApp.ViewModels
                             }
                             else
                             {
-                                id.Cant = 0;
+                                articuloPulsado.Cant = 0;
                                 cantCarrito = CarritoLista.carro.Count().ToString();
                                 OnPropertyChanged("cantCarrito");
                                 FavoritosViewModel.ListViewFavoritos.IsEnabled = true;
@@ -625,7 +607,7 @@ namespace ShoppingApp.ViewModels
                             // Same quantity as the line already in the cart: nothing changes, the
                             // user is told, and the entered quantity is cleared.
                             await Application.Current.MainPage.DisplayAlert("Articulo duplicado", "La cantidad de la linea intoducida y la que intenta introducir son iguales. Cambiela si desea modificar la linea.", "Vale");
-                            id.Cant = 0;
+                            articuloPulsado.Cant = 0;
                             cantCarrito = CarritoLista.carro.Count().ToString();
                             OnPropertyChanged("cantCarrito");
                             FavoritosViewModel.ListViewFavoritos.IsEnabled = true;
@@ -636,35 +618,35 @@ namespace ShoppingApp.ViewModels
                     {
                         if (query.Cantidad != cant)
                         {
-                            Boolean restart = await Application.Current.MainPage.DisplayAlert("Articulo duplicado", "Desea reemplazar el valor nuevo por el anterior?", "Si", "No");
-                            if (restart)
+                            Boolean reemplazar = await Application.Current.MainPage.DisplayAlert("Articulo duplicado", "Desea reemplazar el valor nuevo por el anterior?", "Si", "No");
+                            if (reemplazar)
                             {
-                                Articulos articulo1 = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == id.formato && Carrito.isNotRef == false).FirstOrDefault();
-                                var articulo2 = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).ToList();
-                                ObservableCollection<Articulos> articulo3 = new ObservableCollection<Articulos>();
-                                articulo3.Add(articulo1);
-                                foreach (Articulos referencia in articulo2)
+                                Articulos principal = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == articuloPulsado.formato && Carrito.isNotRef == false).FirstOrDefault();
+                                var referencias = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).ToList();
+                                ObservableCollection<Articulos> lineasBorradas = new ObservableCollection<Articulos>();
+                                lineasBorradas.Add(principal);
+                                foreach (Articulos referencia in referencias)
                                 {
-                                    articulo3.Add(referencia);
+                                    lineasBorradas.Add(referencia);
                                 }
-                                foreach (var item in articulo3)
+                                foreach (var item in lineasBorradas)
                                 {
                                     CarritoLista.carro.Remove(item);
                                     restarprecio = restarprecio + (double)item.PrecioTotal;
                                 }
                                 CarritoLista.Total = CarritoLista.Total - restarprecio;
 
-                                bool anadido = await getArticuloCarritoQuery(id);
+                                bool anadido = await getArticuloCarritoQuery(articuloPulsado);
                                 if (!anadido)
                                 {
                                     // Nothing was added (the helper has shown why): the old lines and their amount go back.
-                                    foreach (Articulos linea in articulo3)
+                                    foreach (Articulos linea in lineasBorradas)
                                     {
                                         CarritoLista.carro.Add(linea);
                                     }
                                     CarritoLista.Total += restarprecio;
                                 }
-                                id.Cant = 0;
+                                articuloPulsado.Cant = 0;
                                 if (anadido)
                                 {
                                     // Only here, once replaced, does the old main line take the Cant of a reference
@@ -682,7 +664,7 @@ namespace ShoppingApp.ViewModels
                             }
                             else
                             {
-                                id.Cant = 0;
+                                articuloPulsado.Cant = 0;
                                 cantCarrito = CarritoLista.carro.Count().ToString();
                                 OnPropertyChanged("cantCarrito");
                                 FavoritosViewModel.ListViewFavoritos.IsEnabled = true;
@@ -692,7 +674,7 @@ namespace ShoppingApp.ViewModels
                         else
                         {
                             await Application.Current.MainPage.DisplayAlert("Articulo duplicado", "La cantidad de la linea intoducida y la que intenta introducir son iguales. Cambiela si desea modificar la linea.", "Vale");
-                            id.Cant = 0;
+                            articuloPulsado.Cant = 0;
                             cantCarrito = CarritoLista.carro.Count().ToString();
                             OnPropertyChanged("cantCarrito");
                             FavoritosViewModel.ListViewFavoritos.IsEnabled = true;
@@ -706,8 +688,8 @@ namespace ShoppingApp.ViewModels
                     // until the add and its alert have completed.
                     Device.BeginInvokeOnMainThread(async () =>
                     {
-                        bool anadido = await getArticuloCarritoQuery(id);
-                        id.Cant = 0;
+                        bool anadido = await getArticuloCarritoQuery(articuloPulsado);
+                        articuloPulsado.Cant = 0;
 
                         if (anadido)
                         {
@@ -733,10 +715,9 @@ namespace ShoppingApp.ViewModels
             {
                 HttpClient client = new HttpClient();
                 client.BaseAddress = new Uri(IPClient.IP);
-                HttpResponseMessage response = null;
                 // Cantidad has its comma swapped for a dot, so a device culture that formats 2.5
                 // as "2,5" still sends "2.5". The other values go as ToString formats them.
-                response = await client.GetAsync(IPClient.Ruta + "/api/ArtiOferta?idArticulo=" + a.Articulo + "&codCliente=" + ActiveUser.user.Codigo + "&cantUnidades=" + a.Cantidad.ToString().Replace(',', '.') + "&cantCajas=" + a.Cajas + "");
+                HttpResponseMessage response = await client.GetAsync(IPClient.Ruta + "/api/ArtiOferta?idArticulo=" + a.Articulo + "&codCliente=" + ActiveUser.user.Codigo + "&cantUnidades=" + a.Cantidad.ToString().Replace(',', '.') + "&cantCajas=" + a.Cajas + "");
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -892,69 +873,67 @@ namespace ShoppingApp.ViewModels
                 // This fallback adds a single main line for the article, priced Precio × Cantidad,
                 // and adds that amount to the total. A failed status shows an alert and adds
                 // nothing.
-                double cArticulo = aux.Articulo;
-
                 HttpClient client = new HttpClient();
                 client.BaseAddress = new Uri(IPClient.IP);
 
-                HttpResponseMessage response1 = await client.GetAsync(IPClient.Ruta + "/api/Articulo?idArticulo=" + cArticulo.ToString() + "&codClient=" + ActiveUser.user.Codigo.ToString() + "");
+                HttpResponseMessage response = await client.GetAsync(IPClient.Ruta + "/api/Articulo?idArticulo=" + aux.Articulo.ToString() + "&codClient=" + ActiveUser.user.Codigo.ToString() + "");
 
-                if (response1.IsSuccessStatusCode)
+                if (response.IsSuccessStatusCode)
                 {
-                    string responsestring1 = await response1.Content.ReadAsStringAsync();
+                    string responsestring = await response.Content.ReadAsStringAsync();
 
-                    Articulos listaArticulos = JsonConvert.DeserializeObject<Articulos>(responsestring1);
+                    Articulos linea = JsonConvert.DeserializeObject<Articulos>(responsestring);
 
-                    listaArticulos.isAPI = true;
-                    listaArticulos.isRef = true;
-                    listaArticulos.isNotRef = false;
+                    linea.isAPI = true;
+                    linea.isRef = true;
+                    linea.isNotRef = false;
 
-                    CarritoLista.Total = CarritoLista.Total + ((double)listaArticulos.Precio * (double)aux.Cantidad);
-                    listaArticulos.PrecioTotal = ((double)listaArticulos.Precio * (double)aux.Cantidad);
-                    listaArticulos.isCant = true;
+                    CarritoLista.Total = CarritoLista.Total + ((double)linea.Precio * (double)aux.Cantidad);
+                    linea.PrecioTotal = ((double)linea.Precio * (double)aux.Cantidad);
+                    linea.isCant = true;
                     if (IPClient.VerFormatos)
                     {
-                        listaArticulos.formato = aux.formato;
+                        linea.formato = aux.formato;
                     }
                     else
                     {
-                        listaArticulos.formato = null;
+                        linea.formato = null;
                     }
                     if (aux.UnidadCompra == Articulos.UnidadesCompra.Bolsas)
                     {
-                        listaArticulos.bolsas = true;
+                        linea.bolsas = true;
                     }
                     if (aux.UnidadCompra == Articulos.UnidadesCompra.Peso)
                     {
                         if (aux.Cantidad == 0 || aux.Cantidad == null)
                         {
-                            listaArticulos.unidadesC = true;
+                            linea.unidadesC = true;
                         }
                         else if (aux.Cajas == 0 || aux.Cajas == null)
                         {
-                            listaArticulos.kilos = true;
+                            linea.kilos = true;
                         }
                     }
                     if (aux.UnidadCompra == Articulos.UnidadesCompra.Unidades)
                     {
-                        listaArticulos.normal = true;
+                        linea.normal = true;
                     }
                     // Same rule as in getArticuloCarritoQuery: Cant when both are filled,
                     // otherwise whichever of Cant or Cajas is set.
                     if (aux.Cant != null && aux.Cant != 0 && aux.Cajas != null && aux.Cajas != 0)
                     {
-                        listaArticulos.Cant = aux.Cant;
+                        linea.Cant = aux.Cant;
                     }
                     else if (aux.Cant == 0 || aux.Cant == null)
                     {
-                        listaArticulos.Cajas = aux.Cajas;
+                        linea.Cajas = aux.Cajas;
                     }
                     else if (aux.Cajas == 0 || aux.Cajas == null)
                     {
-                        listaArticulos.Cant = aux.Cant;
+                        linea.Cant = aux.Cant;
                     }
 
-                    CarritoLista.carro.Add(listaArticulos);
+                    CarritoLista.carro.Add(linea);
                     return true;
                 }
                 else
