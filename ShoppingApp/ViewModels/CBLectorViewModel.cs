@@ -111,8 +111,8 @@ namespace ShoppingApp.ViewModels
                 // read it afterwards, so these calls must stay in this order.
                 Device.BeginInvokeOnMainThread(async () =>
                 {
-                       var mili = await getQueryCB(resultado);
-                       if (mili)
+                       var encontrado = await getQueryCB(resultado);
+                       if (encontrado)
                        {
 
 
@@ -257,7 +257,7 @@ namespace ShoppingApp.ViewModels
                         }
                         else
                         {
-                            AllArticulos.objCBArt.ImagenFormat = (ImageSource)AllArticulos.objCBArt.Imagen;
+                            AllArticulos.objCBArt.ImagenFormat = AllArticulos.objCBArt.Imagen;
                         }
                     }
                     catch (NullReferenceException)
@@ -353,7 +353,7 @@ namespace ShoppingApp.ViewModels
                             }
                             else
                             {
-                                resultado = result.Text.ToString();
+                                resultado = result.Text;
                                 await Application.Current.MainPage.Navigation.PopAsync();
                             }
 
@@ -437,40 +437,28 @@ namespace ShoppingApp.ViewModels
         {
             double articulo = 0;
             double restarprecio = 0;
-            double precioc = 0;
             double cant = 0;
 
-            var id = (Articulos)obj;
-            articulo = id.Articulo;
+            var articuloPulsado = (Articulos)obj;
+            articulo = articuloPulsado.Articulo;
             
 
-            // A missing price counts as 0. Cantidad, by contrast, must have a value or .Value
-            // throws.
-            if (!id.Precio.HasValue)
-            {
-                precioc = 0;
-            }
-            else
-            {
-                precioc = id.Precio.Value;
-            }
-            cant = id.Cantidad.Value;
+            // Cantidad must have a value or .Value throws.
+            cant = articuloPulsado.Cantidad.Value;
 
             Device.BeginInvokeOnMainThread(async () =>
             {
 
-                Articulos query;
-                Articulos query1;
                 // query is the main cart line for this article and format. query1 is the first
                 // offer line whose ArticuloReferencia points at this article.
-                query = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == id.formato && Carrito.isNotRef == false).FirstOrDefault();
-                query1 = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).FirstOrDefault();
+                Articulos query = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == articuloPulsado.formato && Carrito.isNotRef == false).FirstOrDefault();
+                Articulos query1 = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).FirstOrDefault();
 
 
 
                 // With no quantity and no boxes the tap does nothing: no request, no alert, and
                 // the form is not reset.
-                if (cant == 0 && id.Cajas == 0)
+                if (cant == 0 && articuloPulsado.Cajas == 0)
                 {
 
 
@@ -480,26 +468,26 @@ namespace ShoppingApp.ViewModels
                     // Kilos articles count as a change when either Cantidad or Cajas differs.
                     // Other units compare Cantidad only, so a change only in boxes is reported as
                     // equal.
-                    if (id.UnidadCompra == ModelsDORVIVIO.Models.Articulos.UnidadesCompra.Peso)
+                    if (articuloPulsado.UnidadCompra == ModelsDORVIVIO.Models.Articulos.UnidadesCompra.Peso)
                     {
                         if (query.Cantidad != cant)
                         {
-                            var respuesta = await Application.Current.MainPage.DisplayAlert("Articulo duplicado", "Desea reemplazar el valor nuevo por el anterior?", "Si", "No");
-                            if (respuesta == true)
+                            var reemplazar = await Application.Current.MainPage.DisplayAlert("Articulo duplicado", "Desea reemplazar el valor nuevo por el anterior?", "Si", "No");
+                            if (reemplazar == true)
                             {
-                                var reemplazo = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == id.formato && Carrito.isNotRef == false).FirstOrDefault();
-                                var reemplazoRef = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).ToList();
+                                var principal = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == articuloPulsado.formato && Carrito.isNotRef == false).FirstOrDefault();
+                                var referencias = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).ToList();
 
-                                ObservableCollection<Articulos> lista = new ObservableCollection<Articulos>();
-                                lista.Add(reemplazo);
-                                foreach (Articulos referencia in reemplazoRef)
+                                ObservableCollection<Articulos> lineasBorradas = new ObservableCollection<Articulos>();
+                                lineasBorradas.Add(principal);
+                                foreach (Articulos referencia in referencias)
                                 {
-                                    lista.Add(referencia);
+                                    lineasBorradas.Add(referencia);
                                 }
                                 // The main line and every linked offer line are removed, each
                                 // taking off the total the PrecioTotal it added. The replacement
                                 // lines are then re-added and priced by getArticuloCarritoQuery.
-                                foreach (Articulos articles in lista)
+                                foreach (Articulos articles in lineasBorradas)
                                 {
                                     CarritoLista.carro.Remove(articles);
                                     restarprecio = restarprecio + (double)articles.PrecioTotal;
@@ -510,18 +498,18 @@ namespace ShoppingApp.ViewModels
                                 // restarprecio starts at 0 on each tap because only one replace
                                 // branch runs per call.
                                 CarritoLista.Total -= restarprecio;
-                                bool anadido = await getArticuloCarritoQuery(id);
+                                bool anadido = await getArticuloCarritoQuery(articuloPulsado);
                                 if (!anadido)
                                 {
                                     // Nothing was added (the helper has shown why): the old lines and their amount go back.
-                                    foreach (Articulos linea in lista)
+                                    foreach (Articulos linea in lineasBorradas)
                                     {
                                         CarritoLista.carro.Add(linea);
                                     }
                                     CarritoLista.Total += restarprecio;
                                 }
                                 cargarArticulo();
-                                id.Cant = 0;
+                                articuloPulsado.Cant = 0;
                                 if (anadido)
                                 {
                                     // Only here, once replaced, does the old main line take the Cant of a reference
@@ -538,46 +526,46 @@ namespace ShoppingApp.ViewModels
                             }
                             else
                             {
-                                id.Cant = 0;
+                                articuloPulsado.Cant = 0;
                                 cantCarrito = CarritoLista.carro.Count().ToString();
                                 OnPropertyChanged(nameof(cantCarrito));
                             }
 
                         }
-                        else if (query.Cajas != id.Cajas)
+                        else if (query.Cajas != articuloPulsado.Cajas)
                         {
-                            var respuesta = await Application.Current.MainPage.DisplayAlert("Articulo duplicado", "Desea reemplazar el valor nuevo por el anterior?", "Si", "No");
+                            var reemplazar = await Application.Current.MainPage.DisplayAlert("Articulo duplicado", "Desea reemplazar el valor nuevo por el anterior?", "Si", "No");
 
-                            if (respuesta == true)
+                            if (reemplazar == true)
                             {
-                                var reemplazo = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == id.formato && Carrito.isNotRef == false).FirstOrDefault();
-                                var reemplazoRef = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).ToList();
+                                var principal = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == articuloPulsado.formato && Carrito.isNotRef == false).FirstOrDefault();
+                                var referencias = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).ToList();
 
-                                ObservableCollection<Articulos> lista = new ObservableCollection<Articulos>();
-                                lista.Add(reemplazo);
-                                foreach (Articulos referencia in reemplazoRef)
+                                ObservableCollection<Articulos> lineasBorradas = new ObservableCollection<Articulos>();
+                                lineasBorradas.Add(principal);
+                                foreach (Articulos referencia in referencias)
                                 {
-                                    lista.Add(referencia);
+                                    lineasBorradas.Add(referencia);
                                 }
-                                foreach (Articulos aux in lista)
+                                foreach (Articulos aux in lineasBorradas)
                                 {
                                     CarritoLista.carro.Remove(aux);
                                     restarprecio = restarprecio + (double)aux.PrecioTotal;
                                 }
 
                                 CarritoLista.Total -= restarprecio;
-                                bool anadido = await getArticuloCarritoQuery(id);
+                                bool anadido = await getArticuloCarritoQuery(articuloPulsado);
                                 if (!anadido)
                                 {
                                     // Nothing was added (the helper has shown why): the old lines and their amount go back.
-                                    foreach (Articulos linea in lista)
+                                    foreach (Articulos linea in lineasBorradas)
                                     {
                                         CarritoLista.carro.Add(linea);
                                     }
                                     CarritoLista.Total += restarprecio;
                                 }
                                 cargarArticulo();
-                                id.Cant = 0;
+                                articuloPulsado.Cant = 0;
                                 if (anadido)
                                 {
                                     // Only here, once replaced, does the old main line take the Cant of a reference
@@ -594,7 +582,7 @@ namespace ShoppingApp.ViewModels
                             else
                             {
 
-                                id.Cant = 0;
+                                articuloPulsado.Cant = 0;
                                 cantCarrito = CarritoLista.carro.Count().ToString();
                                 OnPropertyChanged(nameof(cantCarrito));
 
@@ -606,7 +594,7 @@ namespace ShoppingApp.ViewModels
                             // When the quantities match, the cart is left as it is and only the
                             // entry field is cleared.
                             await Application.Current.MainPage.DisplayAlert("Articulo duplicado", "La cantidad de la linea intoducida y la que intenta introducir son iguales. Cambiela si desea modificar la linea.", "Vale");
-                            id.Cant = 0;
+                            articuloPulsado.Cant = 0;
                             cantCarrito = CarritoLista.carro.Count().ToString();
                             OnPropertyChanged(nameof(cantCarrito));
                         }
@@ -615,38 +603,38 @@ namespace ShoppingApp.ViewModels
                     {
                         if (query.Cantidad != cant)
                         {
-                            var respuesta = await Application.Current.MainPage.DisplayAlert("Articulo duplicado", "Desea reemplazar el valor nuevo por el anterior?", "Si", "No");
-                            if (respuesta == true)
+                            var reemplazar = await Application.Current.MainPage.DisplayAlert("Articulo duplicado", "Desea reemplazar el valor nuevo por el anterior?", "Si", "No");
+                            if (reemplazar == true)
                             {
-                                var reemplazo = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == id.formato && Carrito.isNotRef == false).FirstOrDefault();
+                                var principal = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == articuloPulsado.formato && Carrito.isNotRef == false).FirstOrDefault();
 
-                                var reemplazoRef = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).ToList();
+                                var referencias = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).ToList();
 
-                                ObservableCollection<Articulos> lista = new ObservableCollection<Articulos>();
-                                lista.Add(reemplazo);
-                                foreach (Articulos referencia in reemplazoRef)
+                                ObservableCollection<Articulos> lineasBorradas = new ObservableCollection<Articulos>();
+                                lineasBorradas.Add(principal);
+                                foreach (Articulos referencia in referencias)
                                 {
-                                    lista.Add(referencia);
+                                    lineasBorradas.Add(referencia);
                                 }
-                                foreach (Articulos aux in lista)
+                                foreach (Articulos aux in lineasBorradas)
                                 {
                                     CarritoLista.carro.Remove(aux);
                                     restarprecio = restarprecio + (double)aux.PrecioTotal;
                                 }
 
                                 CarritoLista.Total -= restarprecio;
-                                bool anadido = await getArticuloCarritoQuery(id);
+                                bool anadido = await getArticuloCarritoQuery(articuloPulsado);
                                 if (!anadido)
                                 {
                                     // Nothing was added (the helper has shown why): the old lines and their amount go back.
-                                    foreach (Articulos linea in lista)
+                                    foreach (Articulos linea in lineasBorradas)
                                     {
                                         CarritoLista.carro.Add(linea);
                                     }
                                     CarritoLista.Total += restarprecio;
                                 }
                                 cargarArticulo();
-                                id.Cant = 0;
+                                articuloPulsado.Cant = 0;
                                 if (anadido)
                                 {
                                     // Only here, once replaced, does the old main line take the Cant of a reference
@@ -662,7 +650,7 @@ namespace ShoppingApp.ViewModels
                             }
                             else
                             {
-                                id.Cant = 0;
+                                articuloPulsado.Cant = 0;
                                 cantCarrito = CarritoLista.carro.Count().ToString();
                                 OnPropertyChanged(nameof(cantCarrito));
 
@@ -673,7 +661,7 @@ namespace ShoppingApp.ViewModels
                         {
 
                             await Application.Current.MainPage.DisplayAlert("Articulo duplicado", "La cantidad de la linea intoducida y la que intenta introducir son iguales. Cambiela si desea modificar la linea.", "Vale");
-                            id.Cant = 0;
+                            articuloPulsado.Cant = 0;
                             cantCarrito = CarritoLista.carro.Count().ToString();
                             OnPropertyChanged(nameof(cantCarrito));
                         }
@@ -688,9 +676,9 @@ namespace ShoppingApp.ViewModels
                     // has returned.
                     Device.BeginInvokeOnMainThread(async () =>
                     {
-                        bool anadido = await getArticuloCarritoQuery(id);
+                        bool anadido = await getArticuloCarritoQuery(articuloPulsado);
                         cargarArticulo();
-                        id.Cant = 0;
+                        articuloPulsado.Cant = 0;
                         if (anadido)
                         {
                             await Application.Current.MainPage.DisplayAlert("Info", "El articulo se ha añadido correctamente", "Vale");
@@ -714,11 +702,9 @@ namespace ShoppingApp.ViewModels
                 cliente.BaseAddress = new Uri(IPClient.IP);
 
 
-                HttpResponseMessage response = null;
-
                 // The comma is swapped for a dot so a decimal quantity goes out as, for example,
                 // 1.5 instead of 1,5 whatever the device culture. Cajas is appended as-is.
-                response = await cliente.GetAsync(IPClient.Ruta + "/api/ArtiOferta?idArticulo=" + a.Articulo.ToString() + "&codCliente=" + ActiveUser.user.Codigo.ToString() + "&cantUnidades=" + a.Cantidad.ToString().Replace(',','.') + "&cantCajas=" + a.Cajas);
+                HttpResponseMessage response = await cliente.GetAsync(IPClient.Ruta + "/api/ArtiOferta?idArticulo=" + a.Articulo.ToString() + "&codCliente=" + ActiveUser.user.Codigo.ToString() + "&cantUnidades=" + a.Cantidad.ToString().Replace(',','.') + "&cantCajas=" + a.Cajas);
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -862,10 +848,9 @@ namespace ShoppingApp.ViewModels
         {
             try
             {
-                var art = aux.Articulo;
                 var cliente = new HttpClient();
                 cliente.BaseAddress = new Uri(IPClient.IP);
-                var response = await cliente.GetAsync(IPClient.Ruta + "/api/Articulo?idArticulo=" + art.ToString() + "&codClient=" + ActiveUser.user.Codigo.ToString());
+                var response = await cliente.GetAsync(IPClient.Ruta + "/api/Articulo?idArticulo=" + aux.Articulo.ToString() + "&codClient=" + ActiveUser.user.Codigo.ToString());
                 if (response.IsSuccessStatusCode)
                 {
                     var query = JsonConvert.DeserializeObject<Articulos>(await response.Content.ReadAsStringAsync());
