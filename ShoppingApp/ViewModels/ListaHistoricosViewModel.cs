@@ -39,9 +39,9 @@ namespace ShoppingApp.ViewModels
             {
                 // addCarritoForm only queues its cart work on the main thread. That work therefore
                 // runs after this loop, interleaved with the awaits below, not before them.
-                foreach (ArticuloHistorico obj_article_all in objArtHistList)
+                foreach (ArticuloHistorico historico in objArtHistList)
                 {
-                        addCarritoForm(obj_article_all);
+                        addCarritoForm(historico);
                 }
 
                 await Application.Current.MainPage.Navigation.PopModalAsync();
@@ -64,18 +64,18 @@ namespace ShoppingApp.ViewModels
                 if (article.UnidadCompra == Articulos.UnidadesCompra.Bolsas)
                 {
                     // .Value throws when the quantity is null.
-                    article.StringUnidades = Math.Round((double)article.Bolsas.Value, 2) + " Bolsas";
-                    article.StringCajas = Math.Round((double)article.Cajas.Value, 2) + " Cajas";
+                    article.StringUnidades = Math.Round(article.Bolsas.Value, 2) + " Bolsas";
+                    article.StringCajas = Math.Round(article.Cajas.Value, 2) + " Cajas";
                 }
                 else if (article.UnidadCompra == Articulos.UnidadesCompra.Unidades)
                 {
-                    article.StringUnidades = Math.Round((double)article.Cantidad.Value, 2) + " Unidades";
-                    article.StringCajas = Math.Round((double)article.Cajas.Value, 2) + " Cajas";
+                    article.StringUnidades = Math.Round(article.Cantidad.Value, 2) + " Unidades";
+                    article.StringCajas = Math.Round(article.Cajas.Value, 2) + " Cajas";
                 }
                 else if (article.UnidadCompra == Articulos.UnidadesCompra.Peso)
                 {
-                    article.StringUnidades = Math.Round((double)article.Cantidad.Value, 2) + " Kilos";
-                    article.StringCajas = Math.Round((double)article.Cajas.Value, 2) + " Unidades";
+                    article.StringUnidades = Math.Round(article.Cantidad.Value, 2) + " Kilos";
+                    article.StringCajas = Math.Round(article.Cajas.Value, 2) + " Unidades";
                 }
             }
 
@@ -92,33 +92,14 @@ namespace ShoppingApp.ViewModels
         private void addCarritoForm(object obj)
         {
             double articulo = 0;
-            ArticuloHistorico id = (ArticuloHistorico)obj;
-            articulo = id.Articulo;
-            string nombreArt = id.Nombre;
-
-            double precio;
+            ArticuloHistorico articuloPulsado = (ArticuloHistorico)obj;
+            articulo = articuloPulsado.Articulo;
 
             double cant = 0;
 
 
-            // A missing price counts as 0.
-            if (id.Precio == null)
-            {
-                precio = 0;
-            }
-            else
-            {
-                precio = (double)id.Precio;
-            }
             // The cast throws when Cantidad is null.
-            cant = (double)id.Cantidad;
-
-            double totalAux =
-                Math.Round(
-                    (
-                        precio
-                    ) * Convert.ToDouble(cant)
-                , 2);
+            cant = (double)articuloPulsado.Cantidad;
 
 
             double restarprecio = 0;
@@ -130,24 +111,24 @@ namespace ShoppingApp.ViewModels
                 // Finds the cart line for the same article and format that is not an offer line.
                 // The next query finds the offer line that points back to this article through
                 // ArticuloReferencia.
-                var query = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == id.formato && !Carrito.isNotRef).FirstOrDefault();
+                var query = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == articuloPulsado.formato && !Carrito.isNotRef).FirstOrDefault();
                 var query1 = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef).FirstOrDefault();
 
                 async Task reemplazarArticulo()
                 {
-                    bool result = await Application.Current.MainPage.DisplayAlert("Articulo duplicado", "Desea reemplazar el valor nuevo por el anterior?", "Si", "No");
-                    if (result == true)
+                    bool reemplazar = await Application.Current.MainPage.DisplayAlert("Articulo duplicado", "Desea reemplazar el valor nuevo por el anterior?", "Si", "No");
+                    if (reemplazar == true)
                     {
                         // The lines are looked up again after the dialog's await, so the removed
                         // lines are the ones in the cart when the user confirms.
-                        var @if = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == id.formato && !Carrito.isNotRef).FirstOrDefault();
-                        var @in = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef).ToList();
+                        var principal = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == articuloPulsado.formato && !Carrito.isNotRef).FirstOrDefault();
+                        var referencias = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef).ToList();
 
-                        var a12 = new ObservableCollection<Articulos> { @if };
+                        var lineasBorradas = new ObservableCollection<Articulos> { principal };
 
-                        foreach (Articulos referencia in @in) a12.Add(referencia);
+                        foreach (Articulos referencia in referencias) lineasBorradas.Add(referencia);
 
-                        foreach (Articulos el in a12)
+                        foreach (Articulos el in lineasBorradas)
                         {
                             CarritoLista.carro.Remove(el);
                             // Each line, offer lines too, takes the PrecioTotal it added off
@@ -156,11 +137,11 @@ namespace ShoppingApp.ViewModels
                         }
                         CarritoLista.Total -= restarprecio;
 
-                        bool anadido = await getArticuloCarritoQuery(id);
+                        bool anadido = await getArticuloCarritoQuery(articuloPulsado);
                         if (!anadido)
                         {
                             // Nothing was added (the helper has shown why): the old lines and their amount go back.
-                            foreach (Articulos linea in a12)
+                            foreach (Articulos linea in lineasBorradas)
                             {
                                 CarritoLista.carro.Add(linea);
                             }
@@ -170,9 +151,9 @@ namespace ShoppingApp.ViewModels
                         // the cart changes.
                         cargarList();
 
-                        // id.Cant is reset so the same history line is not reused with its old
-                        // quantity.
-                        id.Cant = 0;
+                        // articuloPulsado.Cant is reset so the same history line is not reused with
+                        // its old quantity.
+                        articuloPulsado.Cant = 0;
 
                         if (anadido)
                         {
@@ -187,36 +168,36 @@ namespace ShoppingApp.ViewModels
                     }
                     else
                     {
-                        id.Cant = 0;
+                        articuloPulsado.Cant = 0;
                     }
                 }
 
                 // Lines with no units and no boxes add nothing to the cart and raise no dialog.
-                if (cant == 0 && id.Cajas == 0)
+                if (cant == 0 && articuloPulsado.Cajas == 0)
                 {
                     return;
                 }
 
                 // A repeated article is offered for replacement only when its quantity differs.
-                // Identical lines are rejected, and id.Cant is reset either way.
+                // Identical lines are rejected, and articuloPulsado.Cant is reset either way.
                 if (query != null && query.Articulo == articulo)
                 {
                     // For kilo articles, Cajas holds the unit count (cargarList labels it
                     // "Unidades"), so a change in either value counts as a different line.
-                    if (id.UnidadCompra == Articulos.UnidadesCompra.Peso)
+                    if (articuloPulsado.UnidadCompra == Articulos.UnidadesCompra.Peso)
                     {
                         if (query.Cantidad != cant)
                         {
                             await reemplazarArticulo();
                         }
-                        else if (query.Cajas != id.Cajas)
+                        else if (query.Cajas != articuloPulsado.Cajas)
                         {
                             await reemplazarArticulo();
                         }
                         else
                         {
                             await Application.Current.MainPage.DisplayAlert("Articulo duplicado", "La cantidad de la linea intoducida y la que intenta introducir son iguales. Cambiela si desea modificar la linea.", "Vale");
-                            id.Cant = 0;
+                            articuloPulsado.Cant = 0;
                         }
                     }
                     else
@@ -228,7 +209,7 @@ namespace ShoppingApp.ViewModels
                         else
                         {
                             await Application.Current.MainPage.DisplayAlert("Articulo duplicado", "La cantidad de la linea intoducida y la que intenta introducir son iguales. Cambiela si desea modificar la linea.", "Vale");
-                            id.Cant = 0;
+                            articuloPulsado.Cant = 0;
                         }
                     }
                 }
@@ -236,10 +217,10 @@ namespace ShoppingApp.ViewModels
                 {
                     Device.BeginInvokeOnMainThread(async () =>
                     {
-                        await getArticuloCarritoQuery(id);
+                        await getArticuloCarritoQuery(articuloPulsado);
                         cargarList();
 
-                        id.Cant = 0;
+                        articuloPulsado.Cant = 0;
                     });
                 }
             });
@@ -271,8 +252,8 @@ namespace ShoppingApp.ViewModels
 
                 if (response.IsSuccessStatusCode)
                 {
-                    string data2 = await response.Content.ReadAsStringAsync();
-                    ObservableCollection<Articulos> articulos = JsonConvert.DeserializeObject<ObservableCollection<Articulos>>(data2);
+                    string json = await response.Content.ReadAsStringAsync();
+                    ObservableCollection<Articulos> articulos = JsonConvert.DeserializeObject<ObservableCollection<Articulos>>(json);
 
                     if (articulos.Count() != 0)
                     {
@@ -410,21 +391,18 @@ namespace ShoppingApp.ViewModels
         {
             try
             {
-                double article = aux.Articulo;
-
-
                 var client = new HttpClient()
                 {
                     BaseAddress = new Uri(IPClient.IP)
                 };
 
-                HttpResponseMessage response = await client.GetAsync(IPClient.Ruta + "/api/Articulo?idArticulo=" + article.ToString()
+                HttpResponseMessage response = await client.GetAsync(IPClient.Ruta + "/api/Articulo?idArticulo=" + aux.Articulo.ToString()
                     + "&codClient="+ActiveUser.user.Codigo);
 
                 if (response.IsSuccessStatusCode)
                 {
-                    string data2 = await response.Content.ReadAsStringAsync();
-                    Articulos query = JsonConvert.DeserializeObject<Articulos>(data2);
+                    string json = await response.Content.ReadAsStringAsync();
+                    Articulos query = JsonConvert.DeserializeObject<Articulos>(json);
 
                     query.isAPI = true;
 
