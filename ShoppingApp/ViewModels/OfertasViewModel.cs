@@ -141,7 +141,7 @@ namespace ShoppingApp.ViewModels
             // then.
             if (LastItem != 0)
             {
-                ListViewOfertas.LayoutManager.ScrollToRowIndex(int.Parse(LastItem.ToString()), true);
+                ListViewOfertas.LayoutManager.ScrollToRowIndex((int)LastItem, true);
             }
         }
 
@@ -464,39 +464,29 @@ namespace ShoppingApp.ViewModels
         private void addCarritoForm(object obj)
         {
             double articulo = 0;
-            double precio = 0;
             double cant = 0;
 
             //Deshabilitar el listview para evitar errores raros
             ListViewOfertas.IsEnabled = false;
 
-            Articulos id = (Articulos)obj;
-            articulo = id.Articulo;
-            string nombre = id.Nombre;
+            Articulos articuloPulsado = (Articulos)obj;
+            articulo = articuloPulsado.Articulo;
             double restarprecio = 0;
-            // An article without a price counts as price 0.
-            if (id.Precio == null) { 
-                precio=0; 
-            }
-            else {
-                precio = (double)id.Precio;
-            }
 
-            cant = (double)id.Cantidad;
-            double precioTotal = Math.Round(precio * Convert.ToDouble(cant), 2);
+            cant = (double)articuloPulsado.Cantidad;
 
             Device.BeginInvokeOnMainThread(async () =>
             {
                 //Query y cálculo de precios
                 //Saber consulta anterior
-                Articulos query = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == id.formato && Carrito.isNotRef == false).FirstOrDefault();
+                Articulos query = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == articuloPulsado.formato && Carrito.isNotRef == false).FirstOrDefault();
 
                 //Saber si hay referencia
                 Articulos query1 = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).FirstOrDefault();
 
                 // With neither units nor boxes entered there is nothing to add, so the list is
                 // only re-enabled.
-                if (cant == 0 && id.Cajas == 0)
+                if (cant == 0 && articuloPulsado.Cajas == 0)
                 {
                     ListViewOfertas.IsEnabled = true;
                 }
@@ -506,25 +496,25 @@ namespace ShoppingApp.ViewModels
                     if (query != null && query.Articulo == articulo)
                     {
                         //Controlar exepcion de afegir la mateixa quantitat
-                        if (id.UnidadCompra == Articulos.UnidadesCompra.Peso)
+                        if (articuloPulsado.UnidadCompra == Articulos.UnidadesCompra.Peso)
                         {
                             if (query.Cantidad != cant)
                             {
                                 if (await Application.Current.MainPage.DisplayAlert("Articulo duplicado", "Desea reemplazar el valor nuevo por el anterior?", "Si", "No") == true)
                                 {
                                     //Sobreescribir artiulo
-                                    var query1Sobre = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == id.formato && Carrito.isNotRef == false).FirstOrDefault();
-                                    var queryRefSobre = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).ToList();
-                                    ObservableCollection<Articulos> items = new ObservableCollection<Articulos>();
-                                    items.Add(query1Sobre);
-                                    foreach (Articulos referencia in queryRefSobre)
+                                    var principal = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == articuloPulsado.formato && Carrito.isNotRef == false).FirstOrDefault();
+                                    var referencias = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).ToList();
+                                    ObservableCollection<Articulos> lineasBorradas = new ObservableCollection<Articulos>();
+                                    lineasBorradas.Add(principal);
+                                    foreach (Articulos referencia in referencias)
                                     {
-                                        items.Add(referencia);
+                                        lineasBorradas.Add(referencia);
                                     }
                                     // Every removed line, reference lines too, takes off the
                                     // PrecioTotal it added, before getArticuloCarritoQuery adds
                                     // the new lines' amount back.
-                                    foreach (var item in items)
+                                    foreach (var item in lineasBorradas)
                                     {
                                         CarritoLista.carro.Remove(item);
                                         restarprecio = restarprecio + (double)item.PrecioTotal;
@@ -532,18 +522,18 @@ namespace ShoppingApp.ViewModels
 
                                     CarritoLista.Total -= restarprecio;
 
-                                    bool anadido = await getArticuloCarritoQuery(id);
+                                    bool anadido = await getArticuloCarritoQuery(articuloPulsado);
                                     if (!anadido)
                                     {
                                         // Nothing was added (the helper has shown why): the old lines and their amount go back.
-                                        foreach (Articulos linea in items)
+                                        foreach (Articulos linea in lineasBorradas)
                                         {
                                             CarritoLista.carro.Add(linea);
                                         }
                                         CarritoLista.Total += restarprecio;
                                     }
 
-                                    id.Cant = 0;
+                                    articuloPulsado.Cant = 0;
                                     // The editor is cleared and the badge count refreshed only
                                     // after the new line has been added.
                                     if (anadido)
@@ -563,27 +553,27 @@ namespace ShoppingApp.ViewModels
                                 else
                                 {
                                     //Borrar cantidad editor
-                                    id.Cant = 0;
+                                    articuloPulsado.Cant = 0;
                                     cantCarrito = CarritoLista.carro.Count().ToString();
                                     OnPropertyChanged("cantCarrito");
                                     ListViewOfertas.IsEnabled = true;
                                 }
                             }
                             //Cajas y unidades
-                            else if (query.Cajas != id.Cajas)
+                            else if (query.Cajas != articuloPulsado.Cajas)
                             {
                                 if (await Application.Current.MainPage.DisplayAlert("Articulo duplicado", "Desea reemplazar el valor nuevo por el anterior?", "Si", "No") == true)
                                 {
                                     //Sobreescribir artiulo
-                                    var query1Sobre = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == id.formato && Carrito.isNotRef == false).FirstOrDefault();
-                                    var queryRefSobre = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).ToList();
-                                    ObservableCollection<Articulos> items = new ObservableCollection<Articulos>();
-                                    items.Add(query1Sobre);
-                                    foreach (Articulos referencia in queryRefSobre)
+                                    var principal = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == articuloPulsado.formato && Carrito.isNotRef == false).FirstOrDefault();
+                                    var referencias = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).ToList();
+                                    ObservableCollection<Articulos> lineasBorradas = new ObservableCollection<Articulos>();
+                                    lineasBorradas.Add(principal);
+                                    foreach (Articulos referencia in referencias)
                                     {
-                                        items.Add(referencia);
+                                        lineasBorradas.Add(referencia);
                                     }
-                                    foreach (var item in items)
+                                    foreach (var item in lineasBorradas)
                                     {
                                         CarritoLista.carro.Remove(item);
                                         restarprecio = restarprecio + (double)item.PrecioTotal;
@@ -591,18 +581,18 @@ namespace ShoppingApp.ViewModels
 
                                     CarritoLista.Total -= restarprecio;
 
-                                    bool anadido = await getArticuloCarritoQuery(id);
+                                    bool anadido = await getArticuloCarritoQuery(articuloPulsado);
                                     if (!anadido)
                                     {
                                         // Nothing was added (the helper has shown why): the old lines and their amount go back.
-                                        foreach (Articulos linea in items)
+                                        foreach (Articulos linea in lineasBorradas)
                                         {
                                             CarritoLista.carro.Add(linea);
                                         }
                                         CarritoLista.Total += restarprecio;
                                     }
 
-                                    id.Cant = 0;
+                                    articuloPulsado.Cant = 0;
                                     if (anadido)
                                     {
                                         // Only here, once replaced, does the old main line take the Cant of a reference
@@ -620,7 +610,7 @@ namespace ShoppingApp.ViewModels
                                 else
                                 {
                                     //Borrar cantidad editor
-                                    id.Cant = 0;
+                                    articuloPulsado.Cant = 0;
                                     cantCarrito = CarritoLista.carro.Count().ToString();
                                     OnPropertyChanged("cantCarrito");
                                     ListViewOfertas.IsEnabled = true;
@@ -629,7 +619,7 @@ namespace ShoppingApp.ViewModels
                             else
                             {
                                 await Application.Current.MainPage.DisplayAlert("Articulo duplicado", "La cantidad de la linea intoducida y la que intenta introducir son iguales. Cambiela si desea modificar la linea.", "Vale");
-                                id.Cant = 0;
+                                articuloPulsado.Cant = 0;
                                 cantCarrito = CarritoLista.carro.Count().ToString();
                                 OnPropertyChanged("cantCarrito");
                                 ListViewOfertas.IsEnabled = true;
@@ -643,32 +633,32 @@ namespace ShoppingApp.ViewModels
                                 if (await Application.Current.MainPage.DisplayAlert("Articulo duplicado", "Desea reemplazar el valor nuevo por el anterior?", "Si", "No") == true)
                                 {
                                     //Sobreescribir artiulo
-                                    var query1Sobre = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == id.formato && Carrito.isNotRef == false).FirstOrDefault();
-                                    var queryRefSobre = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).ToList();
-                                    ObservableCollection<Articulos> items = new ObservableCollection<Articulos>();
-                                    items.Add(query1Sobre);
-                                    foreach (Articulos referencia in queryRefSobre)
+                                    var principal = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == articuloPulsado.formato && Carrito.isNotRef == false).FirstOrDefault();
+                                    var referencias = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).ToList();
+                                    ObservableCollection<Articulos> lineasBorradas = new ObservableCollection<Articulos>();
+                                    lineasBorradas.Add(principal);
+                                    foreach (Articulos referencia in referencias)
                                     {
-                                        items.Add(referencia);
+                                        lineasBorradas.Add(referencia);
                                     }
-                                    foreach (var item in items)
+                                    foreach (var item in lineasBorradas)
                                     {
                                         CarritoLista.carro.Remove(item);
                                         restarprecio = restarprecio + (double)item.PrecioTotal;
                                     }
                                     CarritoLista.Total -= restarprecio;
 
-                                    bool anadido = await getArticuloCarritoQuery(id);
+                                    bool anadido = await getArticuloCarritoQuery(articuloPulsado);
                                     if (!anadido)
                                     {
                                         // Nothing was added (the helper has shown why): the old lines and their amount go back.
-                                        foreach (Articulos linea in items)
+                                        foreach (Articulos linea in lineasBorradas)
                                         {
                                             CarritoLista.carro.Add(linea);
                                         }
                                         CarritoLista.Total += restarprecio;
                                     }
-                                    id.Cant = 0;
+                                    articuloPulsado.Cant = 0;
                                     if (anadido)
                                     {
                                         // Only here, once replaced, does the old main line take the Cant of a reference
@@ -686,7 +676,7 @@ namespace ShoppingApp.ViewModels
                                 else
                                 {
                                     //Borrar cantidad editor
-                                    id.Cant = 0;
+                                    articuloPulsado.Cant = 0;
                                     cantCarrito = CarritoLista.carro.Count().ToString();
                                     OnPropertyChanged("cantCarrito");
                                     ListViewOfertas.IsEnabled = true;
@@ -695,7 +685,7 @@ namespace ShoppingApp.ViewModels
                             else
                             {
                                 await Application.Current.MainPage.DisplayAlert("Articulo duplicado", "La cantidad de la linea intoducida y la que intenta introducir son iguales. Cambiela si desea modificar la linea.", "Vale");
-                                id.Cant = 0;
+                                articuloPulsado.Cant = 0;
                                 cantCarrito = CarritoLista.carro.Count().ToString();
                                 OnPropertyChanged("cantCarrito");
                                 ListViewOfertas.IsEnabled = true;
@@ -708,8 +698,8 @@ namespace ShoppingApp.ViewModels
                         // With no matching main line, the article is added as a new line.
                         Device.BeginInvokeOnMainThread(async () =>
                         {
-                            bool anadido = await getArticuloCarritoQuery(id);
-                            id.Cant = 0;
+                            bool anadido = await getArticuloCarritoQuery(articuloPulsado);
+                            articuloPulsado.Cant = 0;
                             if (anadido)
                             {
                                 await Application.Current.MainPage.DisplayAlert("Info", "El articulo se ha añadido correctamente", "Vale");
@@ -733,10 +723,9 @@ namespace ShoppingApp.ViewModels
             {
                 HttpClient client = new HttpClient();
                 client.BaseAddress = new Uri(IPClient.IP);
-                HttpResponseMessage response = null;
                 // The unit quantity has its decimal comma turned into a dot, so a culture that
                 // prints 1,5 still sends 1.5.
-                response = await client.GetAsync(IPClient.Ruta + "/api/ArtiOferta?idArticulo=" + (a.Articulo).ToString() + "&codCliente=" + ActiveUser.user.Codigo.ToString() + "&cantUnidades=" + a.Cantidad.ToString().Replace(',', '.') + "&cantCajas=" + a.Cajas.ToString());
+                HttpResponseMessage response = await client.GetAsync(IPClient.Ruta + "/api/ArtiOferta?idArticulo=" + (a.Articulo).ToString() + "&codCliente=" + ActiveUser.user.Codigo.ToString() + "&cantUnidades=" + a.Cantidad.ToString().Replace(',', '.') + "&cantCajas=" + a.Cajas.ToString());
                 if (response.IsSuccessStatusCode)
                 {
                     string resultado = await response.Content.ReadAsStringAsync();
@@ -891,10 +880,9 @@ namespace ShoppingApp.ViewModels
         {
             try
             {
-                double idArticulo = aux.Articulo;
                 HttpClient client = new HttpClient();
                 client.BaseAddress = new Uri(IPClient.IP);
-                HttpResponseMessage response = await client.GetAsync(IPClient.Ruta + "/api/Articulo?idArticulo=" + idArticulo.ToString() + "&codClient=" + ActiveUser.user.Codigo.ToString());
+                HttpResponseMessage response = await client.GetAsync(IPClient.Ruta + "/api/Articulo?idArticulo=" + aux.Articulo.ToString() + "&codClient=" + ActiveUser.user.Codigo.ToString());
                 if (response.IsSuccessStatusCode)
                 {
                     string resultado = await response.Content.ReadAsStringAsync();
