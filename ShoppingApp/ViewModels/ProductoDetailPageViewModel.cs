@@ -101,16 +101,14 @@ namespace ShoppingApp.ViewModels
         /// Loads one article into the shared AllArticulos.objSelectArt and sets its display flags.
         /// On a non-success status the previous article stays in place and only an alert is shown.
         /// </summary>
-        public async static Task getQueryProducto(double aux)
+        public async static Task getQueryProducto(double idArticulo)
         {
             try
             {
-                double idArt = aux;
-
                 HttpClient client = new HttpClient();
                 client.BaseAddress = new Uri(IPClient.IP);
 
-                HttpResponseMessage resp = await client.GetAsync(IPClient.Ruta + "/api/Articulo?idArticulo=" + idArt + "&codClient=" + ActiveUser.user.Codigo);
+                HttpResponseMessage resp = await client.GetAsync(IPClient.Ruta + "/api/Articulo?idArticulo=" + idArticulo + "&codClient=" + ActiveUser.user.Codigo);
 
                 if (resp.IsSuccessStatusCode)
                 {
@@ -119,9 +117,6 @@ namespace ShoppingApp.ViewModels
                     AllArticulos.objSelectArt = new Articulos();
                     AllArticulos.objSelectArt = JsonConvert.DeserializeObject<Articulos>(objetoJson);
 
-                    int cont = 0;
-                    Exception ex1=null;
-                    
                     try
                     {
                         AllArticulos.objSelectArt.isAPI = true;
@@ -141,7 +136,7 @@ namespace ShoppingApp.ViewModels
                         if (AllArticulos.objSelectArt.Imagen == null)
                             AllArticulos.objSelectArt.ImagenFormat = null;
                         else
-                            AllArticulos.objSelectArt.ImagenFormat = (ImageSource)AllArticulos.objSelectArt.Imagen;
+                            AllArticulos.objSelectArt.ImagenFormat = AllArticulos.objSelectArt.Imagen;
 
                         //Mostrar formatos o no
                         if (IPClient.VerFormatos == true)
@@ -181,14 +176,9 @@ namespace ShoppingApp.ViewModels
                     }
                     catch (NullReferenceException ex)
                     {
-                        cont = 1;
-                        ex1 = ex;
-                    }
-                    // A NullReferenceException while setting flags is shown with its message and
-                    // stack trace. Other exceptions reach the generic alert below.
-                    if (cont == 1)
-                    {
-                        await Application.Current.MainPage.DisplayAlert("Info", ex1.Message + "----" + ex1.StackTrace, "Vale");
+                        // A NullReferenceException while setting flags is shown with its message
+                        // and stack trace. Other exceptions reach the generic alert below.
+                        await Application.Current.MainPage.DisplayAlert("Info", ex.Message + "----" + ex.StackTrace, "Vale");
                     }
                     
                 }
@@ -250,7 +240,7 @@ namespace ShoppingApp.ViewModels
 
                 try
                 {
-                    HttpResponseMessage resp = await client.GetAsync(IPClient.Ruta + "/api/Favoritos/del?CodCliente=" + ActiveUser.user.Codigo + "&Articulo=" + aux.Articulo);
+                    await client.GetAsync(IPClient.Ruta + "/api/Favoritos/del?CodCliente=" + ActiveUser.user.Codigo + "&Articulo=" + aux.Articulo);
                 }
                 catch
                 {
@@ -269,7 +259,7 @@ namespace ShoppingApp.ViewModels
 
                 try
                 {
-                    HttpResponseMessage resp = await client.GetAsync(IPClient.Ruta + "/api/Favoritos/add?CodCliente=" + ActiveUser.user.Codigo + "&Articulo=" + aux.Articulo);
+                    await client.GetAsync(IPClient.Ruta + "/api/Favoritos/add?CodCliente=" + ActiveUser.user.Codigo + "&Articulo=" + aux.Articulo);
                 }
                 catch (Exception ex)
                 {
@@ -372,26 +362,18 @@ namespace ShoppingApp.ViewModels
         /// </summary>
         private void addCarritoForm(object obj)
         {
-            Articulos id = (Articulos)obj;
+            Articulos articuloPulsado = (Articulos)obj;
             double articulo = 0;
 
-            articulo = id.Articulo;
-            string aux = id.Nombre;
+            articulo = articuloPulsado.Articulo;
 
             //Obtener datos para calcular el total
             double restarprecio = 0;
-            double preciosin = 0;
             double cant = 0;
 
-            if (id.Precio == null)
-                preciosin = 0;
-            else
-                preciosin = (double)id.Precio;
             // Cantidad drives the duplicate check and the offer request. Cant is cleared after
             // each add.
-            cant = (double)id.Cantidad;
-
-            double precio = Math.Round((preciosin * Convert.ToDouble(cant)), 2);
+            cant = (double)articuloPulsado.Cantidad;
 
             // The cart work runs on the main thread as a fire-and-forget callback; the command
             // does not wait for it.
@@ -401,12 +383,12 @@ namespace ShoppingApp.ViewModels
                 {
                     // query is the reference line for this article and format. query1 is the offer
                     // line that points back to it through ArticuloReferencia.
-                    Articulos query = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == id.formato && Carrito.isNotRef == false).FirstOrDefault();
+                    Articulos query = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == articuloPulsado.formato && Carrito.isNotRef == false).FirstOrDefault();
                     Articulos query1 = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).FirstOrDefault();
 
                     // With both Cantidad and Cajas at zero, nothing is added and no message is
                     // shown.
-                    if (cant != 0 || (id.Cajas != 0))
+                    if (cant != 0 || (articuloPulsado.Cajas != 0))
                     {
                         //Cuando el articulo existe, y se selecciona el primario
                         if (query != null && query.Articulo == articulo)
@@ -414,24 +396,24 @@ namespace ShoppingApp.ViewModels
                             // Kilo articles count as changed on a different Cantidad or a
                             // different Cajas. Other units are compared on Cantidad only. Equal
                             // amounts only show a notice.
-                            if (id.UnidadCompra == Articulos.UnidadesCompra.Peso)
+                            if (articuloPulsado.UnidadCompra == Articulos.UnidadesCompra.Peso)
                                 if (query.Cantidad != cant)
                                 {
-                                    bool response = await Application.Current.MainPage.DisplayAlert("Articulo duplicado", "Desea reemplazar el valor nuevo por el anterior?", "Si", "No");
-                                    if (response == true)
+                                    bool reemplazar = await Application.Current.MainPage.DisplayAlert("Articulo duplicado", "Desea reemplazar el valor nuevo por el anterior?", "Si", "No");
+                                    if (reemplazar == true)
                                     {
-                                        var ListOferta = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == id.formato && Carrito.isNotRef == false).FirstOrDefault();
-                                        var ListArt = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).ToList();
+                                        var principal = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == articuloPulsado.formato && Carrito.isNotRef == false).FirstOrDefault();
+                                        var referencias = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).ToList();
 
-                                        ObservableCollection<Articulos> ListDelete = new ObservableCollection<Articulos> ();
+                                        ObservableCollection<Articulos> lineasBorradas = new ObservableCollection<Articulos> ();
 
-                                        ListDelete.Add(ListOferta);
-                                        foreach (Articulos referencia in ListArt)
-                                            ListDelete.Add(referencia);
+                                        lineasBorradas.Add(principal);
+                                        foreach (Articulos referencia in referencias)
+                                            lineasBorradas.Add(referencia);
 
                                         // The reference line and all its offer lines leave the
                                         // cart, each taking off the total the PrecioTotal it added.
-                                        foreach (var item in ListDelete)
+                                        foreach (var item in lineasBorradas)
                                         {
                                             CarritoLista.carro.Remove(item);
                                             restarprecio = restarprecio + (double)item.PrecioTotal;
@@ -444,18 +426,18 @@ namespace ShoppingApp.ViewModels
                                         CarritoLista.Total = CarritoLista.Total - restarprecio;
 
                                         //Comprobacion para el articulo
-                                        bool anadido = await getArticuloCarritoQuery(id);
+                                        bool anadido = await getArticuloCarritoQuery(articuloPulsado);
                                         if (!anadido)
                                         {
                                             // Nothing was added (the helper has shown why): the old lines and their amount go back.
-                                            foreach (Articulos linea in ListDelete)
+                                            foreach (Articulos linea in lineasBorradas)
                                             {
                                                 CarritoLista.carro.Add(linea);
                                             }
                                             CarritoLista.Total += restarprecio;
                                         }
                                         cargarArticulo();
-                                        id.Cant = 0;
+                                        articuloPulsado.Cant = 0;
 
                                         if (anadido)
                                         {
@@ -475,26 +457,26 @@ namespace ShoppingApp.ViewModels
                                     }
                                     else
                                     {
-                                        id.Cant = 0;
+                                        articuloPulsado.Cant = 0;
                                         cantCarrito = CarritoLista.carro.Count().ToString();
                                         OnPropertyChanged("cantCarrito");
                                     }
                                 }
-                                else if (query.Cajas != id.Cajas)
+                                else if (query.Cajas != articuloPulsado.Cajas)
                                 {
-                                    bool response = await Application.Current.MainPage.DisplayAlert("Articulo duplicado", "Desea reemplazar el valor nuevo por el anterior?", "Si", "No");
-                                    if (response == true)
+                                    bool reemplazar = await Application.Current.MainPage.DisplayAlert("Articulo duplicado", "Desea reemplazar el valor nuevo por el anterior?", "Si", "No");
+                                    if (reemplazar == true)
                                     {
-                                        var ListOferta = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == id.formato && Carrito.isNotRef == false).FirstOrDefault();
-                                        var ListArt = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).ToList();
+                                        var principal = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == articuloPulsado.formato && Carrito.isNotRef == false).FirstOrDefault();
+                                        var referencias = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).ToList();
 
-                                        ObservableCollection < Articulos >  ListDelete = new ObservableCollection<Articulos>();
+                                        ObservableCollection < Articulos >  lineasBorradas = new ObservableCollection<Articulos>();
                                             
-                                        ListDelete.Add(ListOferta);
-                                        foreach (Articulos referencia in ListArt)
-                                            ListDelete.Add(referencia);
+                                        lineasBorradas.Add(principal);
+                                        foreach (Articulos referencia in referencias)
+                                            lineasBorradas.Add(referencia);
                                         
-                                        foreach (var item in ListDelete)
+                                        foreach (var item in lineasBorradas)
                                         {
                                             CarritoLista.carro.Remove(item);
                                             restarprecio = restarprecio + (double)item.PrecioTotal;
@@ -504,11 +486,11 @@ namespace ShoppingApp.ViewModels
                                         CarritoLista.Total = CarritoLista.Total - restarprecio;
 
                                         //Comprobacion para el articulo
-                                        bool anadido = await getArticuloCarritoQuery(id);
+                                        bool anadido = await getArticuloCarritoQuery(articuloPulsado);
                                         if (!anadido)
                                         {
                                             // Nothing was added (the helper has shown why): the old lines and their amount go back.
-                                            foreach (Articulos linea in ListDelete)
+                                            foreach (Articulos linea in lineasBorradas)
                                             {
                                                 CarritoLista.carro.Add(linea);
                                             }
@@ -516,7 +498,7 @@ namespace ShoppingApp.ViewModels
                                         }
 
                                         cargarArticulo();
-                                        id.Cant = 0;
+                                        articuloPulsado.Cant = 0;
 
                                         if (anadido)
                                         {
@@ -535,7 +517,7 @@ namespace ShoppingApp.ViewModels
                                     }
                                     else
                                     {
-                                        id.Cant = 0;
+                                        articuloPulsado.Cant = 0;
                                         cantCarrito = CarritoLista.carro.Count().ToString();
                                         OnPropertyChanged("cantCarrito");
                                     }
@@ -545,7 +527,7 @@ namespace ShoppingApp.ViewModels
                                 {
                                     await Application.Current.MainPage.DisplayAlert("Articulo duplicado", "La cantidad de la linea intoducida y la que intenta introducir son iguales. Cambiela si desea modificar la linea.", "Vale");
 
-                                    id.Cant = 0;
+                                    articuloPulsado.Cant = 0;
                                     cantCarrito = CarritoLista.carro.Count().ToString();
                                     OnPropertyChanged("cantCarrito");
                                 }
@@ -553,19 +535,19 @@ namespace ShoppingApp.ViewModels
                             {
                                 if (query.Cantidad != cant)
                                 {
-                                    bool response = await Application.Current.MainPage.DisplayAlert("Articulo duplicado", "Desea reemplazar el valor nuevo por el anterior?", "Si", "No");
-                                    if (response == true)
+                                    bool reemplazar = await Application.Current.MainPage.DisplayAlert("Articulo duplicado", "Desea reemplazar el valor nuevo por el anterior?", "Si", "No");
+                                    if (reemplazar == true)
                                     {
-                                        var ListOferta = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == id.formato && Carrito.isNotRef == false).FirstOrDefault();
-                                        var ListArt = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).ToList();
+                                        var principal = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == articuloPulsado.formato && Carrito.isNotRef == false).FirstOrDefault();
+                                        var referencias = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef == true).ToList();
 
-                                        ObservableCollection<Articulos> ListDelete = new ObservableCollection<Articulos>();
+                                        ObservableCollection<Articulos> lineasBorradas = new ObservableCollection<Articulos>();
 
-                                        ListDelete.Add(ListOferta);
-                                        foreach (Articulos referencia in ListArt)
-                                            ListDelete.Add(referencia);
+                                        lineasBorradas.Add(principal);
+                                        foreach (Articulos referencia in referencias)
+                                            lineasBorradas.Add(referencia);
 
-                                        foreach (var item in ListDelete)
+                                        foreach (var item in lineasBorradas)
                                         {
                                             CarritoLista.carro.Remove(item);
                                             restarprecio = restarprecio + (double)item.PrecioTotal;
@@ -574,11 +556,11 @@ namespace ShoppingApp.ViewModels
                                         CarritoLista.Total = CarritoLista.Total - restarprecio;
 
                                         //Comprobacion para el articulo
-                                        bool anadido = await getArticuloCarritoQuery(id);
+                                        bool anadido = await getArticuloCarritoQuery(articuloPulsado);
                                         if (!anadido)
                                         {
                                             // Nothing was added (the helper has shown why): the old lines and their amount go back.
-                                            foreach (Articulos linea in ListDelete)
+                                            foreach (Articulos linea in lineasBorradas)
                                             {
                                                 CarritoLista.carro.Add(linea);
                                             }
@@ -586,7 +568,7 @@ namespace ShoppingApp.ViewModels
                                         }
 
                                         cargarArticulo();
-                                        id.Cant = 0;
+                                        articuloPulsado.Cant = 0;
 
                                         if (anadido)
                                         {
@@ -605,7 +587,7 @@ namespace ShoppingApp.ViewModels
                                     }
                                     else
                                     {
-                                        id.Cant = 0;
+                                        articuloPulsado.Cant = 0;
                                         cantCarrito = CarritoLista.carro.Count().ToString();
                                         OnPropertyChanged("cantCarrito");
                                     }
@@ -614,7 +596,7 @@ namespace ShoppingApp.ViewModels
                                 {
                                     await Application.Current.MainPage.DisplayAlert("Articulo duplicado", "La cantidad de la linea intoducida y la que intenta introducir son iguales. Cambiela si desea modificar la linea.", "Vale");
 
-                                    id.Cant = 0;
+                                    articuloPulsado.Cant = 0;
                                     cantCarrito = CarritoLista.carro.Count().ToString();
                                     OnPropertyChanged("cantCarrito");
                                 }
@@ -626,9 +608,9 @@ namespace ShoppingApp.ViewModels
                             // reach the catch below.
                             Device.BeginInvokeOnMainThread(async () =>
                             {
-                                bool anadido = await getArticuloCarritoQuery(id);
+                                bool anadido = await getArticuloCarritoQuery(articuloPulsado);
                                 cargarArticulo();
-                                id.Cant = 0;
+                                articuloPulsado.Cant = 0;
 
                                 if (anadido)
                                 {
@@ -643,9 +625,9 @@ namespace ShoppingApp.ViewModels
 
 
                 }
-                catch (Exception ex1)
+                catch (Exception ex)
                 {
-                    await Application.Current.MainPage.DisplayAlert("Info", ex1.Message + "----" + ex1.StackTrace, "Vale");
+                    await Application.Current.MainPage.DisplayAlert("Info", ex.Message + "----" + ex.StackTrace, "Vale");
                 }
             });
         }
@@ -662,21 +644,18 @@ namespace ShoppingApp.ViewModels
             try
             {
                 //Query para comporbar los descuentos de un articulo
-                HttpClient client2 = new HttpClient();
-                client2.BaseAddress = new Uri(IPClient.IP);
+                HttpClient client = new HttpClient();
+                client.BaseAddress = new Uri(IPClient.IP);
                 
-                HttpResponseMessage resp2 = null;
-
-
                 // Units are sent with a dot as decimal separator whatever the device culture, so
                 // 1,5 kilos goes as 1.5.
-                resp2 = await client2.GetAsync(IPClient.Ruta + "/api/ArtiOferta?idArticulo=" + a.Articulo + "&codCliente=" + ActiveUser.user.Codigo + "&cantUnidades=" + a.Cantidad.ToString().Replace(',', '.') + "&cantCajas=" + a.Cajas);
+                HttpResponseMessage response = await client.GetAsync(IPClient.Ruta + "/api/ArtiOferta?idArticulo=" + a.Articulo + "&codCliente=" + ActiveUser.user.Codigo + "&cantUnidades=" + a.Cantidad.ToString().Replace(',', '.') + "&cantCajas=" + a.Cajas);
 
 
 
-                if (resp2.IsSuccessStatusCode)
+                if (response.IsSuccessStatusCode)
                 {
-                    ObservableCollection<Articulos> query = JsonConvert.DeserializeObject<ObservableCollection<Articulos>>(await resp2.Content.ReadAsStringAsync());
+                    ObservableCollection<Articulos> query = JsonConvert.DeserializeObject<ObservableCollection<Articulos>>(await response.Content.ReadAsStringAsync());
 
 
                     if (query.Count() != 0)
@@ -820,12 +799,10 @@ namespace ShoppingApp.ViewModels
         {
             try
             {
-                double idArt = aux.Articulo;
-
                 HttpClient client = new HttpClient();
                 client.BaseAddress = new Uri(IPClient.IP);
 
-                HttpResponseMessage resp = await client.GetAsync(IPClient.Ruta + "/api/Articulo?idArticulo=" + idArt + "&codClient=" + ActiveUser.user.Codigo);
+                HttpResponseMessage resp = await client.GetAsync(IPClient.Ruta + "/api/Articulo?idArticulo=" + aux.Articulo + "&codClient=" + ActiveUser.user.Codigo);
 
                 if (resp.IsSuccessStatusCode)
                 {
