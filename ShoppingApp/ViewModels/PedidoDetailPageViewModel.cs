@@ -42,7 +42,7 @@ namespace ShoppingApp.ViewModels
         /// <summary>
         /// These two values are assigned only in the constructor and raise no change notification.
         /// </summary>
-        public System.Nullable<double> PrecioTotal { get; set; }
+        public double? PrecioTotal { get; set; }
         public string Pedido { get; set; }
         public Command repetirPedido { get; set; }
         public Command irAlCarro { get; set; }
@@ -75,7 +75,7 @@ namespace ShoppingApp.ViewModels
             {
                 // Line breaks in the name are replaced by spaces so it shows on a single row.
                 a.Nombre = a.Nombre.Replace(Environment.NewLine, " ");
-                double? dto = 0;
+                double? precioConDto = 0;
                 a.VerTodo = new Command(this.verTodo);
                 // Both a null and an empty image show the placeholder. They differ only in
                 // ImagenFormat, which keeps the empty string but stays null for a null image.
@@ -122,13 +122,13 @@ namespace ShoppingApp.ViewModels
                 a.OfertaTxt = "";
                 if (a.Dto != 0 && a.Dto != null)
                 {
-                    // Example: Precio 10 and Dto 25 give dto = 7.5. The value only detects a 100%
-                    // discount (dto == 0), which zeroes the line total. For any other percentage
-                    // the total stays Precio × Cantidad (units, also for a line in bags), and the
-                    // percentage appears only in the offer text. A null Precio makes dto null,
-                    // which takes the else branch.
-                    dto = ((a.Precio) - (a.Precio * (a.Dto / 100)));
-                    if (dto == 0)
+                    // Example: Precio 10 and Dto 25 give precioConDto = 7.5. The value only detects
+                    // a 100% discount (precioConDto == 0), which zeroes the line total. For any
+                    // other percentage the total stays Precio × Cantidad (units, also for a line in
+                    // bags), and the percentage appears only in the offer text. A null Precio makes
+                    // precioConDto null, which takes the else branch.
+                    precioConDto = ((a.Precio) - (a.Precio * (a.Dto / 100)));
+                    if (precioConDto == 0)
                     {
                         a.PrecioTotal = 0;
                         if (a.OfertaTxt == "" || a.OfertaTxt == null)
@@ -266,8 +266,7 @@ namespace ShoppingApp.ViewModels
             {
                 HttpClient client = new HttpClient();
                 client.BaseAddress = new Uri(IPClient.IP);
-                var responseMessage = new HttpResponseMessage();
-                responseMessage = await client.GetAsync(IPClient.Ruta + "/api/Pedido/Lineas?NumPed=" + AllArticulos.objSelectPed.NroPed.ToString());
+                var responseMessage = await client.GetAsync(IPClient.Ruta + "/api/Pedido/Lineas?NumPed=" + AllArticulos.objSelectPed.NroPed.ToString());
                 if (responseMessage.IsSuccessStatusCode)
                 {
                     var json = await responseMessage.Content.ReadAsStringAsync();
@@ -311,21 +310,20 @@ namespace ShoppingApp.ViewModels
 
         private void addCarritoForm(object obj)
         {
-            var id = (Articulos)obj;
-            double? articulo = id.Articulo;
+            var articuloPulsado = (Articulos)obj;
+            double? articulo = articuloPulsado.Articulo;
             double restarprecio = 0;
 
-            double cant = 0;
             // A box-only line may carry no unit quantity: null counts as 0.
-            cant = id.Cantidad ?? 0;
+            double cant = articuloPulsado.Cantidad ?? 0;
 
             Device.BeginInvokeOnMainThread(async() =>
             {
-                    var query = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == id.formato && !Carrito.isNotRef).FirstOrDefault();
+                    var query = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == articuloPulsado.formato && !Carrito.isNotRef).FirstOrDefault();
                     var query1 = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef).FirstOrDefault();
                     // A line with neither units nor boxes adds nothing to the cart. It only
                     // re-enables the list.
-                    if( cant!= 0 || id.Cajas != 0)
+                    if( cant!= 0 || articuloPulsado.Cajas != 0)
                     {
                         if (query != null && query.Articulo == articulo)
                         {
@@ -333,30 +331,30 @@ namespace ShoppingApp.ViewModels
                             // the unit quantity and the box count match. Any difference asks the
                             // user whether to replace the line. For other units, only Cantidad is
                             // compared.
-                            if (id.UnidadCompra == UnidadesCompra.Peso)
+                            if (articuloPulsado.UnidadCompra == UnidadesCompra.Peso)
                             {
                                 if (query.Cantidad == cant)
                                 {
-                                    if (query.Cajas == id.Cajas)
+                                    if (query.Cajas == articuloPulsado.Cajas)
                                     {
                                         await Application.Current.MainPage.DisplayAlert("Articulo duplicado", "La cantidad de la linea intoducida y la que intenta introducir son iguales. Cambiela si desea modificar la linea.", "Vale");
-                                        id.Cant = 0;
+                                        articuloPulsado.Cant = 0;
                                         this.cantCarrito = CarritoLista.carro.Count().ToString();
                                         OnPropertyChanged("cantCarrito");
                                     }
                                     else
                                     {
-                                        bool answer = await Application.Current.MainPage.DisplayAlert("Articulo duplicado", "Desea reemplazar el valor nuevo por el anterior?", "Si", "No");
-                                        if (answer)
+                                        bool reemplazar = await Application.Current.MainPage.DisplayAlert("Articulo duplicado", "Desea reemplazar el valor nuevo por el anterior?", "Si", "No");
+                                        if (reemplazar)
                                         {
-                                            //Si answer recibe true significa que desea reemplazar el anterior articulo por el nuevo.
+                                            //Si reemplazar recibe true significa que desea reemplazar el anterior articulo por el nuevo.
                                             //Para ello eliminamos el valor anterior y mantenemos el nuevo. Añadimos el precio al restarprecio para eliminarlo tambien del total del prod.
-                                            var query2 = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == id.formato && !Carrito.isNotRef).FirstOrDefault();
-                                            var query3 = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef).ToList();
-                                            ObservableCollection<Articulos> ax = new ObservableCollection<Articulos>();
-                                            ax.Add(query2);
-                                            foreach (Articulos referencia in query3) { ax.Add(referencia); }
-                                            foreach (var a in ax)
+                                            var principal = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == articuloPulsado.formato && !Carrito.isNotRef).FirstOrDefault();
+                                            var referencias = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef).ToList();
+                                            ObservableCollection<Articulos> lineasBorradas = new ObservableCollection<Articulos>();
+                                            lineasBorradas.Add(principal);
+                                            foreach (Articulos referencia in referencias) { lineasBorradas.Add(referencia); }
+                                            foreach (var a in lineasBorradas)
                                             {
                                                 // The reference line and all its linked lines leave
                                                 // the cart, each taking off the total the
@@ -369,18 +367,18 @@ namespace ShoppingApp.ViewModels
                                             // adds its new price back to CarritoLista.Total. The
                                             // subtraction above must therefore come first, or the
                                             // old amount would stay counted.
-                                            bool anadido = await PedidoDetailPageViewModel.getArticuloCarritoQuery(id);
+                                            bool anadido = await PedidoDetailPageViewModel.getArticuloCarritoQuery(articuloPulsado);
                                             if (!anadido)
                                             {
                                                 // Nothing was added (the helper has shown why): the old lines and their amount go back.
-                                                foreach (Articulos linea in ax)
+                                                foreach (Articulos linea in lineasBorradas)
                                                 {
                                                     CarritoLista.carro.Add(linea);
                                                 }
                                                 CarritoLista.Total += restarprecio;
                                             }
                                             this.cargarLineas();
-                                            id.Cant = 0;
+                                            articuloPulsado.Cant = 0;
                                             if (anadido)
                                             {
                                                 // Only here, once replaced, does the old reference line take the Cant of a linked
@@ -396,7 +394,7 @@ namespace ShoppingApp.ViewModels
                                         }
                                         else
                                         {
-                                            id.Cant = 0;
+                                            articuloPulsado.Cant = 0;
                                             this.cantCarrito = CarritoLista.carro.Count().ToString();
                                             OnPropertyChanged("cantCarrito");
                                         }
@@ -405,34 +403,34 @@ namespace ShoppingApp.ViewModels
                                 }
                                 else
                                 {
-                                    bool answer = await Application.Current.MainPage.DisplayAlert("Articulo duplicado", "Desea reemplazar el valor nuevo por el anterior?", "Si", "No");
-                                    if (answer)
+                                    bool reemplazar = await Application.Current.MainPage.DisplayAlert("Articulo duplicado", "Desea reemplazar el valor nuevo por el anterior?", "Si", "No");
+                                    if (reemplazar)
                                     {
-                                        //Si answer recibe true significa que desea reemplazar el anterior articulo por el nuevo.
+                                        //Si reemplazar recibe true significa que desea reemplazar el anterior articulo por el nuevo.
                                         //Para ello eliminamos el valor anterior y mantenemos el nuevo. Añadimos el precio al restarprecio para eliminarlo tambien del total del prod.
-                                        var query2 = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == id.formato && !Carrito.isNotRef).FirstOrDefault();
-                                        var query3 = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef).ToList();
-                                        ObservableCollection<Articulos> ax = new ObservableCollection<Articulos>();
-                                        ax.Add(query2);
-                                        foreach (Articulos referencia in query3) { ax.Add(referencia); }
-                                        foreach (var a in ax)
+                                        var principal = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == articuloPulsado.formato && !Carrito.isNotRef).FirstOrDefault();
+                                        var referencias = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef).ToList();
+                                        ObservableCollection<Articulos> lineasBorradas = new ObservableCollection<Articulos>();
+                                        lineasBorradas.Add(principal);
+                                        foreach (Articulos referencia in referencias) { lineasBorradas.Add(referencia); }
+                                        foreach (var a in lineasBorradas)
                                         {
                                             CarritoLista.carro.Remove(a);
                                             restarprecio += (double)a.PrecioTotal;
                                         }
                                         CarritoLista.Total = CarritoLista.Total - restarprecio;
-                                        bool anadido = await PedidoDetailPageViewModel.getArticuloCarritoQuery(id);
+                                        bool anadido = await PedidoDetailPageViewModel.getArticuloCarritoQuery(articuloPulsado);
                                         if (!anadido)
                                         {
                                             // Nothing was added (the helper has shown why): the old lines and their amount go back.
-                                            foreach (Articulos linea in ax)
+                                            foreach (Articulos linea in lineasBorradas)
                                             {
                                                 CarritoLista.carro.Add(linea);
                                             }
                                             CarritoLista.Total += restarprecio;
                                         }
                                         this.cargarLineas();
-                                        id.Cant = 0;
+                                        articuloPulsado.Cant = 0;
                                         if (anadido)
                                         {
                                             // Only here, once replaced, does the old reference line take the Cant of a linked
@@ -448,7 +446,7 @@ namespace ShoppingApp.ViewModels
                                     }
                                     else
                                     {
-                                        id.Cant = 0;
+                                        articuloPulsado.Cant = 0;
                                         this.cantCarrito = CarritoLista.carro.Count().ToString();
                                         OnPropertyChanged("cantCarrito");
                                     }
@@ -460,41 +458,41 @@ namespace ShoppingApp.ViewModels
                                 if (query.Cantidad == cant)
                                 {
                                     await Application.Current.MainPage.DisplayAlert("Articulo duplicado", "La cantidad de la linea intoducida y la que intenta introducir son iguales. Cambiela si desea modificar la linea.", "Vale");
-                                    id.Cant = 0;
+                                    articuloPulsado.Cant = 0;
                                     this.cantCarrito = CarritoLista.carro.Count().ToString();
                                     OnPropertyChanged("cantCarrito");
                                 }
                                 else
                                 {
-                                    bool answer = await Application.Current.MainPage.DisplayAlert("Articulo duplicado", "Desea reemplazar el valor nuevo por el anterior?", "Si", "No");
-                                    if (answer)
+                                    bool reemplazar = await Application.Current.MainPage.DisplayAlert("Articulo duplicado", "Desea reemplazar el valor nuevo por el anterior?", "Si", "No");
+                                    if (reemplazar)
                                     {
-                                        //Si answer recibe true significa que desea reemplazar el anterior articulo por el nuevo.
+                                        //Si reemplazar recibe true significa que desea reemplazar el anterior articulo por el nuevo.
                                         //Para ello eliminamos el valor anterior y mantenemos el nuevo. Añadimos el precio al restarprecio para eliminarlo tambien del total del prod.
-                                        var query2 = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == id.formato && !Carrito.isNotRef).FirstOrDefault();
-                                        var query3 = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef).ToList();
-                                        ObservableCollection<Articulos> ax = new ObservableCollection<Articulos>();
-                                        ax.Add(query2);
-                                        foreach (Articulos referencia in query3) { ax.Add(referencia); }
-                                        foreach (var a in ax)
+                                        var principal = CarritoLista.carro.Where(Carrito => Carrito.Articulo == articulo && Carrito.formato == articuloPulsado.formato && !Carrito.isNotRef).FirstOrDefault();
+                                        var referencias = CarritoLista.carro.Where(Carrito => Carrito.ArticuloReferencia == articulo && Carrito.isNotRef).ToList();
+                                        ObservableCollection<Articulos> lineasBorradas = new ObservableCollection<Articulos>();
+                                        lineasBorradas.Add(principal);
+                                        foreach (Articulos referencia in referencias) { lineasBorradas.Add(referencia); }
+                                        foreach (var a in lineasBorradas)
                                         {
                                             CarritoLista.carro.Remove(a);
                                             restarprecio += (double)a.PrecioTotal;
                                         }
                                         CarritoLista.Total = CarritoLista.Total - restarprecio;
 
-                                        bool anadido = await PedidoDetailPageViewModel.getArticuloCarritoQuery(id);
+                                        bool anadido = await PedidoDetailPageViewModel.getArticuloCarritoQuery(articuloPulsado);
                                         if (!anadido)
                                         {
                                             // Nothing was added (the helper has shown why): the old lines and their amount go back.
-                                            foreach (Articulos linea in ax)
+                                            foreach (Articulos linea in lineasBorradas)
                                             {
                                                 CarritoLista.carro.Add(linea);
                                             }
                                             CarritoLista.Total += restarprecio;
                                         }
                                         this.cargarLineas();
-                                        id.Cant = 0;
+                                        articuloPulsado.Cant = 0;
                                         if (anadido)
                                         {
                                             // Only here, once replaced, does the old reference line take the Cant of a linked
@@ -510,7 +508,7 @@ namespace ShoppingApp.ViewModels
                                     }
                                     else
                                     {
-                                        id.Cant = 0;
+                                        articuloPulsado.Cant = 0;
                                         this.cantCarrito = CarritoLista.carro.Count().ToString();
                                         OnPropertyChanged("cantCarrito");
                                     }
@@ -524,9 +522,9 @@ namespace ShoppingApp.ViewModels
                             // refreshed.
                             Device.BeginInvokeOnMainThread(async () =>
                             {
-                                await PedidoDetailPageViewModel.getArticuloCarritoQuery(id);
+                                await PedidoDetailPageViewModel.getArticuloCarritoQuery(articuloPulsado);
                                 this.cargarLineas();
-                                id.Cant = 0;
+                                articuloPulsado.Cant = 0;
                                 this.cantCarrito = CarritoLista.carro.Count().ToString();
                                 OnPropertyChanged("cantCarrito");
                             });
@@ -554,10 +552,9 @@ namespace ShoppingApp.ViewModels
             {
                 HttpClient client = new HttpClient();
                 client.BaseAddress = new Uri(IPClient.IP);
-                var responseMessage = new HttpResponseMessage();
                 // Cantidad is formatted with the current culture, so a comma decimal separator is
                 // swapped for a dot. Example: 1,5 is sent as 1.5.
-                responseMessage = await client.GetAsync(IPClient.Ruta + "/api/ArtiOferta?idArticulo=" + a.Articulo + "&codCliente=" + ActiveUser.user.Codigo.ToString() + "&cantUnidades=" + a.Cantidad.ToString().Replace(',', '.') + "&cantCajas=" + a.Cajas);
+                var responseMessage = await client.GetAsync(IPClient.Ruta + "/api/ArtiOferta?idArticulo=" + a.Articulo + "&codCliente=" + ActiveUser.user.Codigo.ToString() + "&cantUnidades=" + a.Cantidad.ToString().Replace(',', '.') + "&cantCajas=" + a.Cajas);
 
                 if (responseMessage.IsSuccessStatusCode)
                 {
@@ -631,7 +628,7 @@ namespace ShoppingApp.ViewModels
                                         query.normal = true;
                                         query.isRef = false;
                                         query.isNotRef = true;
-                                        if (query.Precio == 0 || query.Precio == 0)
+                                        if (query.Precio == 0)
                                         {
                                             query.PrecioTotal = 0;
                                         }
@@ -646,9 +643,9 @@ namespace ShoppingApp.ViewModels
                                     CarritoLista.carro.Add(query);
                                 }
                             }
-                            catch (NullReferenceException n)
+                            catch (NullReferenceException ex)
                             {
-                                await Application.Current.MainPage.DisplayAlert("Info", n.Message + "----" + n.StackTrace, "Vale");
+                                await Application.Current.MainPage.DisplayAlert("Info", ex.Message + "----" + ex.StackTrace, "Vale");
                             }
 
 
@@ -686,10 +683,9 @@ namespace ShoppingApp.ViewModels
         {
             try
             {
-                var articulo = aux.Articulo;
                 HttpClient client = new HttpClient();
                 client.BaseAddress = new Uri(IPClient.IP);
-                var responseMessage = await client.GetAsync(IPClient.Ruta + "/api/Articulo?idArticulo=" + articulo.ToString() + "&codClient=" + ActiveUser.user.Codigo.ToString());
+                var responseMessage = await client.GetAsync(IPClient.Ruta + "/api/Articulo?idArticulo=" + aux.Articulo.ToString() + "&codClient=" + ActiveUser.user.Codigo.ToString());
                 if (responseMessage.IsSuccessStatusCode)
                 {
                     var json = await responseMessage.Content.ReadAsStringAsync();
@@ -742,9 +738,9 @@ namespace ShoppingApp.ViewModels
                     await Application.Current.MainPage.DisplayAlert("Info", "Error en la carga de los articulos", "Vale");
              }
             }
-            catch (NullReferenceException n)
+            catch (NullReferenceException ex)
             {
-                await Application.Current.MainPage.DisplayAlert("Info", n.Message + "----" + n.StackTrace, "Vale");
+                await Application.Current.MainPage.DisplayAlert("Info", ex.Message + "----" + ex.StackTrace, "Vale");
             }
             catch (Exception)
             {
