@@ -121,7 +121,7 @@ namespace ShoppingApp.ViewModels
                 {
                     this.lblError.IsVisible = false;
                     Cargando();
-                    string z = "";
+                    string respuesta = "";
                     datos.UsrWeb = this.txtUser.Text.ToString();
                     datos.PwdWeb = this.txtPass.Text.ToString();
                     if (datos.UsrWeb == "" || datos.PwdWeb == "")
@@ -152,10 +152,10 @@ namespace ShoppingApp.ViewModels
                         Device.BeginInvokeOnMainThread(async () =>
                         {
 
-                            z = await PostRequestAsync(datos);
+                            respuesta = await PostRequestAsync(datos);
                             try
                             {
-                                datos.Codigo = Convert.ToInt32(z);
+                                datos.Codigo = Convert.ToInt32(respuesta);
                                 await GetDatosCliente(datos.Codigo);
                                 ActiveUser.user = datos;
                                 if (switchRecordad.IsChecked)
@@ -187,7 +187,7 @@ namespace ShoppingApp.ViewModels
                             }
                             catch (Exception)
                             {
-                                lblError.Text = z;
+                                lblError.Text = respuesta;
                                 FinCargando();
                                 this.lblError.IsVisible = true;
                             }
@@ -212,7 +212,7 @@ namespace ShoppingApp.ViewModels
                 HttpResponseMessage response = await client.GetAsync(IPClient.Ruta + "/api/Version");
                 if (response.IsSuccessStatusCode)
                 {
-                    if (Convert.ToDouble(response.Content.ReadAsStringAsync().Result) == 2)
+                    if (Convert.ToDouble(response.Content.ReadAsStringAsync().Result) == IPClient.VersionApi)
                     {
                         return true;
                     }
@@ -270,15 +270,7 @@ namespace ShoppingApp.ViewModels
                 else
                 {
                     var respuesta = consulta.Content.ReadAsStringAsync().Result;
-                    string q = "\"";
-                    string coj = respuesta.Replace(q, "");
-                    q = "{";
-                    string coj1 = coj.Replace(q, "");
-                    q = "}";
-                    string coj2 = coj1.Replace(q, "");
-                    q = "Message:";
-                    string val = coj2.Replace(q, "");
-                    return val;
+                    return respuesta.Replace("\"", "").Replace("{", "").Replace("}", "").Replace("Message:", "");
 
                 }
             }
@@ -305,8 +297,7 @@ namespace ShoppingApp.ViewModels
                 if (consulta.IsSuccessStatusCode)
                 {
                     var respuesta = consulta.Content.ReadAsStringAsync().Result;
-                    string sn = "\"";
-                    ActiveUser.Comercial = respuesta.Replace(sn, "");
+                    ActiveUser.Comercial = respuesta.Replace("\"", "");
                     return true;
                 }
                 else
