@@ -118,8 +118,7 @@ namespace ShoppingApp.ViewModels
                     {
                         // The raw bytes stay in stream because descargarPDF saves them; the viewer
                         // gets its own MemoryStream wrapped around those bytes.
-                        Stream aux = new MemoryStream(stream);
-                        PdfDocumentStream = aux;
+                        PdfDocumentStream = new MemoryStream(stream);
                     }
                     else
                         await Application.Current.MainPage.Navigation.PopAsync();
@@ -146,17 +145,17 @@ namespace ShoppingApp.ViewModels
                 {
                     // This builds a year-month key padded to six digits. For example, March 2021
                     // gives "202103" and November 2021 gives "202111".
-                    String diaFactMarzo = ShoppingApp.Controls.AllArticulos.objSelectFac.Fecha.Year.ToString();
+                    String annoMes = ShoppingApp.Controls.AllArticulos.objSelectFac.Fecha.Year.ToString();
                     if (ShoppingApp.Controls.AllArticulos.objSelectFac.Fecha.Month.ToString().Length == 1)
                     {
-                        diaFactMarzo += "0";
-                        diaFactMarzo += ShoppingApp.Controls.AllArticulos.objSelectFac.Fecha.Month.ToString();
+                        annoMes += "0";
+                        annoMes += ShoppingApp.Controls.AllArticulos.objSelectFac.Fecha.Month.ToString();
                     }
                     else
                     {
-                        diaFactMarzo += ShoppingApp.Controls.AllArticulos.objSelectFac.Fecha.Month.ToString();
+                        annoMes += ShoppingApp.Controls.AllArticulos.objSelectFac.Fecha.Month.ToString();
                     }
-                    response = await httpClient.GetAsync(IPClient.Ruta + "/api/Facturas/pdf?id=" + ShoppingApp.Controls.AllArticulos.objSelectFac.PDF + "&annoMes=" + diaFactMarzo);
+                    response = await httpClient.GetAsync(IPClient.Ruta + "/api/Facturas/pdf?id=" + ShoppingApp.Controls.AllArticulos.objSelectFac.PDF + "&annoMes=" + annoMes);
                 }
 
                 if (response.IsSuccessStatusCode)
@@ -332,25 +331,25 @@ namespace ShoppingApp.ViewModels
         /// </summary>
         public static async Task<bool> PERMISOS()
         {
-            bool flag = false;
+            bool esIOS = false;
 
             switch (Device.RuntimePlatform)
             {
                 case Device.iOS:
-                    flag = true;
+                    esIOS = true;
                     break;
                 case Device.Android:
-                    flag = false;
+                    esIOS = false;
                     break;
                 case Device.UWP:
-                    flag = false;
+                    esIOS = false;
                     break;
                 default:
-                    flag = false;
+                    esIOS = false;
                     break;
             }
 
-            if (flag == false)
+            if (esIOS == false)
             {
                 PermissionStatus status = await CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Storage);
 
