@@ -214,7 +214,6 @@ namespace ShoppingApp.ViewModels
                 httpClient.BaseAddress = new Uri(IPClient.IP);
 
                 var json = JsonConvert.SerializeObject(articulos);
-                dynamic data = JsonConvert.DeserializeObject(json);
 
                 var content = new StringContent(json, Encoding.UTF8, "application/json");
                 HttpResponseMessage response = await httpClient.PostAsync(IPClient.Ruta + "/api/Pedido/CalculoIva?codCli=" + ActiveUser.user.Codigo, content);

@@ -157,8 +157,7 @@ namespace ShoppingApp.ViewModels
             {
                 HttpClient client = new HttpClient();
                 client.BaseAddress = new Uri(IPClient.IP);
-                HttpResponseMessage response = null;
-                response = await client.GetAsync(IPClient.Ruta + "/api/Parametro");
+                HttpResponseMessage response = await client.GetAsync(IPClient.Ruta + "/api/Parametro");
                 if (response.IsSuccessStatusCode)
                 {
                     var json = await response.Content.ReadAsStringAsync();

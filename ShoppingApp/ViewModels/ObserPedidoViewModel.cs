@@ -35,14 +35,13 @@ namespace ShoppingApp.ViewModels
             // The note is stored before branching so both the date screen and the direct submit
             // see it.
             AllArticulos.objObserPedido = this.txtObser.Text;
-            ParametroPropioCliente pc = await App.getCliente();
-            bool activo = Configuracion.fechaFinCompra;
+            ParametroPropioCliente parametrosCliente = await App.getCliente();
 
-            if (activo)
+            if (Configuracion.fechaFinCompra)
             {
                 // Customers whose offer group matches ActiveUser's skip the delivery-date screen
                 // and submit immediately.
-                if(ActiveUser.user.GrupoOferta!= pc.GrupoOferta)//si el cliente es de ofertas no pregunta la fecha
+                if(ActiveUser.user.GrupoOferta!= parametrosCliente.GrupoOferta)//si el cliente es de ofertas no pregunta la fecha
                     await Application.Current.MainPage.Navigation.PushModalAsync(new FechaEntrega());
                 else
                     finPedido();

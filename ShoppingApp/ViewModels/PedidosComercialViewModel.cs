@@ -109,10 +109,7 @@ namespace ShoppingApp.ViewModels
 
                 client.BaseAddress = new Uri(ShoppingApp.Controls.IPClient.IP);
 
-                HttpResponseMessage response = null;
-
-
-                response = await client.GetAsync(IPClient.Ruta + "/api/Comercial?id=" + ShoppingApp.Controls.ActiveUser.Comercial);
+                HttpResponseMessage response = await client.GetAsync(IPClient.Ruta + "/api/Comercial?id=" + ShoppingApp.Controls.ActiveUser.Comercial);
 
 
                 // On a failed status the previous list stays in place. Exceptions only raise an
@@ -120,11 +117,11 @@ namespace ShoppingApp.ViewModels
                 if (response.IsSuccessStatusCode)
                 {
 
-                    var usersJson = await response.Content.ReadAsStringAsync();
+                    var pedidosJson = await response.Content.ReadAsStringAsync();
 
                     AllArticulos.objPedCom = new ObservableCollection<Pedido>();
 
-                    AllArticulos.objPedCom = JsonConvert.DeserializeObject<ObservableCollection<Pedido>>(usersJson);
+                    AllArticulos.objPedCom = JsonConvert.DeserializeObject<ObservableCollection<Pedido>>(pedidosJson);
 
                 }
 

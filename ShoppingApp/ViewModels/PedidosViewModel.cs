@@ -115,12 +115,9 @@ namespace ShoppingApp.ViewModels
 
                 client.BaseAddress = new Uri(IPClient.IP);
 
-                HttpResponseMessage response = null;
-
-
                 // The query is filtered by the customer's Codigo and by IPClient.MesesPedFac,
                 // passed as the meses parameter.
-                response = await client.GetAsync(IPClient.Ruta + "/api/Pedido?Cliente=" + ActiveUser.user.Codigo.ToString()+"&meses="+IPClient.MesesPedFac.ToString());
+                HttpResponseMessage response = await client.GetAsync(IPClient.Ruta + "/api/Pedido?Cliente=" + ActiveUser.user.Codigo.ToString()+"&meses="+IPClient.MesesPedFac.ToString());
 
 
                 // On a failed status the previous list stays in place. Exceptions only raise an
@@ -128,11 +125,11 @@ namespace ShoppingApp.ViewModels
                 if (response.IsSuccessStatusCode)
                 {
 
-                    var usersJson = await response.Content.ReadAsStringAsync();
+                    var pedidosJson = await response.Content.ReadAsStringAsync();
 
                     AllArticulos.objPed = new ObservableCollection<Pedido>();
 
-                    AllArticulos.objPed = JsonConvert.DeserializeObject<ObservableCollection<Pedido>>(usersJson) ?? AllArticulos.objPed;
+                    AllArticulos.objPed = JsonConvert.DeserializeObject<ObservableCollection<Pedido>>(pedidosJson) ?? AllArticulos.objPed;
 
                 }
 

@@ -334,12 +334,9 @@ namespace ShoppingApp.ViewModels
                 newClient.clienteParam = clienteParam;
                 string json = JsonConvert.SerializeObject(newClient);
 
-                var clientParse = JsonConvert.DeserializeObject(json);
-
                 var content = new StringContent(json, Encoding.UTF8, "application/json");
-                HttpResponseMessage response1 = await httpClient.PostAsync(IPClient.Ruta + "/api/Clientes/Crear", content);
                 // Stored in the field so the catch below can return the most recent reply.
-                response = response1;
+                response = await httpClient.PostAsync(IPClient.Ruta + "/api/Clientes/Crear", content);
                 if (response.IsSuccessStatusCode)
                 {
                     return await Task.FromResult(response);
