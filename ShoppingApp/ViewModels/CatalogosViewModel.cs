@@ -71,15 +71,15 @@ namespace ShoppingApp.ViewModels
                 hayNotItems = false;
                 OnPropertyChanged("hayNotItems");
                 // Commands are attached only when there are catalogues.
-                cargarFacturas();
+                cargarCatalogos();
             }
         }
 
-        private void cargarFacturas()
+        private void cargarCatalogos()
         {
-            foreach (Catalogo catalo in AllArticulos.objCatPDF)
+            foreach (Catalogo catalogo in AllArticulos.objCatPDF)
             {
-                catalo.verCatalogos = new Command(irCatalogo);
+                catalogo.verCatalogos = new Command(irCatalogo);
             }
 
             UIHandler.RunOnUI(() => {
@@ -105,13 +105,12 @@ namespace ShoppingApp.ViewModels
                 HttpClient httpClient = new HttpClient();
                 httpClient.BaseAddress = new Uri(IPClient.IP);
 
-                HttpResponseMessage response = null;
-                response = await httpClient.GetAsync(IPClient.Ruta + "/api/Catalogo");
+                HttpResponseMessage response = await httpClient.GetAsync(IPClient.Ruta + "/api/Catalogo");
                 if (response.IsSuccessStatusCode)
                 {
-                    String responseUser = await response.Content.ReadAsStringAsync();
+                    String json = await response.Content.ReadAsStringAsync();
                     AllArticulos.objCatPDF = new ObservableCollection<Catalogo>();
-                    AllArticulos.objCatPDF = JsonConvert.DeserializeObject<ObservableCollection<Catalogo>>(responseUser) ?? AllArticulos.objCatPDF;
+                    AllArticulos.objCatPDF = JsonConvert.DeserializeObject<ObservableCollection<Catalogo>>(json) ?? AllArticulos.objCatPDF;
                 }
             }
             catch (Exception ex)

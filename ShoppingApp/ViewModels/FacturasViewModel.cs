@@ -73,14 +73,14 @@ namespace ShoppingApp.ViewModels
         }
         private void cargarFacturas()
         {
-            foreach (Facturas q in AllArticulos.objFac)
+            foreach (Facturas factura in AllArticulos.objFac)
             {
                 // irFactura casts its parameter to Facturas, so the binding must pass the invoice
                 // itself.
-                q.verFacturas = new Command(irFactura);
+                factura.verFacturas = new Command(irFactura);
                 // In a custom format, '/' is replaced by the current culture's date separator, so
                 // the text can differ between devices.
-                q.FechaFormat = q.Fecha.ToString("dd/MM/yyyy");
+                factura.FechaFormat = factura.Fecha.ToString("dd/MM/yyyy");
             }
             UIHandler.RunOnUI(() =>
             {
@@ -101,10 +101,9 @@ namespace ShoppingApp.ViewModels
         {
             try
             {
-                var handler = new HttpClient();
-                handler.BaseAddress = new Uri(IPClient.IP);
-                HttpResponseMessage response = null;
-                response = await handler.GetAsync(IPClient.Ruta + "/api/Facturas?cliente=" + ActiveUser.user.Codigo + "&meses=" + IPClient.MesesPedFac);
+                var client = new HttpClient();
+                client.BaseAddress = new Uri(IPClient.IP);
+                HttpResponseMessage response = await client.GetAsync(IPClient.Ruta + "/api/Facturas?cliente=" + ActiveUser.user.Codigo + "&meses=" + IPClient.MesesPedFac);
                 if (response.IsSuccessStatusCode)
                 {
                     var serializedObject = await response.Content.ReadAsStringAsync();

@@ -10,7 +10,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Net.Http;
 using System.Runtime.CompilerServices;
-using System.Runtime.Serialization.Json;
 using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Forms;
@@ -156,12 +155,12 @@ namespace ShoppingApp.ViewModels
         }
         private void cargarGranFamilia()
         {
-            foreach (GranFamilia evento in AllArticulos.objGranFam)
+            foreach (GranFamilia granFamilia in AllArticulos.objGranFam)
             {
-                evento.VerFamilias = new Command(irFamilias);
-                evento.hayGranFamilias = true;
+                granFamilia.VerFamilias = new Command(irFamilias);
+                granFamilia.hayGranFamilias = true;
                 OnPropertyChanged("hayGranFamilias");
-                evento.hayNotGranFamilias = false;
+                granFamilia.hayNotGranFamilias = false;
                 OnPropertyChanged("hayNotGranFamilias");
             }
             UIHandler.RunOnUI(() =>
@@ -224,13 +223,12 @@ namespace ShoppingApp.ViewModels
         {
             try
             {
-                var handler = new HttpClient();
-                handler.BaseAddress = new Uri(IPClient.IP);
-                HttpResponseMessage response = await handler.GetAsync(IPClient.Ruta + "/api/Familia/GranFamilia?gfamilia=" + gfamilia);
+                var client = new HttpClient();
+                client.BaseAddress = new Uri(IPClient.IP);
+                HttpResponseMessage response = await client.GetAsync(IPClient.Ruta + "/api/Familia/GranFamilia?gfamilia=" + gfamilia);
                 if (response.IsSuccessStatusCode)
                 {
                     var serializedObject = await response.Content.ReadAsStringAsync();
-                    DataContractJsonSerializer familias = new DataContractJsonSerializer(typeof(Familias));
                     AllArticulos.objFam = new ObservableCollection<Familias>();
                     AllArticulos.objFam = JsonConvert.DeserializeObject<ObservableCollection<Familias>>(serializedObject);
                     return true;
@@ -253,14 +251,13 @@ namespace ShoppingApp.ViewModels
 
             try
             {
-                var handler = new HttpClient();
-                handler.BaseAddress = new Uri(IPClient.IP);
-                HttpResponseMessage response = await handler.GetAsync(IPClient.Ruta + "/api/GranFamilia");
+                var client = new HttpClient();
+                client.BaseAddress = new Uri(IPClient.IP);
+                HttpResponseMessage response = await client.GetAsync(IPClient.Ruta + "/api/GranFamilia");
 
                 if (response.IsSuccessStatusCode)
                 {
                     var serializedObject = await response.Content.ReadAsStringAsync();
-                    DataContractJsonSerializer dataFam = new DataContractJsonSerializer(typeof(GranFamilia));
                     AllArticulos.objGranFam = new ObservableCollection<GranFamilia>();
                     AllArticulos.objGranFam = JsonConvert.DeserializeObject<ObservableCollection<GranFamilia>>(serializedObject);
                 }
@@ -272,12 +269,12 @@ namespace ShoppingApp.ViewModels
         }
         private void cargarFamilia()
         {
-            foreach (Familias evento in AllArticulos.objFam)
+            foreach (Familias familia in AllArticulos.objFam)
             {
-                evento.verProductos = new Command(irCategoria);
-                evento.hayGranFamilias = false;
+                familia.verProductos = new Command(irCategoria);
+                familia.hayGranFamilias = false;
                 OnPropertyChanged("hayGranFamilias");
-                evento.hayNotGranFamilias = true;
+                familia.hayNotGranFamilias = true;
                 OnPropertyChanged("hayNotGranFamilias");
             }
             UIHandler.RunOnUI(() =>
@@ -297,14 +294,13 @@ namespace ShoppingApp.ViewModels
 
             try
             {
-                var handler = new HttpClient();
-                handler.BaseAddress = new Uri(IPClient.IP);
-                HttpResponseMessage response = await handler.GetAsync(IPClient.Ruta + "/api/Familia");
+                var client = new HttpClient();
+                client.BaseAddress = new Uri(IPClient.IP);
+                HttpResponseMessage response = await client.GetAsync(IPClient.Ruta + "/api/Familia");
 
                 if (response.IsSuccessStatusCode)
                 {
                     var serializedObject = await response.Content.ReadAsStringAsync();
-                    DataContractJsonSerializer dataFam = new DataContractJsonSerializer(typeof(Familias));
                     AllArticulos.objFam = new ObservableCollection<Familias>();
                     AllArticulos.objFam = JsonConvert.DeserializeObject<ObservableCollection<Familias>>(serializedObject);
                 }
@@ -371,9 +367,9 @@ namespace ShoppingApp.ViewModels
 
             try
             {
-                var handler = new HttpClient();
-                handler.BaseAddress = new Uri(IPClient.IP);
-                HttpResponseMessage response = await handler.GetAsync(IPClient.Ruta + "/api/ArtFam?id=" + ActiveUser.user.Codigo + "&idFam=" + idFam);
+                var client = new HttpClient();
+                client.BaseAddress = new Uri(IPClient.IP);
+                HttpResponseMessage response = await client.GetAsync(IPClient.Ruta + "/api/ArtFam?id=" + ActiveUser.user.Codigo + "&idFam=" + idFam);
 
                 if (response.IsSuccessStatusCode)
                 {
