@@ -183,8 +183,8 @@ namespace ShoppingApp.ViewModels
                 // The new list copies only references, so the loop below clears these members on
                 // the very items held in CarritoLista.carro. Commands and the formatted image are
                 // emptied so the JSON body carries only the article data.
-                List<Articulos> cosasList = new List<Articulos>(CarritoLista.carro);
-                foreach(Articulos art in cosasList)
+                List<Articulos> lineas = new List<Articulos>(CarritoLista.carro);
+                foreach(Articulos art in lineas)
                 {
                     art.ImagenFormat = null;
                     art.borrarLinea = null;
@@ -197,10 +197,7 @@ namespace ShoppingApp.ViewModels
                     art.restarUnidad = null;
                 }
                 //Transformamos la lista de la compra en el tipo Json
-                string content = JsonConvert.SerializeObject(cosasList);
-
-                //Serializamos para evitar name esppecificado en el medio
-                JsonConvert.DeserializeObject(content);
+                string content = JsonConvert.SerializeObject(lineas);
 
                 //Añadimos al strinconten el contenido que se quiere enviar y le ponemos el formato
                 StringContent contenido= new StringContent(content, Encoding.UTF8, "application/json");
@@ -231,10 +228,8 @@ namespace ShoppingApp.ViewModels
             {
                 return false;
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string error = e.Message;
-                string errorstack = e.StackTrace;
                 return false;
             }
         }

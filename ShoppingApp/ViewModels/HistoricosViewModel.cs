@@ -110,23 +110,19 @@ namespace ShoppingApp.ViewModels
         public static void ComprobarCarrito()
         {
             //Se recorre toda la lista de artículos con el método para iterar
-            using (IEnumerator<ArticuloHistorico> enumerator = AllArticulos.objHist.GetEnumerator())
+            foreach (ArticuloHistorico item in AllArticulos.objHist)
             {
-                while (enumerator.MoveNext())
+                // An item counts as added when at least one cart line has the same Articulo
+                // and isNotRef false; lines with isNotRef true never mark it. Every item is
+                // set either way, so labels from an earlier pass are cleared too.
+                if (CarritoLista.carro.Where(Carrito => Carrito.Articulo == item.Articulo && (Carrito.isNotRef == false)).Count() >= 1)
                 {
-                    ArticuloHistorico item = enumerator.Current;
-                    // An item counts as added when at least one cart line has the same Articulo
-                    // and isNotRef false; lines with isNotRef true never mark it. Every item is
-                    // set either way, so labels from an earlier pass are cleared too.
-                    if (CarritoLista.carro.Where(Carrito => Carrito.Articulo == item.Articulo && (Carrito.isNotRef == false)).Count() >= 1)
-                    {
 
-                        item.LblAinadido = true;
-                    }
-                    else
-                    {
-                        item.LblAinadido = false;
-                    }
+                    item.LblAinadido = true;
+                }
+                else
+                {
+                    item.LblAinadido = false;
                 }
             }
         }
@@ -142,13 +138,13 @@ namespace ShoppingApp.ViewModels
                 HttpClient httpClient = new HttpClient() { BaseAddress = new Uri(IPClient.IP) };
 
                 //Método get que obtiene los datos de la consulta
-                HttpResponseMessage response1 = await httpClient.GetAsync(IPClient.Ruta + "/api/Historico?id=" + ActiveUser.user.Codigo.ToString());
+                HttpResponseMessage response = await httpClient.GetAsync(IPClient.Ruta + "/api/Historico?id=" + ActiveUser.user.Codigo.ToString());
 
                 //Si es success status code entras
-                if (response1.IsSuccessStatusCode)
+                if (response.IsSuccessStatusCode)
                 {
                     //Leemos el contenido de la response en un strig
-                    string content = await response1.Content.ReadAsStringAsync();
+                    string content = await response.Content.ReadAsStringAsync();
 
                     //La instanciamos, de manera que la usamos para añadir los históricos
                     AllArticulos.objHist = new ObservableCollection<ArticuloHistorico>();
@@ -246,13 +242,11 @@ namespace ShoppingApp.ViewModels
                                 }
                             }
                         }
-                        catch (NullReferenceException nref)
+                        catch (NullReferenceException ex)
                         {
                             // A null reference on one item shows its message and stack trace and
                             // moves on to the next item, so one bad record does not stop the rest.
-                            string referencia = nref.Message;
-                            string referenciaError = nref.StackTrace;
-                            await Application.Current.MainPage.DisplayAlert("Info", referencia + "----" + referenciaError, "Vale");
+                            await Application.Current.MainPage.DisplayAlert("Info", ex.Message + "----" + ex.StackTrace, "Vale");
 
                         }
                     }
@@ -260,10 +254,8 @@ namespace ShoppingApp.ViewModels
 
 
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string error = e.Message;
-                string errorStack = e.StackTrace;
                 await Application.Current.MainPage.DisplayAlert("Info", "Error en la carga de los articulos" , "Vale");
             }
         }

@@ -233,27 +233,27 @@ namespace ShoppingApp.ViewModels
         /// </summary>
         private void verTodo(object obj)
         {
-            Articulos aux = (Articulos)obj;
+            Articulos linea = (Articulos)obj;
 
             ListViewLineas.IsEnabled = false;
 
             Device.BeginInvokeOnMainThread(async () =>
             {
-                if (aux.OfertaTxt != "")
+                if (linea.OfertaTxt != "")
                 {
-                    await Application.Current.MainPage.DisplayAlert("Información del producto", "Articulo: " + aux.Nombre + Environment.NewLine
-                        + "Precio por unidad: " + aux.Precio + Environment.NewLine
-                        + "Cantidad: " + aux.Cant + Environment.NewLine
-                        + "Importe total: " + aux.PrecioTotal + Environment.NewLine
-                        + "Oferta: " + aux.OfertaTxt, "Aceptar");
+                    await Application.Current.MainPage.DisplayAlert("Información del producto", "Articulo: " + linea.Nombre + Environment.NewLine
+                        + "Precio por unidad: " + linea.Precio + Environment.NewLine
+                        + "Cantidad: " + linea.Cant + Environment.NewLine
+                        + "Importe total: " + linea.PrecioTotal + Environment.NewLine
+                        + "Oferta: " + linea.OfertaTxt, "Aceptar");
                     ListViewLineas.IsEnabled = true;
                 }
                 else
                 {
-                    await Application.Current.MainPage.DisplayAlert("Información del producto", "Articulo: " + aux.Nombre + Environment.NewLine
-                        + "Precio por unidad: " + aux.Precio + Environment.NewLine
-                        + "Cantidad: " + aux.Cant + Environment.NewLine
-                        + "Importe total: " + aux.PrecioTotal, "Aceptar");
+                    await Application.Current.MainPage.DisplayAlert("Información del producto", "Articulo: " + linea.Nombre + Environment.NewLine
+                        + "Precio por unidad: " + linea.Precio + Environment.NewLine
+                        + "Cantidad: " + linea.Cant + Environment.NewLine
+                        + "Importe total: " + linea.PrecioTotal, "Aceptar");
                     ListViewLineas.IsEnabled = true;
                 }
             });
@@ -270,15 +270,14 @@ namespace ShoppingApp.ViewModels
                 HttpClient httpClient = new HttpClient();
                 httpClient.BaseAddress = new System.Uri(IPClient.IP);
 
-                HttpResponseMessage response = null;
-                response = await httpClient.GetAsync(IPClient.Ruta + "/api/Pedido/Lineas?NumPed=" + ShoppingApp.Controls.AllArticulos.objSelectPedCom.NroPed.ToString());
+                HttpResponseMessage response = await httpClient.GetAsync(IPClient.Ruta + "/api/Pedido/Lineas?NumPed=" + ShoppingApp.Controls.AllArticulos.objSelectPedCom.NroPed.ToString());
 
                 if (response.IsSuccessStatusCode)
                 {
-                    var res = await response.Content.ReadAsStringAsync();
+                    var json = await response.Content.ReadAsStringAsync();
                     ShoppingApp.Controls.AllArticulos.objLinCom = new ObservableCollection<Articulos>();
 
-                    ShoppingApp.Controls.AllArticulos.objLinCom = JsonConvert.DeserializeObject<ObservableCollection<ModelsDORVIVIO.Models.Articulos>>(res) ?? ShoppingApp.Controls.AllArticulos.objLinCom;
+                    ShoppingApp.Controls.AllArticulos.objLinCom = JsonConvert.DeserializeObject<ObservableCollection<ModelsDORVIVIO.Models.Articulos>>(json) ?? ShoppingApp.Controls.AllArticulos.objLinCom;
                 }
                 else
                 {
