@@ -638,7 +638,7 @@ namespace ShoppingApp.ViewModels
                                         {
                                             item.bolsas = true;
                                         }
-                                        //El enum declarado en ArticulosBuilder.cs
+                                        //El enum declarado en Articulos.cs
                                         if (item.UnidadCompra == Articulos.UnidadesCompra.Peso)
                                         {
                                             //Este if nos indicará el sigguiente label "+- 1 unidad"
