@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Reflection;
+using System.Text.Json.Nodes;
 using System.Threading;
 using PhoneStandIn;
 using ShoppingApp.Controls;
@@ -16,14 +17,19 @@ using Xunit.Abstractions;
 namespace ShoppingApp.Tests
 {
     /// <summary>
-    /// The server stand-in, started once in this process on 127.0.0.1:1234 with its data file.
+    /// The server stand-in, started once in this process on 127.0.0.1:1234 with a copy of its data file
+    /// in which product 110 has a same-article offer line.
     /// </summary>
     static class Servidor
     {
         static readonly Lazy<bool> arrancado = new Lazy<bool>(() =>
         {
+            var datos = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data.json")));
+            datos["articulos"].AsArray().First(a => (int)a["id"] == 110)["vinc"] = new JsonArray(110);
+            var ruta = Path.Combine(Path.GetTempPath(), "shoppingapp-tests-data-" + Environment.ProcessId + ".json");
+            File.WriteAllText(ruta, datos.ToJsonString());
             var main = Assembly.Load("Server").EntryPoint;
-            new Thread(() => main.Invoke(null, new object[] { new string[0] })) { IsBackground = true }.Start();
+            new Thread(() => main.Invoke(null, new object[] { new[] { "--data", ruta } })) { IsBackground = true }.Start();
             using var http = new HttpClient();
             for (int i = 0; i < 300; i++)
             {

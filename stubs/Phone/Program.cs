@@ -162,7 +162,7 @@ namespace PhoneStandIn
                 case null: break;
                 case CheckBox check: Phone.Run(() => check.IsChecked = !check.IsChecked); break;
                 case Button _: case ImageButton _: case ToolbarItem _: case Label _: Phone.Click((Element)target); break;
-                case Element _: Console.WriteLine("that view is typed into or chosen from, not tapped"); break;
+                case Element _: case SearchHandler _: Console.WriteLine("that view is typed into or chosen from, not tapped"); break;
                 default: Phone.Run(() => ((ISearchHandlerController)Shell.GetSearchHandler(Phone.CurrentPage)).ItemSelected(target)); break;
             }
         }
