@@ -26,7 +26,7 @@ namespace ShoppingApp.Tests
         {
             var datos = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data.json")));
             datos["articulos"].AsArray().First(a => (int)a["id"] == 110)["vinc"] = new JsonArray(110);
-            var ruta = Path.Combine(Path.GetTempPath(), "shoppingapp-tests-data-" + Environment.ProcessId + ".json");
+            var ruta = Path.Combine(AppContext.BaseDirectory, "data-tests.json"); // the server reads pdf/ beside it
             File.WriteAllText(ruta, datos.ToJsonString());
             var main = Assembly.Load("Server").EntryPoint;
             new Thread(() => main.Invoke(null, new object[] { new[] { "--data", ruta } })) { IsBackground = true }.Start();
