@@ -204,7 +204,8 @@ namespace ShoppingApp.Tests
         static ViewModels.CBLectorViewModel Escanear(string codigo)
         {
             var lector = Abrir<CBLector>("Lector de códigos");
-            Esperar(() => lector.BindingContext != null);
+            // The page first looks up the code scanned last; a person waits for that answer before scanning.
+            Esperar(() => lector.BindingContext is ViewModels.CBLectorViewModel primero && (primero.isVisible || primero.isNotVisible));
             Pulsar("btnEscanear");
             var camara = Phone.WaitForPage<ZXingScannerPage>();
             Phone.Run(() => camara.Scan(codigo, BarcodeFormat.EAN_13));
