@@ -182,7 +182,8 @@ namespace ShoppingApp.Tests
         [Fact]
         public void DraggingAFavouriteDownAndBackUpKeepsEachOrder()
         {
-            Login("bar", "bar123");
+            var shell = Login("bar", "bar123");
+            var ofertas = Phone.Run(() => (Ofertas)shell.CurrentPage);
             Abrir<Favoritos>("Favoritos");
             var orden = EnServidor(1001);
             Assert.True(orden.Count >= 3);
@@ -192,8 +193,10 @@ namespace ShoppingApp.Tests
             var abajo = new[] { orden[1], orden[2], orden[0] }.Concat(orden.Skip(3)).ToArray();
             Guardados(1001, abajo);
 
+            // A person waits for the offers of this visit before changing tab: both pages fill AllArticulos.objArt.
+            var antes = Phone.Run(() => ofertas.BindingContext);
             Abrir<Ofertas>("Ofertas");
-            Productos("ListViewOfertas");
+            Esperar(() => ofertas.BindingContext != antes);
             Abrir<Favoritos>("Favoritos");
             Esperar(() => Muestra("ListViewFavoritos").SequenceEqual(abajo));
             Phone.Run(() => Phone.Find<SfListView>("ListViewFavoritos").Drop(2, 0));
